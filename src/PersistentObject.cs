@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class PersistentObject : MonoBehaviour
+{
+    private void Start()
+    {
+        DontDestroyOnLoad(this);
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class PlayMusicAndAudio : MonoBehaviour
+{
+    [SerializeField] private string audioName;
+
+    public void PlaySFX()
+    {
+        AudioController.Play(audioName);
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace ProjectParadise
+{
+    /// <summary>
+    /// Avatar with no extra behavior; its data comes from the serialized fields.
+    /// </summary>
+    public class Profile13 : Avatar
+    {
+    }
+}

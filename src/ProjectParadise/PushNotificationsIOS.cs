@@ -1,0 +1,11 @@
+using UnityEngine;
+
+
+using Debug = UnityEngine.Debug;
+
+namespace ProjectParadise
+{
+    public class PushNotificationsIOS : MonoBehaviour
+    {
+    }
+}
