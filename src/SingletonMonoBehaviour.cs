@@ -2,8 +2,9 @@ using UnityEngine;
 
 /// <summary>
 /// The first instance to wake claims the static slot; any later copy destroys its whole GameObject.
+/// Until an instance has woken, <see cref="Instance"/> finds the live object of the type.
 /// </summary>
-public class Singleton<T> : MonoBehaviour {
+public class SingletonMonoBehaviour<T> : MonoBehaviour where T : MonoBehaviour {
 
     [SerializeField]
 	protected bool _persistent;
@@ -16,7 +17,15 @@ public class Singleton<T> : MonoBehaviour {
 
     #region Public Properties
 
-    public static T Instance { get { return m_instance; } }
+    public static T Instance
+    {
+        get
+        {
+            if (m_instance == null)
+                m_instance = FindObjectOfType<T>();
+            return m_instance;
+        }
+    }
 
     #endregion
 
@@ -26,7 +35,7 @@ public class Singleton<T> : MonoBehaviour {
     {
         if (m_instance == null)
             m_instance = gameObject.GetComponent<T>();
-        else
+        else if (m_instance != this)
         {
             Destroy(gameObject);
             return;
@@ -42,12 +51,12 @@ public class Singleton<T> : MonoBehaviour {
     }
 
     /// <summary>
-    /// Clears the slot even when a rejected duplicate is destroyed, which also removes the
-    /// reference to the live instance.
+    /// Clears the slot only when the instance that holds it is destroyed.
     /// </summary>
     void OnDestroy()
     {
-        m_instance = default(T);
+        if (m_instance == this)
+            m_instance = default(T);
     }
 
     #endregion

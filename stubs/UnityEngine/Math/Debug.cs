@@ -1,0 +1,22 @@
+// Stands in for UnityEngine.Debug. Plain stand-in: every log line is printed to the console with its level.
+using System;
+
+namespace UnityEngine
+{
+    /// <summary>Log output: each call prints one line to standard output.</summary>
+    public static class Debug
+    {
+        public static void Log(object message) => Write("Log", message);
+        public static void LogWarning(object message) => Write("Warning", message);
+        public static void LogError(object message) => Write("Error", message);
+        public static void LogException(Exception exception) => Write("Exception", exception);
+        public static void LogFormat(string format, params object[] args) => Write("Log", string.Format(format, args));
+        public static void LogWarningFormat(string format, params object[] args) => Write("Warning", string.Format(format, args));
+        public static void LogErrorFormat(string format, params object[] args) => Write("Error", string.Format(format, args));
+
+        private static void Write(string level, object message)
+        {
+            Console.WriteLine("[" + level + "] " + (message == null ? "Null" : message.ToString()));
+        }
+    }
+}
