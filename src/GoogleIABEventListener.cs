@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Boomlagoon.JSON;
 using UnityEngine.SceneManagement;
 using ProjectParadise;
 

@@ -13,6 +13,12 @@ public class NetworkConnection
     private static System.Action<string> sm;
 
     /// <summary>
+    /// The player's group on the external server, sent as groupId when listing its students.
+    /// Empty until set.
+    /// </summary>
+    public string NameGroup = string.Empty;
+
+    /// <summary>
     /// Initializes a new instance of the <see cref="NetworkConnection"/> class.
     /// </summary>
     private NetworkConnection()
@@ -578,6 +584,23 @@ public class NetworkConnection
             parameters.AddField("host_fbid", hostFbid);
 
         Communicator.Instance.SendRequest("server/createmessagebycode", callback, parameters);
+    }
+
+    /// <summary>
+    /// Posts to the external server's function (student, student/listFromGroup) and calls back
+    /// with the answer text. A null form sends no fields; the token still names the player.
+    /// </summary>
+    /// <param name="function">Function path.</param>
+    /// <param name="parameters">Form fields, or null.</param>
+    /// <param name="callback">Receives the answer text.</param>
+    public void ToExternalServer(string function, WWWForm parameters, Action<string> callback)
+    {
+        if (parameters == null)
+        {
+            parameters = new WWWForm();
+        }
+
+        Communicator.Instance.SendRequest(function, callback, parameters);
     }
 
 

@@ -9,6 +9,7 @@ using Facebook.Unity;
 using Prime31;
 using UnityEngine.SceneManagement;
 using DG.Tweening;
+using TelvaVik;
 
 namespace ProjectParadise
 {
@@ -1493,6 +1494,7 @@ namespace ProjectParadise
                                 }
                             }
                         }
+                        terr.SaveOnlineData();
                     }
 
                     break;
@@ -1513,6 +1515,7 @@ namespace ProjectParadise
                                 }
                             }
                         }
+                        terri.SaveOnlineData();
                     }
 
                     break;
@@ -1525,7 +1528,7 @@ namespace ProjectParadise
             if (string.IsNullOrEmpty(encoded))
                 return;
 
-            // Enders with the same resource text are summed before being applied. For example, two
+            // Enders on the same resource are summed before being applied. For example, two
             // enders of 100 on one resource add 200.
             List<string> list = Utils.DeserializeClass<List<string>>(encoded, false);
             if (list.Count < 1)
@@ -1539,13 +1542,13 @@ namespace ProjectParadise
                 {
                     if (s == e.IdEnder)
                     {
-                        if(endersValues.ContainsKey(e.ResourceText))
+                        if(endersValues.ContainsKey(e.ResourceName.ToLower()))
                         {
-                            endersValues[e.ResourceText] += e.ValueEnder;
+                            endersValues[e.ResourceName.ToLower()] += e.ValueEnder;
                         }
                         else
                         {
-                            endersValues.Add(e.ResourceText, e.ValueEnder);
+                            endersValues.Add(e.ResourceName.ToLower(), e.ValueEnder);
                         }
 
                         break;
@@ -1563,9 +1566,8 @@ namespace ProjectParadise
             {
                 foreach (KeyValuePair<string, int> ender in endersValues)
                 {
-                    // The ender key is matched as a substring of the lower-cased resource name,
-                    // and only the first matching key is applied per resource.
-                    if (tr.R.N.ToLower().Contains(ender.Key))
+                    // The ender key is the lower-cased resource name, as in EndersScreen.
+                    if (tr.R.N.ToLower() == ender.Key)
                     {
                         tr.Q += ender.Value;
                         break;

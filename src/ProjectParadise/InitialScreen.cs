@@ -5,6 +5,7 @@ using Prime31;
 using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
+using ExitGames.Client.Photon.LoadBalancing;
 using DG.Tweening;
 using SimpleJSON;
 using Facebook.Unity;
@@ -800,7 +801,9 @@ namespace ProjectParadise
 
         void OpenProperGamesList()
         {
-            // Schedules a reload every 60 seconds, with the first one 60 seconds from now.
+            // Schedules a reload every 60 seconds, with the first one 60 seconds from now; an
+            // earlier schedule is replaced.
+            CancelInvoke("Restart");
             InvokeRepeating("Restart", 60.0f, 60.0f);
 
             int receivedInvites = receivedInvitesListGrid.transform.childCount;
@@ -834,7 +837,7 @@ namespace ProjectParadise
             receivedInvitesListTabObject.GetComponent<Tab>().DeselectMe();
             sentInvitesListTabObject.GetComponent<Tab>().DeselectMe();
 
-            rankingTab.GetComponent<Tab>().UpdateIndicativeNumber(matchListGrid.childCount);
+            rankingTab.GetComponent<Tab>().UpdateIndicativeNumber(rankingListGrid.childCount);
             matchListTabObject.GetComponent<Tab>().UpdateIndicativeNumber(matchListGrid.childCount);
             receivedInvitesListTabObject.GetComponent<Tab>().UpdateIndicativeNumber(receivedInvitesListGrid.childCount);
             sentInvitesListTabObject.GetComponent<Tab>().UpdateIndicativeNumber(sentInvitesListGrid.childCount);
@@ -858,7 +861,7 @@ namespace ProjectParadise
                 receivedInvitesListTabObject.GetComponent<Tab>().DeselectMe();
                 sentInvitesListTabObject.GetComponent<Tab>().DeselectMe();
 
-                rankingTab.GetComponent<Tab>().UpdateIndicativeNumber(matchListGrid.childCount);
+                rankingTab.GetComponent<Tab>().UpdateIndicativeNumber(rankingListGrid.childCount);
                 matchListTabObject.GetComponent<Tab>().UpdateIndicativeNumber(matchListGrid.childCount);
                 receivedInvitesListTabObject.GetComponent<Tab>().UpdateIndicativeNumber(receivedInvitesListGrid.childCount);
                 sentInvitesListTabObject.GetComponent<Tab>().UpdateIndicativeNumber(sentInvitesListGrid.childCount);
@@ -883,7 +886,7 @@ namespace ProjectParadise
                 receivedInvitesListTabObject.GetComponent<Tab>().SelectMe();
                 sentInvitesListTabObject.GetComponent<Tab>().DeselectMe();
 
-                rankingTab.GetComponent<Tab>().UpdateIndicativeNumber(matchListGrid.childCount);
+                rankingTab.GetComponent<Tab>().UpdateIndicativeNumber(rankingListGrid.childCount);
                 matchListTabObject.GetComponent<Tab>().UpdateIndicativeNumber(matchListGrid.childCount);
                 receivedInvitesListTabObject.GetComponent<Tab>().UpdateIndicativeNumber(receivedInvitesListGrid.childCount);
                 sentInvitesListTabObject.GetComponent<Tab>().UpdateIndicativeNumber(sentInvitesListGrid.childCount);
@@ -908,7 +911,7 @@ namespace ProjectParadise
                 receivedInvitesListTabObject.GetComponent<Tab>().DeselectMe();
                 sentInvitesListTabObject.GetComponent<Tab>().SelectMe();
 
-                rankingTab.GetComponent<Tab>().UpdateIndicativeNumber(matchListGrid.childCount);
+                rankingTab.GetComponent<Tab>().UpdateIndicativeNumber(rankingListGrid.childCount);
                 matchListTabObject.GetComponent<Tab>().UpdateIndicativeNumber(matchListGrid.childCount);
                 receivedInvitesListTabObject.GetComponent<Tab>().UpdateIndicativeNumber(receivedInvitesListGrid.childCount);
                 sentInvitesListTabObject.GetComponent<Tab>().UpdateIndicativeNumber(sentInvitesListGrid.childCount);

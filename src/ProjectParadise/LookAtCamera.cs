@@ -1,7 +1,6 @@
 using UnityEngine;
 
 
-using ProjectParadise.Mentors;
 
 
 namespace ProjectParadise

@@ -333,9 +333,9 @@ namespace ProjectParadise
 
                     GameObject row = Instantiate(this._prefabRowInfo);
 
-                    // Both spellings of the enum value count as sustainable. Any other state gets
-                    // the sad cell sprite.
-                    if (card.CompletedState == CompletedState.Keep_Sustainable || card.CompletedState == CompletedState.keep_Sustainable)
+                    // A business that kept or made the territory sustainable gets the happy cell;
+                    // any other state gets the sad cell sprite.
+                    if (card.CompletedState == CompletedState.Keep_Sustainable || card.CompletedState == CompletedState.Made_Sustainable)
                     {
                         row.GetComponent<RowTerritoryBusiness>().SetUpRow(card.Name, GameManager.Instance.GetPlayerNameColoredOnline(card.BusinessOwnerOnline.PId), this._cellHappy);
                     }
@@ -360,7 +360,7 @@ namespace ProjectParadise
 
                     Debug.Log(businessCard.Name + " " + businessCard.BusinessOwner.Partner.Name);
 
-                    if (businessCard.CompletedState == CompletedState.Keep_Sustainable || businessCard.CompletedState == CompletedState.keep_Sustainable)
+                    if (businessCard.CompletedState == CompletedState.Keep_Sustainable || businessCard.CompletedState == CompletedState.Made_Sustainable)
                     {
                         row.GetComponent<RowTerritoryBusiness>().SetUpRow(businessCard.Name, businessCard.BusinessOwner.Partner.Name, this._cellHappy);
                     }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using ExitGames.Client.Photon.LoadBalancing;
 using Facebook.Unity;
 using Prime31;
-using Prime31.ZestKit;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Events;
@@ -1807,15 +1806,6 @@ namespace ProjectParadise
                                                                                                         _myBusinessCard.BusinessOwnerOnline.IP);
                 GameMultiplayerClient.Instance.SetLocalPlayerCompletedBusinessXp(PersistentData.Instance.XpValues.CompletedBusiness);
             }
-
-            foreach (var tr in _territory.Resources)
-            {
-                if (tr.R.N == _myBusinessCard.RewardResource.R.N)
-                {
-                    tr.Q += _myBusinessCard.RewardResource.Q;
-                    break;
-                }
-            }
         }
         
 
@@ -2892,6 +2882,7 @@ namespace ProjectParadise
             businessCard.InitOnline(GameMultiplayerClient.Instance.LocalPlayerId, _territory);
 
             businessCard.SaveOnlineData();
+            _myBusinessCard = businessCard;
         }
 
         public void NullChallengeHandle()

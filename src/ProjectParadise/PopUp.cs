@@ -317,7 +317,7 @@ namespace ProjectParadise
         {
             // The dialog is moved to the screen centre in pixels. This assumes the object lives in
             // screen-space canvas coordinates.
-            iTween.MoveTo(gameObject, new Vector3(Screen.width / 2, Screen.height / 2, 0), 0.5f);
+            iTween.MoveTo(gameObject, new Vector3(UnityEngine.Screen.width / 2, UnityEngine.Screen.height / 2, 0), 0.5f);
             iTween.PunchScale(gameObject, new Vector3(0, 1, 0), 0.8f);
         }
 

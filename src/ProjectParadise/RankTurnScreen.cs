@@ -174,11 +174,10 @@ namespace ProjectParadise
                     {
                         for (int i = 0; i < json["result"]["data"].Count; i++)
                         {
-                            // The inner loop only names the entry. The nickname comes from the
-                            // first room player, because the match test ignores p.
+                            // Each entry is matched to its room player by Facebook id.
                             foreach (var p in players)
                             {
-                                if (json["result"]["data"][i]["fbid"].Value == fbid)
+                                if (json["result"]["data"][i]["fbid"].Value == fbid && GameMultiplayerClient.Instance.GetPlayerFacebookId(p) == fbid)
                                 {
                                     float timeout = json["result"]["data"][i]["timeout"].AsInt;
                                     _timeouts.Add(new ChooseTerritoryTimeout(fbid, p.NickName, timeout));
@@ -643,7 +642,7 @@ namespace ProjectParadise
         private List<Territory> GetEmptyTerritories()
         {
             List<Territory> emptyTerritories = new List<Territory>();
-            for (int i = 0; i < GameManager.Instance.GameMap.TerritoryList.Count; i++)
+            for (int i = 0; i < GameManager.Instance.GameMap.TerritoryList.Length; i++)
             {
                 Territory t = GameManager.Instance.GameMap.TerritoryList[i];
                 if (!t.HaveOwner)

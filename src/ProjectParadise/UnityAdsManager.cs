@@ -3,6 +3,7 @@ using UnityEngine;
 
 using UnityEngine.SceneManagement;
 using UnityEngine.Advertisements;
+using TelvaVik;
 
 
 

@@ -1,4 +1,3 @@
-using ProjectParadiseJson;
 using UnityEngine;
 using UnityEngine.UI;
 

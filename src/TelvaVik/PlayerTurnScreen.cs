@@ -3,6 +3,7 @@ using System.Collections;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using Facebook.Unity;
+using ProjectParadise;
 
 namespace TelvaVik{
 

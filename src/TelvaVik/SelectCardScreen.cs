@@ -1,6 +1,8 @@
 using UnityEngine;
 using System;
 using System.Collections;
+using ProjectParadise;
+using Screen = UnityEngine.Screen;
 
 namespace TelvaVik
 {

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using ProjectParadise;
 using UnityEngine.UI;
 
 namespace TelvaVik

@@ -23,6 +23,11 @@ namespace UnityEngine
         {
             return new AssetBundleRequest { asset = LoadAsset(name, type) };
         }
+
+        /// <summary>Frees the bundle; nothing is held here.</summary>
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+        }
     }
 
     /// <summary>An asset load that a coroutine can wait for; here always done.</summary>

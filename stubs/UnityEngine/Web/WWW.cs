@@ -100,7 +100,7 @@ namespace UnityEngine
         {
             try
             {
-                var request = (HttpWebRequest)WebRequest.Create(target);
+                var request = (HttpWebRequest)System.Net.WebRequest.Create(target);
                 request.Method = postData == null ? "GET" : "POST";
                 request.Timeout = 30000;
                 request.ReadWriteTimeout = 30000;

@@ -8,7 +8,7 @@ namespace ProjectParadise
     /// <summary>
     /// One store entry; shows the localized price and title of the product matching PlatformId.
     /// </summary>
-    public class StoreItens : MonoBehaviour
+    public class StoreItem : MonoBehaviour
     {
         [SerializeField] private StoreManager storeManager;
         [SerializeField] private Text price;

@@ -10,7 +10,7 @@ namespace ProjectParadise
     /// <summary>
     /// Lobby screen.
     /// </summary>
-    public class LobbyScreen : Screen
+    public class MultiplayerLobby : Screen
     {
         /// <summary>
         /// The name of the room to be created
@@ -46,6 +46,17 @@ namespace ProjectParadise
         /// The friends invitation tokens.
         /// </summary>
         private string friendsInvitationTokens = string.Empty;
+
+        /// <summary>
+        /// Shows the time left until the next life, as minutes and seconds.
+        /// </summary>
+        [SerializeField]
+        private Text livesTimerText;
+
+        /// <summary>
+        /// Seconds left until the next life.
+        /// </summary>
+        private int lifeTime;
 
         /// <summary>
         /// Sends a request to the backend to create a room and send invites
@@ -199,6 +210,37 @@ namespace ProjectParadise
                     true,
                     PopupType.Generic);
             }
+        }
+
+        /// <summary>
+        /// Starts the countdown to the next life from lifeTime seconds; 0 or less shows nothing.
+        /// </summary>
+        public void UpdateLives(int lifeTime)
+        {
+            this.lifeTime = lifeTime;
+            CancelInvoke("DecreaseLifeTime");
+            this.ShowLifeTime();
+            if (this.lifeTime > 0)
+            {
+                InvokeRepeating("DecreaseLifeTime", 1f, 1f);
+            }
+        }
+
+        private void DecreaseLifeTime()
+        {
+            this.lifeTime--;
+            this.ShowLifeTime();
+            if (this.lifeTime <= 0)
+            {
+                CancelInvoke("DecreaseLifeTime");
+            }
+        }
+
+        private void ShowLifeTime()
+        {
+            this.livesTimerText.text = this.lifeTime > 0
+                ? string.Format("{0:00}:{1:00}", this.lifeTime / 60, this.lifeTime % 60)
+                : string.Empty;
         }
     }
 }

@@ -1,0 +1,12 @@
+namespace TelvaVik
+{
+    /// <summary>
+    /// The kind of card SelectCardScreen is drawing.
+    /// </summary>
+    public enum CardType
+    {
+        Business,
+        Insight,
+        Challenge
+    }
+}
