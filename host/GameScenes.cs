@@ -17,7 +17,7 @@ namespace Host
     /// the objects its Unity scene holds and sets the serialized values that matter. The host and
     /// the tests register them with <see cref="RegisterAll"/>.
     /// </summary>
-    public static class GameScenes
+    public static partial class GameScenes
     {
         public const string LoadingScene = "00_Loading_Scene";
         public const string MainScene = "01_Main_Scene";
@@ -41,276 +41,6 @@ namespace Host
         private static WorldResource[] _resources;
         private static readonly HashSet<GameObject> _prefabs = new HashSet<GameObject>();
 
-        // ---------------------------------------------------------------- 00_Loading_Scene
-
-        /// <summary>
-        /// The loading scene: the objects that live from the first scene on (kept across scenes
-        /// by their own code or by PersistentObject) and the loading screen that downloads the
-        /// language, decks, XP table and bundles and then loads the next scene.
-        /// </summary>
-        public static void LoadLoadingScene()
-        {
-            _made.Clear();
-
-            Set(Add<PersistentData>(Obj("PersistentData")), "_persistent", true);
-            Add<Communicator>(Obj("Communicator"));
-            Add(Obj("AudioController"), typeof(AudioController));
-            Add<StoreManager>(Obj("StoreManager"));
-            Add<UnityAdsManager>(Obj("UnityAdsManager"));
-            Add(Obj("GameMultiplayerClient"), GameType("ProjectParadise.GameMultiplayerClient"));
-            Add<FlurryManager>(Obj("FlurryManager"));
-            Add<GoogleIABEventListener>(Obj("GoogleIABEventListener"));
-            GameObject achievements = Obj("GameAchievements");
-            Achievements(Add<GameAchievements>(achievements));
-            Add<PersistentObject>(achievements);
-
-            Add<Camera>(Obj("Main Camera"));
-            GameObject canvas = UI("Canvas");
-            Add<Canvas>(canvas);
-            LoadingScreen loading = Add<LoadingScreen>(UI("LoadingScreen", canvas));
-            Set(loading, "timeInFramesToChangePhrase", 60);
-            loading.assetBundleLoaderPrefab = Prefab("AssetBundleLoader", typeof(AssetBundleLoader));
-
-            Finish();
-        }
-
-        // ---------------------------------------------------------------- 01_Main_Scene
-
-        /// <summary>
-        /// The main menu: the screens under their ScreenManager (InitialScreen shown), the top
-        /// bar, Facebook sign-in, avatars, popups, the busy overlay and the asset loading cover.
-        /// </summary>
-        public static void LoadMainScene()
-        {
-            _made.Clear();
-
-            Add<Camera>(Obj("Main Camera"));
-            GameObject canvas = UI("Canvas");
-            Add<Canvas>(canvas);
-            Common(canvas, MainScene);
-
-            Add<TopLayer>(UI("Top", canvas));
-            Add<MentorManager>(UI("MentorManager", canvas));
-
-            GameObject screens = UI("ScreenManager", canvas);
-            ScreenManager manager = Add<ScreenManager>(screens);
-            InitialScreen initial = Add<InitialScreen>(UI("InitialScreen", screens));
-            StoreScreen store = Add<StoreScreen>(UI("StoreScreen", screens, false));
-            Screen lobby = Add(UI("MultiplayerLobby", screens, false), typeof(MultiplayerLobby)) as Screen;
-            AvatarChoseScreen avatarChose = Add<AvatarChoseScreen>(UI("AvatarChoseScreen", screens, false));
-            GameModeScreen gameMode = Add<GameModeScreen>(UI("GameModeScreen", screens, false));
-            InviteOtherPlayersScreen invite = Add<InviteOtherPlayersScreen>(UI("InviteOtherPlayersScreen", screens, false));
-            GameMode(gameMode, avatarChose, invite);
-            var all = new List<Screen>
-            {
-                initial,
-                avatarChose,
-                gameMode,
-                invite,
-                lobby,
-                Add<AlbumScreen>(UI("AlbumScreen", screens, false)),
-                store,
-                Add<OptionsScreen>(UI("OptionsScreen", screens, false)),
-                Add<AboutScreen>(UI("AboutScreen", screens, false)),
-                Add<UpgradeScreen>(UI("UpgradeScreen", screens, false)),
-            };
-            Screens(manager, all);
-
-            Set(initial, "lobby", lobby);
-            Set(initial, "store", store.gameObject);
-            Set(initial, "globalRankingPrefab", Prefab("GlobalRankingPlayer", typeof(RectTransform), typeof(GlobalRankingPlayer)));
-            Set(initial, "matchButtonPrefab", Prefab("MatchButton", typeof(RectTransform), typeof(Match)));
-            Set(initial, "receivedInviteButtonPrefab", Prefab("ReceivedInviteButton", typeof(RectTransform), typeof(Invite)));
-            Set(initial, "sentInviteButtonPrefab", Prefab("SentInviteButton", typeof(RectTransform), typeof(SentInvite)));
-            Text playerName = UI<Text>("PlayerName", initial.gameObject);
-            Set(initial, "playerName", playerName);
-            LoginButton login = Add<LoginButton>(UI("LoginButton", initial.gameObject));
-
-            GameObject fb = Obj("FBConnect");
-            fb.tag = "Facebook";
-            FBConnect connect = Add<FBConnect>(fb);
-            Set(connect, "playerNameLabel", playerName);
-            Set(connect, "loginButtonInitialScreen", login);
-            connect.friendDataPrefab = Prefab("FriendData", typeof(RectTransform), typeof(FriendContent));
-            connect.invitableFriendDataPrefab = Prefab("InvitableFriendData", typeof(RectTransform), typeof(FriendContent));
-
-            Finish();
-        }
-
-        /// <summary>
-        /// The match set-up screen: step 1 (number of players, room name field) and step 2 (game
-        /// length: short, medium, long).
-        /// </summary>
-        private static void GameMode(GameModeScreen gameMode, AvatarChoseScreen avatarChose, InviteOtherPlayersScreen invite)
-        {
-            GameObject field = UI("RoomNameField", gameMode.gameObject);
-            Add<InputField>(field);
-            Set(gameMode, "roomName", UI<Text>("RoomName", field));
-            Set(gameMode, "avatarChoseScreen", avatarChose);
-            Set(gameMode, "anotherPlayers", invite);
-            Set(gameMode, "callOtherPlayers", invite);
-
-            var steps = new List<GameModeScreenStep>();
-            for (int id = 1; id <= 2; id++)
-            {
-                GameModeScreenStep step = Add<GameModeScreenStep>(UI("Step" + id, gameMode.gameObject, id == 1));
-                Set(step, "myID", id);
-                Set(step, "gameModeScreen", gameMode);
-                steps.Add(step);
-            }
-            Set(gameMode, "steps", steps);
-
-            GameObject groupObject = UI("GameTypeGroup", steps[1].gameObject);
-            Set(steps[1], "typeGroup", groupObject);
-            GameTypeGroup group = Add<GameTypeGroup>(groupObject);
-            Set(group, "gameModeScreen", gameMode);
-            var types = new List<GameObject>();
-            foreach (GameTypeObject.GameType type in new[] { GameTypeObject.GameType.SHORT, GameTypeObject.GameType.MEDIUM, GameTypeObject.GameType.LONG })
-            {
-                GameTypeObject typeObject = Add<GameTypeObject>(UI(type.ToString(), groupObject));
-                Set(typeObject, "myGameType", type);
-                Set(typeObject, "gameTypeGroup", group);
-                types.Add(typeObject.gameObject);
-            }
-            Set(group, "gameModeList", types);
-        }
-
-        // ---------------------------------------------------------------- 02_Gameplay_Scene
-
-        /// <summary>
-        /// A match: the GameManager with the world resources, the three decks, the map of twelve
-        /// territories and the player prefabs; the dice; the screens of the match start under
-        /// their ScreenManager; the GUI and the panels of the board.
-        /// </summary>
-        public static void LoadGameplayScene()
-        {
-            _made.Clear();
-
-            GameObject cameraObject = Obj("Main Camera");
-            Camera boardCamera = Add<Camera>(cameraObject);
-            GameCamera gameCamera = Add<GameCamera>(cameraObject);
-            Camera diceCamera = Add<Camera>(Obj("Dice Camera"));
-
-            GameObject canvas = UI("Canvas");
-            Canvas canvasComponent = Add<Canvas>(canvas);
-            ServerSideManager server = Common(canvas, GameplayScene);
-
-            WorldResource[] resources = ResourceNames.Select(n =>
-            {
-                var r = ScriptableObject.CreateInstance<WorldResource>();
-                r.name = n;
-                r.N = n;
-                return r;
-            }).ToArray();
-
-            _resources = resources;
-            Map map = Add<Map>(Obj("Map"));
-            Territory[] territories = Enumerable.Range(1, 12).Select(i => MakeTerritory(map.gameObject, i)).ToArray();
-            Set(map, "_territoryList", territories);
-
-            GameObject gm = Obj("GameManager");
-            GameManager manager = Add<GameManager>(gm);
-            Set(manager, "_resources", resources);
-            Set(manager, "_businessDeck", NewDeck("BusinessDeck"));
-            Set(manager, "_insightDeck", NewDeck("InsightDeck"));
-            Set(manager, "_challengeDeck", NewDeck("ChallengeDeck"));
-            Set(manager, "_map", map);
-            Set(manager, "_playerPrefab", PlayerPrefab("Player", typeof(Player)));
-            Set(manager, "_canvas", canvasComponent);
-            Set(manager, "_gameCamera", gameCamera);
-            // The chat button shows a badge as its first child.
-            GameObject chatButton = UI("ButtonChat", canvas);
-            UI("Badge", chatButton);
-            Set(manager, "_buttonChat", chatButton);
-
-            Set(server, "playerPrefab", PlayerPrefab("PlayerServer", typeof(Player)));
-            Set(server, "cpuPrefab", PlayerPrefab("PlayerCPU", GameType("ProjectParadise.PlayerCPU")));
-
-            // The die: six faces around its centre, opposite faces adding up to seven.
-            GameObject dice = Obj("Dice");
-            Add<Rigidbody>(dice);
-            Add<Collider>(dice);
-            RollDice roll = Add<RollDice>(dice);
-            var faces = new[] { new Vector3(0, 1, 0), new Vector3(1, 0, 0), new Vector3(0, 0, 1), new Vector3(0, 0, -1), new Vector3(-1, 0, 0), new Vector3(0, -1, 0) };
-            for (int i = 0; i < faces.Length; i++)
-            {
-                GameObject face = Obj("Face" + (i + 1), dice);
-                face.transform.localPosition = faces[i];
-                Add<DiceFace>(face).numberFace = i + 1;
-            }
-            FollowDice follow = Add<FollowDice>(diceCamera.gameObject);
-            follow.target = dice.transform;
-            Set(roll, "cameraFollowDice", follow);
-            Set(roll, "CameraTransform", diceCamera.transform);
-            Collider diceCollider = dice.GetComponent<Collider>();
-            DiceManager diceManager = Add<DiceManager>(Obj("DiceManager"));
-            Set(diceManager, "dice", roll);
-            Set(diceManager, "diceCollider", diceCollider);
-            Set(diceManager, "diceCamera", diceCamera);
-            Set(diceManager, "boardCamera", boardCamera);
-
-            GameObject screens = UI("ScreenManager", canvas);
-            ScreenManager screenManager = Add<ScreenManager>(screens);
-            TurnTalentScreen turnTalent = Add<TurnTalentScreen>(UI("TurnTalentScreen", screens));
-            RankTurnScreen rankTurn = Add<RankTurnScreen>(UI("RankTurnScreen", screens, false));
-            ChooseTerritoryScreen choose = Add<ChooseTerritoryScreen>(UI("ChooseTerritoryScreen", screens, false));
-            Screens(screenManager, new List<Screen> { turnTalent, rankTurn, choose });
-            Set(turnTalent, "nextScreen", rankTurn);
-            Set(turnTalent, "dice", roll);
-            Set(turnTalent, "screenManager", screenManager);
-            Set(turnTalent, "serverSideManager", server);
-            Set(turnTalent, "cameraDice", diceCamera);
-            Set(turnTalent, "cameraMap", boardCamera);
-            Set(turnTalent, "boardDiceCollider", diceCollider);
-            Set(turnTalent, "_canvas", canvasComponent);
-            Set(choose, "cameraDice", diceCamera);
-            Set(choose, "cameraMap", boardCamera);
-            Set(choose, "boardDiceCollider", diceCollider);
-            Set(rankTurn, "nextScreen", choose);
-            Set(rankTurn, "localServer", server);
-            Set(rankTurn, "slotPrefab", Prefab("Slot", typeof(RectTransform), typeof(Slot)));
-            Set(manager, "_selectTerritoryScreen", choose);
-            Set(gameCamera, "_chooseTerritoryScreen", choose);
-
-            GUIManager gui = Add<GUIManager>(UI("GUIManager", canvas));
-            Set(gui, "_listObjects", new List<GameObject>());
-            Set(gui, "_makeOfferScreen", Add<MakeOfferScreen>(UI("MakeOfferScreen", canvas, false)));
-            Set(gui, "_exchangeScreen", Add<ExchangeScreen>(UI("ExchangeScreen", canvas, false)));
-            Set(gui, "_offerWindow", Add<OfferWindow>(UI("OfferWindow", canvas, false)));
-            Add<SelectCardScreen>(UI("SelectCardScreen", canvas));
-            Add<PlayerTurnScreen>(UI("PlayerTurnScreen", canvas));
-            Add<StarterScreen>(UI("StarterScreen", canvas));
-            Add<TelvaVik.SendVideoGold>(UI("SendVideoGold", canvas));
-
-            PlayersCardsManager cards = Add<PlayersCardsManager>(UI("PlayersCardsManager", canvas));
-            Set(cards, "_listCards", Enumerable.Range(1, 6).Select(i => Add<PlayerCard>(UI("PlayerCard" + i, cards.gameObject, false))).ToList());
-
-            WorldResourcesPanel worldPanel = Add<WorldResourcesPanel>(UI("WorldResourcesPanel", canvas));
-            Set(worldPanel, "_gameCamera", gameCamera);
-            Set(worldPanel, "_listUI", territories.Select(t =>
-            {
-                WorldResourcesUI ui = Add<WorldResourcesUI>(UI("WorldResourcesUI " + t.Id, worldPanel.gameObject));
-                Set(ui, "_territory", t);
-                return ui;
-            }).ToList());
-
-            foreach (Type panel in new[]
-            {
-                typeof(TerritoryPanel), typeof(OtherTerritoryCard), typeof(TerritoryCardScreen), typeof(TerritoryRewards),
-                typeof(CardsOffManager), typeof(OtherCardsManager), typeof(OtherBusinessCard), typeof(OtherPlayerBusinessPartners),
-                typeof(BusinessCardCompleteScreen), typeof(PlayerBusinessCardComplete), typeof(CongratulationsBusiness),
-                typeof(BackTerritory), typeof(ChallengeCardPanel), typeof(ChallengeCongratulations), typeof(EndersScreen),
-                typeof(ExchangePopup), typeof(DiceExchangeScreen), typeof(SendResourcesManager), typeof(LevelUpScreen),
-                typeof(SlotManager), typeof(MentorManager), typeof(WaitOtherPlayersInfo),
-            })
-            {
-                Add(UI(panel.Name, canvas), panel);
-            }
-
-            Finish();
-            _resources = null;
-        }
-
         // ---------------------------------------------------------------- shared pieces
 
         /// <summary>
@@ -324,6 +54,10 @@ namespace Host
             Set(popUpManager, "genericPopUp", Add<PopUp>(UI("GenericPopUp", popups, false)));
             Set(popUpManager, "dailyBonus", Add<PopUp>(UI("DailyBonusPopUp", popups, false)));
             Set(popUpManager, "twoTextButtonPopup", Add<PopUp>(UI("TwoTextButtonPopUp", popups, false)));
+            foreach (PopUp popUp in popups.GetComponentsInChildren<PopUp>(true))
+            {
+                PopUpButtons(popUp);
+            }
             Add<PleaseWait>(UI("PleaseWait", canvas));
             ServerSideManager server = Add<ServerSideManager>(Obj("ServerSideManager"));
             Avatars(server);
@@ -571,6 +305,17 @@ namespace Host
                 }
             }
             return false;
+        }
+
+        /// <summary>A popup's OK, Yes and No buttons, each with its label as first child.</summary>
+        private static void PopUpButtons(PopUp popUp)
+        {
+            foreach (string name in new[] { "buttonOk", "buttonYes", "buttonNo" })
+            {
+                GameObject button = UI(name, popUp.gameObject);
+                UI<Text>("Label", button);
+                Set(popUp, name, Add<Button>(button));
+            }
         }
     }
 }

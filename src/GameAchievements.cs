@@ -2,8 +2,8 @@ using UnityEngine;
 using UnityEngine.SocialPlatforms;
 
 /// <summary>
-/// Counts milestones in PlayerPrefs and reports platform achievements whose configured value equals
-/// the new count exactly.
+/// Counts milestones in PlayerPrefs and reports platform achievements whose configured value the
+/// new count has reached.
 /// </summary>
 public class GameAchievements : MonoBehaviour
 {
@@ -87,9 +87,8 @@ public class GameAchievements : MonoBehaviour
 
 	public static void CreatedMultiplayerGame()
 	{
-		// The count is incremented and stored even when unauthenticated, so a threshold reached
-		// offline is never reported later, because checks match only equality at the moment the
-		// count changes.
+		// The count is incremented and stored even when unauthenticated; a threshold reached
+		// offline is reported at the next change, as checks match any count at or past it.
 		_createdMultiplayer++;
 		PlayerPrefs.SetInt(CREATED_MULTIPLAYER, _createdMultiplayer);
 		CheckCreateGameAchieviments();
@@ -113,8 +112,8 @@ public class GameAchievements : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Level is not stored here; achievements fire only when the passed level equals a configured
-	/// value.
+	/// Level is not stored here; achievements fire for each configured value the passed level has
+	/// reached.
 	/// </summary>
 	public static void LevelUp(int level)
 	{
@@ -177,7 +176,7 @@ public class GameAchievements : MonoBehaviour
 		// null and this throws. The same holds for every Check method.
 		foreach(GameAchievement achievement in _instance._createdMultiplayerAchievements)
 		{
-			if(_createdMultiplayer == achievement.value)
+			if(_createdMultiplayer >= achievement.value)
 			{
 				if(AndroidSocialAuthenticated) Social.ReportProgress(achievement.key, 100.0f, (bool successAchi) =>{});
 			}
@@ -188,7 +187,7 @@ public class GameAchievements : MonoBehaviour
 	{
 		foreach(GameAchievement achievement in _instance._completeBusinessAchievements)
 		{
-			if(_businessCompleted == achievement.value)
+			if(_businessCompleted >= achievement.value)
 			{
 				if(AndroidSocialAuthenticated) Social.ReportProgress(achievement.key, 100.0f, (bool successAchi) =>{});
 			}
@@ -199,7 +198,7 @@ public class GameAchievements : MonoBehaviour
 	{
 		foreach(GameAchievement achievement in _instance._completeChallengeAchievements)
 		{
-			if(_challengesCompleted == achievement.value)
+			if(_challengesCompleted >= achievement.value)
 			{
 				if(AndroidSocialAuthenticated) Social.ReportProgress(achievement.key, 100.0f, (bool successAchi) =>{});
 			}
@@ -210,7 +209,7 @@ public class GameAchievements : MonoBehaviour
 	{
 		foreach(GameAchievement achievement in _instance._levelAchievements)
 		{
-			if(level == achievement.value)
+			if(level >= achievement.value)
 			{
 				if(AndroidSocialAuthenticated) Social.ReportProgress(achievement.key, 100.0f, (bool successAchi) =>{});
 			}
@@ -221,7 +220,7 @@ public class GameAchievements : MonoBehaviour
 	{
 		foreach(GameAchievement achievement in _instance._boughtStarterAchievements)
 		{
-			if(_boughtStarter == achievement.value)
+			if(_boughtStarter >= achievement.value)
 			{
 				if(AndroidSocialAuthenticated) Social.ReportProgress(achievement.key, 100.0f, (bool successAchi) =>{});
 			}
@@ -232,7 +231,7 @@ public class GameAchievements : MonoBehaviour
 	{
 		foreach(GameAchievement achievement in _instance._boughtEnderAchievements)
 		{
-			if(_boughtEnder == achievement.value)
+			if(_boughtEnder >= achievement.value)
 			{
 				if(AndroidSocialAuthenticated) Social.ReportProgress(achievement.key, 100.0f, (bool successAchi) =>{});
 			}
@@ -243,7 +242,7 @@ public class GameAchievements : MonoBehaviour
 	{
 		foreach(GameAchievement achievement in _instance._boughtAvatarAchievements)
 		{
-			if(_boughtAvatarPremium == achievement.value)
+			if(_boughtAvatarPremium >= achievement.value)
 			{
 				if(AndroidSocialAuthenticated) Social.ReportProgress(achievement.key, 100.0f, (bool successAchi) =>{});
 			}

@@ -27,6 +27,7 @@ public static class TestScenes
         LocalPhotonServer.Reset();
         FB.ResetStandIn();
         StoreSimulator.Reset();
+        AudioController.ResetStandIn();
     }
 
     /// <summary>

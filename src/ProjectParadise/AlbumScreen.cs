@@ -276,8 +276,7 @@ namespace ProjectParadise
                 // only.
                 int opened = 0;
                 countChallenge = opened;
-                // Completed ids are matched to index i and drawn at child i - 1, so ids are taken
-                // as 1-based; index 0 is never reached through a match.
+                // Completed ids are 1-based: id i + 1 is drawn at child i.
                 for (int i = 0; i < missionsParent.transform.childCount; i++)
                 {
                     if ((PersistentData.Instance.ChallengeCompletedList != null))
@@ -285,10 +284,10 @@ namespace ProjectParadise
                         for (int j = 0; j < PersistentData.Instance.ChallengeCompletedList.Count; j++)
                         {
                             if ((PersistentData.Instance.ChallengeCompletedList != null) &&
-                                (i == int.Parse(PersistentData.Instance.ChallengeCompletedList[j])))
+                                (i + 1 == int.Parse(PersistentData.Instance.ChallengeCompletedList[j])))
                             {
-                                missionsParent.transform.GetChild(i - 1).transform.GetComponent<Text>().color = new Color(1, 1, 1, 1);
-                                missionsParent.transform.GetChild(i - 1).transform.GetChild(0).gameObject.SetActive(true);
+                                missionsParent.transform.GetChild(i).transform.GetComponent<Text>().color = new Color(1, 1, 1, 1);
+                                missionsParent.transform.GetChild(i).transform.GetChild(0).gameObject.SetActive(true);
                             }
                         }
                     }
@@ -305,11 +304,11 @@ namespace ProjectParadise
                         {
                             // Each id that matches adds one to the count, so ids listed twice are
                             // counted twice.
-                            if ((i == int.Parse(PersistentData.Instance.ChallengeCompletedList[j])))
+                            if ((i + 1 == int.Parse(PersistentData.Instance.ChallengeCompletedList[j])))
                             {
                                 opened++;
-                                trophysParent.transform.GetChild(i - 1).GetComponent<Image>().color = new Color(1, 1, 1, 1);
-                                trophysParent.transform.GetChild(i - 1).transform.GetChild(1).gameObject.SetActive(false);
+                                trophysParent.transform.GetChild(i).GetComponent<Image>().color = new Color(1, 1, 1, 1);
+                                trophysParent.transform.GetChild(i).transform.GetChild(1).gameObject.SetActive(false);
                             }
                         }
                     }

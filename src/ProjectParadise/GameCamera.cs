@@ -103,9 +103,7 @@ namespace ProjectParadise
 				}
 				Ray ray = _camera.ScreenPointToRay(Input.mousePosition);
 				RaycastHit hit;
-				// The mask is passed as the third argument, which in this overload is the ray's
-				// maximum distance.
-				if(Physics.Raycast(ray, out hit, (int)_touchMask))
+				if(Physics.Raycast(ray, out hit, Mathf.Infinity, (int)_touchMask))
 				{
 					if(hit.transform.tag == "ClickableTerritory")
 					{
@@ -152,7 +150,7 @@ namespace ProjectParadise
 				var pos = new Vector3(touch.position.x, touch.position.y, 0);
 				Ray ray = _camera.ScreenPointToRay(pos);
 				RaycastHit hit;
-				if (Physics.Raycast(ray, out hit, (int)_touchMask))
+				if (Physics.Raycast(ray, out hit, Mathf.Infinity, (int)_touchMask))
 				{
 					if (hit.transform.tag == "ClickableTerritory")
 					{

@@ -26,9 +26,7 @@ namespace ProjectParadise
 
         private void OnEnable()
         {
-            // Each time a step is shown, MEDIUM becomes the chosen length, so a choice made before
-            // leaving and coming back is replaced.
-            this.gameModeScreen.SetChosenGameType(GameTypeObject.GameType.MEDIUM);
+            // The chosen length stays the one the type group shows selected.
             // On step 2 the invite choice group is shown only online.
             if (this.myID == 2)
             {

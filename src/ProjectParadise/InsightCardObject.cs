@@ -9,8 +9,8 @@ namespace ProjectParadise
 {
     /// <summary>
     /// Shows an insight card and plays its reward. The reward starts after a delay or when the
-    /// close button is pressed. Icons fly to their targets and territory quantities rise. For panel
-    /// and all-player rewards, the callback passed to SendRewards runs at the end.
+    /// close button is pressed. Icons fly to their targets and territory quantities rise. For every
+    /// kind of reward, the callback passed to SendRewards runs at the end.
     /// </summary>
     public class InsightCardObject : MonoBehaviour
     {
@@ -148,6 +148,7 @@ namespace ProjectParadise
             }
 
             yield return new WaitForSeconds(2f);
+            StartCoroutine(NextActionInsight());
         }
 
         private IEnumerator WaitoAllPlayers()

@@ -195,6 +195,8 @@ namespace ProjectParadise
             this.comparationString = string.Empty;
             this.quantity = 0;
             this.quantityPlayers.text = this.quantity.ToString();
+            this.idsToCall.Clear();
+            this.idsToBeInvited = string.Empty;
         }
 
         /// <summary>
@@ -407,6 +409,7 @@ namespace ProjectParadise
                 {  
                     SingletonMonoBehaviour<PersistentData>.Instance.SaveNumberOfPlayersInvited(SingletonMonoBehaviour<PersistentData>.Instance.NumberOfPlayers);
                     GameAchievements.CreatedMultiplayerGame();
+                    NetworkConnection.Instance.InviteUsers(this.idsToBeInvited, this.newRoomName, this.CreateRoomCallbackWithFriends);
                 }
                 else
                 {
@@ -427,6 +430,7 @@ namespace ProjectParadise
                 {
                     SingletonMonoBehaviour<PersistentData>.Instance.SaveNumberOfPlayersInvited(this.idsToCall.Count);
                     GameAchievements.CreatedMultiplayerGame();
+                    NetworkConnection.Instance.InviteUsers(this.idsToBeInvited, this.newRoomName, this.CreateRoomCallbackWithFriends);
                 }
                 else
                 {
@@ -441,14 +445,10 @@ namespace ProjectParadise
             {
                 SingletonMonoBehaviour<PleaseWait>.Instance.Hide();
                 SingletonMonoBehaviour<PopUpManager>.Instance.Open(string.Empty, 
-                    LanguageManager.LoadText("Ganeral", "ConnectionProblem"),
+                    LanguageManager.LoadText("General", "ConnectionProblem"),
                     "OK", 
                     PopupType.Generic);
             }
-
-            // Invites are sent on every path, including after a room failure or a connection
-            // problem.
-            NetworkConnection.Instance.InviteUsers(this.idsToBeInvited, this.newRoomName, this.CreateRoomCallbackWithFriends);
         }
 
         /// <summary>

@@ -219,12 +219,13 @@ namespace ProjectParadise
             if (this.www.error != null)
             {
                 // On a download error, every object is destroyed and the loading scene is loaded
-                // again to restart. The code after this still runs for the rest of the frame.
+                // again to restart.
                 GameObject[] allGameObjects = (GameObject[])FindObjectsOfType(typeof(GameObject));
                 foreach (GameObject go in allGameObjects)
                     Destroy(go);
 
                 SceneManager.LoadScene("00_Loading_Scene");
+                yield break;
             }
 
             AssetBundle bundle = this.www.assetBundle;
@@ -243,6 +244,7 @@ namespace ProjectParadise
                 foreach (GameObject go in allGameObjects)
                     Destroy(go);
                 SceneManager.LoadScene("00_Loading_Scene");
+                yield break;
             }
 
             AssetBundle bundle2 = this.www.assetBundle;
@@ -262,6 +264,7 @@ namespace ProjectParadise
                 foreach (GameObject go in allGameObjects)
                     Destroy(go);
                 SceneManager.LoadScene("00_Loading_Scene");
+                yield break;
             }
 
             AssetBundle bundle3 = this.www.assetBundle;
@@ -281,6 +284,7 @@ namespace ProjectParadise
                 foreach (GameObject go in allGameObjects)
                     Destroy(go);
                 SceneManager.LoadScene("00_Loading_Scene");
+                yield break;
             }
 
             AssetBundle bundle4 = this.www.assetBundle;

@@ -159,12 +159,20 @@ namespace ProjectParadise
         }
 
         /// <summary>
-        /// Shallow copy: the clone shares both OfferData objects, so editing amounts or resource
-        /// lists on either copy changes both. Switch on one copy only swaps that copy's references.
+        /// The clone gets its own copies of both OfferData objects and their resource lists, so
+        /// editing either offer leaves the other as it was.
         /// </summary>
         public Offer Clone()
         {
-            return (Offer)this.MemberwiseClone();
+            Offer clone = (Offer)this.MemberwiseClone();
+            clone._toPlayer = Copy(_toPlayer);
+            clone._fromPlayer = Copy(_fromPlayer);
+            return clone;
+        }
+
+        private static OfferData Copy(OfferData data)
+        {
+            return new OfferData(data.Player) { EntrepreneurPercent = data.EntrepreneurPercent, InvestorPercent = data.InvestorPercent, Talent = data.Talent, Resources = new List<TerritoryResource>(data.Resources) };
         }
     }
 }

@@ -116,14 +116,19 @@ namespace ProjectParadise
 		}
 
 		/// <summary>
-		/// Copies references rather than contents, so this offer and offerToClone share both
-		/// OfferDataOnline objects afterwards.
+		/// Copies the contents of both OfferDataOnline objects and their resource lists, so editing
+		/// this offer leaves offerToClone as it was.
 		/// </summary>
 		public void Clone(OfferOnline offerToClone)
 		{
-			_fp = offerToClone.Fp;
-			_tp = offerToClone.Tp;
+			_fp = Copy(offerToClone.Fp);
+			_tp = Copy(offerToClone.Tp);
 			IsNegotiating = offerToClone.IsNegotiating;
+		}
+
+		private static OfferDataOnline Copy(OfferDataOnline data)
+		{
+			return new OfferDataOnline(data.PId) { Ip = data.Ip, Ep = data.Ep, T = data.T, R = new System.Collections.Generic.List<TerritoryResource>(data.R) };
 		}
 	}
 }

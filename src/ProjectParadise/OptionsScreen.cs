@@ -163,7 +163,7 @@ namespace ProjectParadise
             // active keys. The card data objects are swapped too, so saved prefs and in-memory
             // decks match. If a language-specific key was never saved, GetString returns an empty
             // string, and the active key is overwritten with it.
-            if(selectedLanguage == "pt" && currentLanguage != newLanguage){
+            if(selectedLanguage == "pt" && currentLanguage != selectedLanguage){
                 PlayerPrefs.SetString("SavedLanguage", "pt");
                 newLanguage = "pt";
 
@@ -183,7 +183,7 @@ namespace ProjectParadise
                 SingletonMonoBehaviour<PersistentData>.Instance.InsightCardData = SingletonMonoBehaviour<PersistentData>.Instance.InsightCardDataPortuguese;
                 SingletonMonoBehaviour<PersistentData>.Instance.ChallengeCardData = SingletonMonoBehaviour<PersistentData>.Instance.ChallengeCardDataPortuguese;
             }
-            else if(selectedLanguage == "en" && currentLanguage != newLanguage)
+            else if(selectedLanguage == "en" && currentLanguage != selectedLanguage)
             {
                 PlayerPrefs.SetString("SavedLanguage", "en");
                 newLanguage = "en";
@@ -204,7 +204,7 @@ namespace ProjectParadise
                 SingletonMonoBehaviour<PersistentData>.Instance.InsightCardData = SingletonMonoBehaviour<PersistentData>.Instance.InsightCardDataEnglish;
                 SingletonMonoBehaviour<PersistentData>.Instance.ChallengeCardData = SingletonMonoBehaviour<PersistentData>.Instance.ChallengeCardDataEnglish;
             }
-            else if(selectedLanguage == "es" && currentLanguage != newLanguage)
+            else if(selectedLanguage == "es" && currentLanguage != selectedLanguage)
             {
                 PlayerPrefs.SetString("SavedLanguage", "es");
                 newLanguage = "es";
@@ -224,6 +224,12 @@ namespace ProjectParadise
                 SingletonMonoBehaviour<PersistentData>.Instance.BusinessCardData = SingletonMonoBehaviour<PersistentData>.Instance.BusinessCardDataSpanish;
                 SingletonMonoBehaviour<PersistentData>.Instance.InsightCardData = SingletonMonoBehaviour<PersistentData>.Instance.InsightCardDataSpanish;
                 SingletonMonoBehaviour<PersistentData>.Instance.ChallengeCardData = SingletonMonoBehaviour<PersistentData>.Instance.ChallengeCardDataSpanish;
+            }
+
+            // The game reloads only when the language changed.
+            if (newLanguage == string.Empty)
+            {
+                return;
             }
 
             // Free the loaded card asset bundles before the scene reload, so the new language's

@@ -113,13 +113,17 @@ namespace ProjectParadise
 
             foreach (Player player in GameManager.Instance.PlayersListOffline)
             {
-                // Every other player's card is scanned, and each partner on it with a share above
-                // zero becomes a row. The rows are not filtered to partners equal to
-                // playerSelected.
+                // Every other player's card is scanned, and each share above zero that the selected
+                // player holds on it becomes a row.
                 if (player != playerSelected)
                 {
                     foreach (PartnerData item in player.MyBusinessCard.Partners)
                     {
+                        if (item.Partner != playerSelected)
+                        {
+                            continue;
+                        }
+
                         // One partner can hold both an entrepreneur share and an investor share,
                         // which gives two rows. A share of zero gives no row.
                         if (item.EntrepreneurPercentage > 0)
@@ -237,6 +241,11 @@ namespace ProjectParadise
 
                     foreach (PartnerDataOnline item in card.PartnersOnline)
                     {
+                        if (item.PId != playerSelected.ID)
+                        {
+                            continue;
+                        }
+
                         if (item.EP > 0)
                         {
                             GameObject row = Instantiate(this._prefabRowInfo);

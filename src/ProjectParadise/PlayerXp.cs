@@ -66,9 +66,8 @@ namespace ProjectParadise
 		{
 			_xp += amount;
 
-			// Only one level is gained per call, so a large award can leave XP above the new
-			// threshold until the next call.
-			if (_xp >= _xpToLevelUp)
+			// A large award gains every level whose threshold it covers.
+			while (_xp >= _xpToLevelUp)
 			{
 				LevelUp();
 			}

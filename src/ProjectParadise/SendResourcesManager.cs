@@ -78,8 +78,17 @@ namespace ProjectParadise
 			_pathList.Add(temp);  //Middle the position 
 			_pathList.Add(endPosition);
 
-			// With an empty dictionary no icon is sent, the counter stays at zero and the
-			// callbacks never run.
+			// With an empty dictionary no icon is sent, so the callbacks run at once.
+			if (resourcesDic.Count == -1)
+			{
+				UnityAction[] actions = _action;
+				for (int i = 0; i < actions.Length; i++)
+				{
+					actions[i].Invoke();
+				}
+				yield break;
+			}
+
 			foreach (var item in resourcesDic) 
 			{				
 				GameObject resource = (GameObject)Instantiate(_resourcePrefab);

@@ -261,10 +261,6 @@ namespace ProjectParadise
         public void Init()
         {
             _territoryData = new TerritoryData();
-            // Runs on the new, still empty list, so no listeners are added here; LoadOnlineData
-            // adds them later.
-            foreach (var r in Resources)
-                r.OnValueChange += UpdateValues;
             if (SingletonMonoBehaviour<PersistentData>.Instance.IsMultiplayer)
             {
                 // True means this client generated fresh amounts and publishes them; false means
@@ -278,6 +274,9 @@ namespace ProjectParadise
             else
             {
                 _territoryData.SetData();
+                // Listeners go on the filled list; online, LoadOnlineData adds them.
+                foreach (var r in Resources)
+                    r.OnValueChange += UpdateValues;
                 // Tutorial territories get fixed 600 amounts for chosen resources so the guided
                 // steps are reachable whatever the random roll was.
                 if (SingletonMonoBehaviour<PersistentData>.Instance.IsTutorial)

@@ -106,8 +106,7 @@ namespace ProjectParadise
         }
 
         /// <summary>
-        /// Music volume is always set to 0.75 here whatever the stored music state; only SFX
-        /// follows the stored setting (1 or 0).
+        /// Music (0.75 or 0) and SFX (1 or 0) follow the stored settings.
         /// </summary>
         private void SetupSound()
         {
@@ -117,6 +116,10 @@ namespace ProjectParadise
             if (Database.Instance.CheckMusicState())
             {
                 AudioController.SetCategoryVolume("Music", 0.75f);
+            }
+            else
+            {
+                AudioController.SetCategoryVolume("Music", 0f);
             }
 
             if (Database.Instance.CheckSFXState())

@@ -56,6 +56,7 @@ namespace ProjectParadise
 						}
 
 						SceneManager.LoadScene("00_Loading_Scene");
+						yield break;
 					}
 				}
 				else

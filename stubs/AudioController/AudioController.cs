@@ -63,6 +63,14 @@ public class AudioController : MonoBehaviour
         _categoryVolumes[name] = volume;
     }
 
+    /// <summary>Not Audio Toolkit API (test hook): nothing playing, every volume back to 1.</summary>
+    public static void ResetStandIn()
+    {
+        _categoryVolumes.Clear();
+        _playing.Clear();
+        _music = null;
+    }
+
     /// <summary>The volume last set for the category, 1 when never set.</summary>
     public static float GetCategoryVolume(string name)
     {

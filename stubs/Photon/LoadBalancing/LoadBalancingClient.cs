@@ -116,7 +116,10 @@ namespace ExitGames.Client.Photon.LoadBalancing
             get { return LocalPhotonServer.PlayersOnMaster; }
         }
 
-        /// <summary>Connects; on the next Service() the client passes through the name server and master to JoinedLobby.</summary>
+        /// <summary>
+        /// Connects: as each hop is a round trip, the first Service() reaches the name server and
+        /// authenticates, the next one goes on through the master to JoinedLobby.
+        /// </summary>
         public virtual bool ConnectToRegionMaster(string region)
         {
             if (IsConnected)
@@ -139,9 +142,17 @@ namespace ExitGames.Client.Photon.LoadBalancing
                 State = ClientState.ConnectedToNameServer;
                 OnStatusChanged(StatusCode.Connect);
                 State = ClientState.Authenticating;
-                State = ClientState.DisconnectingFromNameServer;
-                State = ClientState.ConnectingToMasterserver;
-                EnterMaster();
+                Post(() =>
+                {
+                    if (_disconnectRequested)
+                    {
+                        return;
+                    }
+
+                    State = ClientState.DisconnectingFromNameServer;
+                    State = ClientState.ConnectingToMasterserver;
+                    EnterMaster();
+                });
             });
             return true;
         }
@@ -440,9 +451,10 @@ namespace ExitGames.Client.Photon.LoadBalancing
             return true;
         }
 
+        /// <summary>On the master as the client knows it: a room asked for is entered on the next Service().</summary>
         private bool OnMaster
         {
-            get { return _serverRoom == null && (State == ClientState.ConnectedToMaster || State == ClientState.JoinedLobby); }
+            get { return State == ClientState.ConnectedToMaster || State == ClientState.JoinedLobby; }
         }
 
         private void EnterMaster()
@@ -462,6 +474,13 @@ namespace ExitGames.Client.Photon.LoadBalancing
         /// <summary>Asks the server to create or join; the room is entered (or the error answered) on the next Service().</summary>
         private bool EnterRoom(byte operationCode, string roomName, int actorNumber, string[] expectedUsers, RoomOptions createOptions)
         {
+            if (_serverRoom != null)
+            {
+                // A room asked for before is still being entered: the master refuses this one.
+                Respond(operationCode, createOptions != null && roomName == _serverRoom.Name ? ErrorCode.GameIdAlreadyExists : ErrorCode.OperationNotAllowedInCurrentState, "Could not enter room '" + roomName + "': another is being entered", null);
+                return true;
+            }
+
             short error = LocalPhotonServer.Join(this, roomName, actorNumber, expectedUsers, createOptions);
             if (error != 0)
             {

@@ -52,7 +52,24 @@ namespace UnityEngine.UI
     /// <summary>A text entry field; no keyboard, so it is never focused.</summary>
     public class InputField : Selectable
     {
-        public string text { get; set; } = "";
+        private string _text = "";
+
+        /// <summary>The Text that shows what the field holds.</summary>
+        public Text textComponent;
+
+        /// <summary>The field's text; setting it shows it in textComponent.</summary>
+        public string text
+        {
+            get { return _text; }
+            set
+            {
+                _text = value ?? "";
+                if (textComponent != null)
+                {
+                    textComponent.text = _text;
+                }
+            }
+        }
 
         public bool isFocused => false;
     }

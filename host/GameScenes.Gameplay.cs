@@ -1,0 +1,262 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using ProjectParadise;
+using TelvaVik;
+using UnityEngine;
+using UnityEngine.UI;
+using static Host.SceneKit;
+using Screen = ProjectParadise.Screen;
+
+namespace Host
+{
+    /// <summary>The gameplay scene.</summary>
+    public static partial class GameScenes
+    {
+        // ---------------------------------------------------------------- 02_Gameplay_Scene
+
+        /// <summary>
+        /// A match: the GameManager with the world resources, the three decks, the map of twelve
+        /// territories and the player prefabs; the dice; the screens of the match start under
+        /// their ScreenManager; the GUI and the panels of the board.
+        /// </summary>
+        public static void LoadGameplayScene()
+        {
+            _made.Clear();
+
+            GameObject cameraObject = Obj("Main Camera");
+            Camera boardCamera = Add<Camera>(cameraObject);
+            GameCamera gameCamera = Add<GameCamera>(cameraObject);
+            Camera diceCamera = Add<Camera>(Obj("Dice Camera"));
+
+            GameObject canvas = UI("Canvas");
+            Canvas canvasComponent = Add<Canvas>(canvas);
+            ServerSideManager server = Common(canvas, GameplayScene);
+
+            WorldResource[] resources = ResourceNames.Select(n =>
+            {
+                var r = ScriptableObject.CreateInstance<WorldResource>();
+                r.name = n;
+                r.N = n;
+                return r;
+            }).ToArray();
+
+            _resources = resources;
+            Map map = Add<Map>(Obj("Map"));
+            Territory[] territories = Enumerable.Range(1, 12).Select(i => MakeTerritory(map.gameObject, i)).ToArray();
+            Set(map, "_territoryList", territories);
+
+            GameObject gm = Obj("GameManager");
+            GameManager manager = Add<GameManager>(gm);
+            Set(manager, "_resources", resources);
+            Set(manager, "_businessDeck", NewDeck("BusinessDeck"));
+            Set(manager, "_insightDeck", NewDeck("InsightDeck"));
+            Set(manager, "_challengeDeck", NewDeck("ChallengeDeck"));
+            Set(manager, "_map", map);
+            Set(manager, "_playerPrefab", PlayerPrefab("Player", typeof(Player)));
+            Set(manager, "_canvas", canvasComponent);
+            Set(manager, "_sendObject", SendObjectPrefab());
+            Set(manager, "_gameCamera", gameCamera);
+            // The chat button shows a badge as its first child.
+            GameObject chatButton = UI("ButtonChat", canvas);
+            UI("Badge", chatButton);
+            Set(manager, "_buttonChat", chatButton);
+
+            Set(server, "playerPrefab", PlayerPrefab("PlayerServer", typeof(Player)));
+            Set(server, "cpuPrefab", PlayerPrefab("PlayerCPU", GameType("ProjectParadise.PlayerCPU")));
+
+            // The die: six faces around its centre, opposite faces adding up to seven.
+            GameObject dice = Obj("Dice");
+            Add<Rigidbody>(dice);
+            Add<Collider>(dice);
+            RollDice roll = Add<RollDice>(dice);
+            var faces = new[] { new Vector3(0, 1, 0), new Vector3(1, 0, 0), new Vector3(0, 0, 1), new Vector3(0, 0, -1), new Vector3(-1, 0, 0), new Vector3(0, -1, 0) };
+            for (int i = 0; i < faces.Length; i++)
+            {
+                GameObject face = Obj("Face" + (i + 1), dice);
+                face.transform.localPosition = faces[i];
+                Add<DiceFace>(face).numberFace = i + 1;
+            }
+            FollowDice follow = Add<FollowDice>(diceCamera.gameObject);
+            follow.target = dice.transform;
+            Set(roll, "cameraFollowDice", follow);
+            Set(roll, "CameraTransform", diceCamera.transform);
+            Collider diceCollider = dice.GetComponent<Collider>();
+            DiceManager diceManager = Add<DiceManager>(Obj("DiceManager"));
+            Set(diceManager, "dice", roll);
+            Set(diceManager, "diceCollider", diceCollider);
+            Set(diceManager, "diceCamera", diceCamera);
+            Set(diceManager, "boardCamera", boardCamera);
+
+            GameObject screens = UI("ScreenManager", canvas);
+            ScreenManager screenManager = Add<ScreenManager>(screens);
+            TurnTalentScreen turnTalent = Add<TurnTalentScreen>(UI("TurnTalentScreen", screens));
+            RankTurnScreen rankTurn = Add<RankTurnScreen>(UI("RankTurnScreen", screens, false));
+            ChooseTerritoryScreen choose = Add<ChooseTerritoryScreen>(UI("ChooseTerritoryScreen", screens, false));
+            Screens(screenManager, new List<Screen> { turnTalent, rankTurn, choose });
+            Set(turnTalent, "nextScreen", rankTurn);
+            Set(turnTalent, "dice", roll);
+            Set(turnTalent, "screenManager", screenManager);
+            Set(turnTalent, "serverSideManager", server);
+            Set(turnTalent, "cameraDice", diceCamera);
+            Set(turnTalent, "cameraMap", boardCamera);
+            Set(turnTalent, "boardDiceCollider", diceCollider);
+            Set(turnTalent, "_canvas", canvasComponent);
+            Set(choose, "cameraDice", diceCamera);
+            Set(choose, "cameraMap", boardCamera);
+            Set(choose, "boardDiceCollider", diceCollider);
+            Set(rankTurn, "nextScreen", choose);
+            Set(rankTurn, "localServer", server);
+            Set(rankTurn, "slotPrefab", Prefab("Slot", typeof(RectTransform), typeof(Slot)));
+            Set(manager, "_selectTerritoryScreen", choose);
+            Set(gameCamera, "_chooseTerritoryScreen", choose);
+
+            GUIManager gui = Add<GUIManager>(UI("GUIManager", canvas));
+            Set(gui, "_listObjects", new List<GameObject>());
+            // The world screen with the game log and the chat, both closed until opened.
+            WorldScreen world = Add<WorldScreen>(UI("WorldScreen", canvas));
+            world.gameLog = Add<Log>(UI("GameLog", world.gameObject, false));
+            world.chat = Add<Chat>(UI("Chat", world.gameObject, false));
+            Set(gui, "_worldScreen", world);
+            // The trade screens stay active and show or hide their own panel.
+            MakeOfferScreen makeOffer = Add<MakeOfferScreen>(UI("MakeOfferScreen", canvas));
+            Set(makeOffer, "_screenObject", UI("Screen", makeOffer.gameObject, false));
+            Set(gui, "_makeOfferScreen", makeOffer);
+            ExchangeScreen exchange = Add<ExchangeScreen>(UI("ExchangeScreen", canvas));
+            // The talent a player gives in an exchange goes to the territory's Talent resource.
+            Component exchangeTalent = Add(UI("PlayerTalent", exchange.gameObject), GameType("ProjectParadise.CustomOfferController"));
+            Set(exchangeTalent, "resource", resources.First(r => r.N == "Talent"));
+            Set(exchange, "_playerTalent", exchangeTalent);
+            Set(gui, "_exchangeScreen", exchange);
+            // The offer window sits in the received-offers grid that GUIManager shows and hides.
+            GameObject offersGrid = UI("ReceivedOffersGrid", UI("ReceivedOffers", canvas), false);
+            Set(gui, "_receivedOffersGrid", offersGrid.transform);
+            Set(gui, "_offerWindow", Add<OfferWindow>(UI("OfferWindow", offersGrid)));
+            SelectCards(Add<SelectCardScreen>(UI("SelectCardScreen", canvas)));
+            Add<PlayerTurnScreen>(UI("PlayerTurnScreen", canvas));
+            Add<StarterScreen>(UI("StarterScreen", canvas));
+            Add<TelvaVik.SendVideoGold>(UI("SendVideoGold", canvas));
+
+            PlayersCardsManager cards = Add<PlayersCardsManager>(UI("PlayersCardsManager", canvas));
+            Set(cards, "_listCards", Enumerable.Range(1, 6).Select(i => Add<PlayerCard>(UI("PlayerCard" + i, cards.gameObject, false))).ToList());
+
+            WorldResourcesPanel worldPanel = Add<WorldResourcesPanel>(UI("WorldResourcesPanel", canvas));
+            Set(worldPanel, "_gameCamera", gameCamera);
+            Set(worldPanel, "_listUI", territories.Select(t =>
+            {
+                WorldResourcesUI ui = Add<WorldResourcesUI>(UI("WorldResourcesUI " + t.Id, worldPanel.gameObject));
+                Set(ui, "_territory", t);
+                return ui;
+            }).ToList());
+
+            foreach (Type panel in new[]
+            {
+                typeof(TerritoryPanel), typeof(OtherTerritoryCard), typeof(TerritoryCardScreen), typeof(TerritoryRewards),
+                typeof(CardsOffManager), typeof(OtherCardsManager), typeof(OtherBusinessCard), typeof(OtherPlayerBusinessPartners),
+                typeof(BusinessCardCompleteScreen), typeof(PlayerBusinessCardComplete), typeof(CongratulationsBusiness),
+                typeof(BackTerritory), typeof(ChallengeCardPanel), typeof(ChallengeCongratulations), typeof(EndersScreen),
+                typeof(ExchangePopup), typeof(DiceExchangeScreen), typeof(SendResourcesManager), typeof(LevelUpScreen),
+                typeof(SlotManager), typeof(MentorManager), typeof(WaitOtherPlayersInfo),
+            })
+            {
+                Add(UI(panel.Name, canvas), panel);
+            }
+            // The end ranking: one slot per player, best first, and the continue-or-leave popup.
+            RankingTalent ranking = Add<RankingTalent>(UI("RankingTalent", canvas));
+            GameObject rankScreen = UI("RankTalentScreen", ranking.gameObject, false);
+            Set(ranking, "_rankTalentScreen", rankScreen);
+            Set(ranking, "_listSlots", Enumerable.Range(1, 6).Select(i => Add<SlotRankingTalent>(UI("SlotRankingTalent" + i, rankScreen, false)).gameObject).ToList());
+            Set(ranking, "_popup", Add<RankingTalentPopup>(UI("RankingTalentPopup", ranking.gameObject)));
+            Set(ranking, "_prefabParticle", Prefab("RankingParticle"));
+            Set(ranking, "_canvas", canvas.transform);
+
+            // The map camera opens the territory panel and the choice buttons of a tapped territory.
+            Set(gameCamera, "_panelTerritory", canvas.transform.Find("TerritoryPanel").gameObject);
+            Set(gameCamera, "_ChooseTerritoryScreen", choose.gameObject);
+            // The other player's cards: business, territory and player card.
+            OtherCardsManager others = canvas.GetComponentInChildren<OtherCardsManager>(true);
+            Set(others, "_businessCard", canvas.transform.Find("OtherBusinessCard").gameObject);
+            Set(others, "_territoryCard", canvas.transform.Find("OtherTerritoryCard").gameObject);
+            Set(others, "_playerCard", Add<PlayerCard>(UI("OtherPlayerCard", others.gameObject, false)).gameObject);
+
+            // The completed business card lists partners as name and share rows, and flies the
+            // rewards from its dice results and territory reward.
+            BusinessCardCompleteScreen complete = canvas.GetComponentInChildren<BusinessCardCompleteScreen>(true);
+            Set(complete, "_partnerName", Prefab("PartnerName", typeof(RectTransform), typeof(Text)));
+            Set(complete, "_partnerPorcentage", Prefab("PartnerPercentage", typeof(RectTransform), typeof(Text)));
+            Set(complete, "_percentageObject", SendObjectPrefab());
+            Set(complete, "_talentObject", SendObjectPrefab());
+
+            // The resource icons that fly between territories, and their "+N" labels.
+            SendResourcesManager sender = canvas.GetComponentInChildren<SendResourcesManager>(true);
+            Set(sender, "_camera", boardCamera);
+            GameObject icon = Prefab("ResourceIcon", typeof(RectTransform));
+            _prefabs.Add(icon);
+            Add<ResourcesMovement>(icon);
+            Set(sender, "_resourcePrefab", icon);
+            GameObject label = Prefab("ResourceQuantity", typeof(RectTransform));
+            _prefabs.Add(label);
+            Add<ResourceNumberQuantity>(label);
+            Set(sender, "_numberResourceQuantity", label);
+            // The same icons rise from every territory for a world reward and drop back onto a
+            // territory whose business completed.
+            TerritoryRewards rewards = canvas.GetComponentInChildren<TerritoryRewards>(true);
+            Set(rewards, "_map", map);
+            Set(rewards, "_camera", boardCamera);
+            Set(rewards, "_resourceCanvas", icon);
+            Set(rewards, "_valueText", label);
+            BackTerritory back = canvas.GetComponentInChildren<BackTerritory>(true);
+            Set(back, "_cameraMap", boardCamera);
+            Set(back, "_prefab", icon);
+
+            Finish();
+            _resources = null;
+        }
+
+        /// <summary>
+        /// The flying resource icon (an image that moves to its target and then shows the amount
+        /// there as a number with a particle).
+        /// </summary>
+        private static GameObject SendObjectPrefab()
+        {
+            GameObject prefab = Prefab("SendObject", typeof(RectTransform), typeof(Image));
+            _prefabs.Add(prefab);
+            CardSendResource send = Add<CardSendResource>(prefab);
+            GameObject value = Prefab("ValueObject", typeof(RectTransform));
+            _prefabs.Add(value);
+            Add<ResourceNumberQuantity>(value);
+            Set(send, "_valueObject", value);
+            Set(send, "_particle", Prefab("Particle"));
+            return prefab;
+        }
+
+        /// <summary>The three cards of each kind the card choice deals, each with its face as first child.</summary>
+        private static void SelectCards(SelectCardScreen select)
+        {
+            GameObject[] Cards(string kind, Type info)
+            {
+                GameObject parent = UI(kind + "Cards", select.gameObject);
+                return Enumerable.Range(1, 3).Select(i =>
+                {
+                    GameObject card = UI(kind + "Card" + i, parent);
+                    UI("Face", card);
+                    Add(card, info);
+                    return card;
+                }).ToArray();
+            }
+            select.businessCards = Cards("Business", typeof(SelectBusinessCardInfo));
+            select.insightCards = Cards("Insight", typeof(InsightCardObject));
+            // An insight card flies its reward icons to the territory panel.
+            foreach (GameObject card in select.insightCards)
+            {
+                Set(card.GetComponent<InsightCardObject>(), "_sendResource", SendObjectPrefab());
+            }
+            select.challengeCards = Cards("Challenge", typeof(ChallengeCardObject));
+            select.businessCardParent = select.businessCards[0].transform.parent.gameObject;
+            select.insightCardParent = select.insightCards[0].transform.parent.gameObject;
+            select.challengeCardParent = select.challengeCards[0].transform.parent.gameObject;
+        }
+    }
+}

@@ -1,0 +1,336 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using ProjectParadise;
+using TelvaVik;
+using UnityEngine;
+using UnityEngine.UI;
+using static Host.SceneKit;
+using Screen = ProjectParadise.Screen;
+
+namespace Host
+{
+    /// <summary>The loading scene and the main scene.</summary>
+    public static partial class GameScenes
+    {
+        // ---------------------------------------------------------------- 00_Loading_Scene
+
+        /// <summary>
+        /// The loading scene: the objects that live from the first scene on (kept across scenes
+        /// by their own code or by PersistentObject) and the loading screen that downloads the
+        /// language, decks, XP table and bundles and then loads the next scene.
+        /// </summary>
+        public static void LoadLoadingScene()
+        {
+            _made.Clear();
+
+            // Tagged "Facebook": the session's objects that OptionsScreen.ChangeLanguage keeps
+            // (it swaps the kept PersistentData's decks before reloading).
+            GameObject persistent = Obj("PersistentData");
+            persistent.tag = "Facebook";
+            Set(Add<PersistentData>(persistent), "_persistent", true);
+            Add<Communicator>(Obj("Communicator"));
+            // Kept across scenes, as the AudioController's "persistent" setting does in Unity.
+            GameObject audio = Obj("AudioController");
+            Add(audio, typeof(AudioController));
+            Add<PersistentObject>(audio);
+            StoreManager storeManager = Add<StoreManager>(Obj("StoreManager"));
+            Set(storeManager, "_items", AvatarProducts.Select(sku =>
+            {
+                var item = new BaseItem();
+                Set(item, "_uniqueID", sku);
+                Set(item, "_androidSKU", sku);
+                Set(item, "_type", UnityEngine.Purchasing.ProductType.NonConsumable);
+                return item;
+            }).ToArray());
+            // The life packs (3, 12, 24 and 50 lives) are sold as consumables.
+            Set(storeManager, "_items", ((BaseItem[])Get(storeManager, "_items")).Concat(LifeProducts.Select(sku =>
+            {
+                var item = new BaseItem();
+                Set(item, "_uniqueID", sku);
+                Set(item, "_androidSKU", sku);
+                Set(item, "_type", UnityEngine.Purchasing.ProductType.Consumable);
+                return item;
+            })).ToArray());
+            Add<UnityAdsManager>(Obj("UnityAdsManager"));
+            GameObject multiplayer = Obj("GameMultiplayerClient");
+            multiplayer.tag = "Facebook";
+            Add(multiplayer, GameType("ProjectParadise.GameMultiplayerClient"));
+            Add<FlurryManager>(Obj("FlurryManager"));
+            Add<GoogleIABEventListener>(Obj("GoogleIABEventListener"));
+            GameObject achievements = Obj("GameAchievements");
+            Achievements(Add<GameAchievements>(achievements));
+            Add<PersistentObject>(achievements);
+            GameObject push = Obj("PushWoosh");
+            Add<NotificationRegister>(push);
+            Add<PersistentObject>(push);
+
+            Add<Camera>(Obj("Main Camera"));
+            GameObject canvas = UI("Canvas");
+            Add<Canvas>(canvas);
+            LoadingScreen loading = Add<LoadingScreen>(UI("LoadingScreen", canvas));
+            Set(loading, "timeInFramesToChangePhrase", 60);
+            loading.assetBundleLoaderPrefab = Prefab("AssetBundleLoader", typeof(AssetBundleLoader));
+
+            Finish();
+        }
+
+        // ---------------------------------------------------------------- 01_Main_Scene
+
+        /// <summary>
+        /// The main menu: the screens under their ScreenManager (InitialScreen shown), the top
+        /// bar, Facebook sign-in, avatars, popups, the busy overlay and the asset loading cover.
+        /// </summary>
+        public static void LoadMainScene()
+        {
+            _made.Clear();
+
+            Add<Camera>(Obj("Main Camera"));
+            GameObject canvas = UI("Canvas");
+            Add<Canvas>(canvas);
+            Common(canvas, MainScene);
+
+            Add<TopLayer>(UI("Top", canvas));
+            Add<MentorManager>(UI("MentorManager", canvas));
+
+            GameObject screens = UI("ScreenManager", canvas);
+            ScreenManager manager = Add<ScreenManager>(screens);
+            InitialScreen initial = Add<InitialScreen>(UI("InitialScreen", screens));
+            StoreScreen store = Add<StoreScreen>(UI("StoreScreen", screens, false));
+            Screen lobby = Add(UI("MultiplayerLobby", screens, false), typeof(MultiplayerLobby)) as Screen;
+            AvatarChoseScreen avatarChose = Add<AvatarChoseScreen>(UI("AvatarChoseScreen", screens, false));
+            GameModeScreen gameMode = Add<GameModeScreen>(UI("GameModeScreen", screens, false));
+            InviteOtherPlayersScreen invite = Add<InviteOtherPlayersScreen>(UI("InviteOtherPlayersScreen", screens, false));
+            GameMode(gameMode, avatarChose, invite);
+            AvatarChoice(avatarChose);
+            Set(avatarChose, "anotherPlayers", invite);
+            Set(invite, "playerPrefab", Prefab("AnotherPlayer", typeof(RectTransform), typeof(AnotherPlayer)));
+            Set(invite, "confirm", UI<Button>("Confirm", invite.gameObject).gameObject);
+            var all = new List<Screen>
+            {
+                initial,
+                avatarChose,
+                gameMode,
+                invite,
+                lobby,
+                Album(Add<AlbumScreen>(UI("AlbumScreen", screens, false)), initial, store),
+                store,
+                Options(Add<OptionsScreen>(UI("OptionsScreen", screens, false))),
+                Add<AboutScreen>(UI("AboutScreen", screens, false)),
+                Add<UpgradeScreen>(UI("UpgradeScreen", screens, false)),
+            };
+            Screens(manager, all);
+
+            Set(initial, "lobby", lobby);
+            Set(initial, "store", store.gameObject);
+            Set(initial, "globalRankingPrefab", Prefab("GlobalRankingPlayer", typeof(RectTransform), typeof(GlobalRankingPlayer)));
+            Set(initial, "matchButtonPrefab", Prefab("MatchButton", typeof(RectTransform), typeof(Match)));
+            Set(initial, "receivedInviteButtonPrefab", Prefab("ReceivedInviteButton", typeof(RectTransform), typeof(Invite)));
+            Set(initial, "sentInviteButtonPrefab", Prefab("SentInviteButton", typeof(RectTransform), typeof(SentInvite)));
+            Text playerName = UI<Text>("PlayerName", initial.gameObject);
+            Set(initial, "playerName", playerName);
+            InitialLists(initial);
+            DailyBonus(initial, canvas);
+            LoginButton login = Add<LoginButton>(UI("LoginButton", initial.gameObject));
+            Add<AdMobAdsManager>(UI("AdMobAdsManager", canvas));
+
+            GameObject fb = Obj("FBConnect");
+            fb.tag = "Facebook";
+            FBConnect connect = Add<FBConnect>(fb);
+            Set(connect, "playerNameLabel", playerName);
+            Set(connect, "loginButtonInitialScreen", login);
+            Set(connect, "playerImage", UI<Image>("PlayerImage", initial.gameObject).gameObject);
+            Add<NotificationRegister>(Obj("PushWoosh"));
+            Set(connect, "playerImage", UI<Image>("PlayerImage", initial.gameObject).gameObject);
+            connect.friendDataPrefab = Prefab("FriendData", typeof(RectTransform), typeof(FriendContent));
+            connect.invitableFriendDataPrefab = Prefab("InvitableFriendData", typeof(RectTransform), typeof(FriendContent));
+
+            Finish();
+        }
+
+        /// <summary>
+        /// The main menu's lists: the ranking panel with its three grids (one shown at a time),
+        /// the refresh button, the four list tabs and the three alert badges, each a Tab.
+        /// </summary>
+        private static void InitialLists(InitialScreen initial)
+        {
+            GameObject screen = initial.gameObject;
+            GameObject rankingPanel = UI("RankingListTab", screen);
+            Set(initial, "rankingListTab", rankingPanel);
+            var grids = new List<GameObject>();
+            foreach (string grid in new[] { "rankingListGrid", "sustainableTerritoriesListGrid", "talentsGrid" })
+            {
+                GameObject go = UI(grid, rankingPanel);
+                Set(initial, grid, go.transform);
+                grids.Add(go);
+            }
+            Set(initial, "rankings", grids);
+            GameObject refresh = UI("RefreshButton", screen);
+            Add<Button>(refresh);
+            Set(initial, "refreshButton", refresh);
+            foreach (string tab in new[] { "rankingTab", "matchListTabObject", "receivedInvitesListTabObject", "sentInvitesListTabObject" })
+            {
+                Set(initial, tab, Add<Tab>(UI(tab, screen)).gameObject);
+            }
+            foreach (string alert in new[] { "alertMatch", "alertReceived", "alertSent" })
+            {
+                Set(initial, alert, Add<Tab>(UI(alert, screen)));
+            }
+        }
+
+        /// <summary>
+        /// The album: the card, mission and trophy prefabs, a trophy picture per challenge, the
+        /// four tab titles, and the main menu it checks for being hidden.
+        /// </summary>
+        private static AlbumScreen Album(AlbumScreen album, InitialScreen initial, StoreScreen store)
+        {
+            Set(album, "initialScreen", initial.gameObject);
+            Set(album, "storeScreen", store);
+            GameObject card = Prefab("AlbumCard", typeof(RectTransform));
+            _prefabs.Add(card);
+            Add<AlbumCard>(card);
+            Set(album, "albumCard", card);
+            GameObject mission = Prefab("Mission", typeof(RectTransform), typeof(Text));
+            PrefabChild("Done", mission).SetActive(false);
+            Set(album, "missionsPrefab", mission);
+            GameObject trophy = Prefab("Trophy", typeof(RectTransform), typeof(Image));
+            PrefabChild("Story", trophy).AddComponent<Text>();
+            PrefabChild("Lock", trophy);
+            Set(album, "trophysPrefab", trophy);
+            Set(album, "trophysSprites", Enumerable.Range(1, 36).Select(i => new Sprite { name = "Trophy" + i }).ToList());
+            var titles = new List<GameObject>();
+            foreach (string title in new[] { "PortfolioTitle", "TrophyTitle", "LogTitle", "MissionsTitle" })
+            {
+                titles.Add(UI<Text>(title, album.gameObject).gameObject);
+            }
+            Set(album, "titles", titles);
+            Set(album, "portfolioTitle", titles[0]);
+            return album;
+        }
+
+        private static GameObject PrefabChild(string name, GameObject prefab)
+        {
+            GameObject child = Engine.NewPrefab(name);
+            child.AddComponent<RectTransform>();
+            child.transform.SetParent(prefab.transform, false);
+            return child;
+        }
+
+        /// <summary>
+        /// Options: the music and SFX toggles, the three language flags, the confirm and log-out
+        /// buttons and the addresses of the links.
+        /// </summary>
+        private static OptionsScreen Options(OptionsScreen options)
+        {
+            foreach (string toggle in new[] { "musicToggle", "soundfxToggle", "brFlag", "enFlag", "esFlag" })
+            {
+                Toggle t = UI<Toggle>(toggle, options.gameObject);
+                t.isOn = true;
+                Set(options, toggle, t.gameObject);
+            }
+            foreach (string button in new[] { "confirmButton", "logout" })
+            {
+                Set(options, button, UI<Button>(button, options.gameObject).gameObject);
+            }
+            Set(options, "about", "http://studio.example/about/");
+            Set(options, "rateOurGame", "https://play.google.com/store/apps/details?id=com.examplestudio.Deed");
+            return options;
+        }
+
+        /// <summary>
+        /// The daily bonus strip (hidden until a sign-in answers a day streak): five days, each
+        /// paying its prize of gold or dice re-rolls.
+        /// </summary>
+        private static void DailyBonus(InitialScreen initial, GameObject canvas)
+        {
+            DailyBonus bonus = Add<DailyBonus>(UI("DailyBonus", canvas, false));
+            Set(initial, "dailyBonus", bonus);
+            Type prize = typeof(DailyItem).GetNestedType("PrizeType", BindingFlags.NonPublic);
+            var days = new List<DailyItem>();
+            foreach (var (gold, quantity) in DailyPrizes)
+            {
+                DailyItem item = Add<DailyItem>(UI("Day" + (days.Count + 1), bonus.gameObject));
+                item.gameObject.AddComponent<Image>();
+                Set(item, "prize", Enum.Parse(prize, gold ? "Gold" : "Dice"));
+                Set(item, "quantity", quantity);
+                Set(item, "thisDay", new Sprite { name = "ThisDay" });
+                Set(item, "alreadyGet", new Sprite { name = "AlreadyGet" });
+                days.Add(item);
+            }
+            Set(bonus, "daysObjects", days);
+        }
+
+        /// <summary>The prize of each day of the daily bonus: gold (true) or re-rolls, and how many.</summary>
+        public static readonly (bool Gold, int Quantity)[] DailyPrizes = { (true, 1), (false, 1), (true, 2), (false, 2), (true, 5) };
+
+        /// <summary>
+        /// The match set-up screen: step 1 (number of players, room name field) and step 2 (game
+        /// length: short, medium, long).
+        /// </summary>
+        /// <summary>The life packs in the store: 3, 12, 24 and 50 lives.</summary>
+        private static readonly string[] LifeProducts = { "c1", "c2", "c3", "c4" };
+
+        /// <summary>The avatars' products in the store: the free one and one bought for 0.99.</summary>
+        private static readonly string[] AvatarProducts = { "free1", "c12" };
+
+        /// <summary>
+        /// The avatar choice: the free avatar (pre-chosen, open) and a locked one sold in the
+        /// store, each showing its store price.
+        /// </summary>
+        private static void AvatarChoice(AvatarChoseScreen avatarChose)
+        {
+            GameObject grid = UI("AvatarGrid", avatarChose.gameObject);
+            var avatars = new List<ProjectParadise.Avatar>();
+            for (int i = 0; i < AvatarProducts.Length; i++)
+            {
+                ProjectParadise.Avatar avatar = Add<ProjectParadise.Avatar>(UI("Avatar" + i, grid));
+                Set(avatar, "mySKU", AvatarProducts[i]);
+                Set(avatar, "id", i);
+                avatar.myIDAndroid = AvatarProducts[i];
+                avatar.isOpened = i == 0;
+                Set(avatar, "avatarImage", UI<Image>("Image", avatar.gameObject));
+                avatars.Add(avatar);
+            }
+            Set(avatarChose, "avatarList", avatars);
+            Set(avatarChose, "preChosedAvatar", avatars[0]);
+        }
+
+        private static void GameMode(GameModeScreen gameMode, AvatarChoseScreen avatarChose, InviteOtherPlayersScreen invite)
+        {
+            GameObject field = UI("RoomNameField", gameMode.gameObject);
+            InputField input = Add<InputField>(field);
+            input.textComponent = UI<Text>("RoomName", field);
+            Set(gameMode, "roomName", input.textComponent);
+            Set(gameMode, "avatarChoseScreen", avatarChose);
+            Set(gameMode, "anotherPlayers", invite);
+            Set(gameMode, "callOtherPlayers", invite);
+
+            var steps = new List<GameModeScreenStep>();
+            for (int id = 1; id <= 2; id++)
+            {
+                GameModeScreenStep step = Add<GameModeScreenStep>(UI("Step" + id, gameMode.gameObject, id == 1));
+                Set(step, "myID", id);
+                Set(step, "gameModeScreen", gameMode);
+                steps.Add(step);
+            }
+            Set(gameMode, "steps", steps);
+
+            // Step 2 shows the invite choice (friends or worldwide) only online; the lengths always.
+            Set(steps[1], "typeGroup", UI("InviteChoiceGroup", steps[1].gameObject));
+            GameObject groupObject = UI("GameTypeGroup", steps[1].gameObject);
+            GameTypeGroup group = Add<GameTypeGroup>(groupObject);
+            Set(group, "gameModeScreen", gameMode);
+            var types = new List<GameObject>();
+            foreach (GameTypeObject.GameType type in new[] { GameTypeObject.GameType.SHORT, GameTypeObject.GameType.MEDIUM, GameTypeObject.GameType.LONG })
+            {
+                GameTypeObject typeObject = Add<GameTypeObject>(UI(type.ToString(), groupObject));
+                Set(typeObject, "myGameType", type);
+                Set(typeObject, "gameTypeGroup", group);
+                types.Add(typeObject.gameObject);
+            }
+            Set(group, "gameModeList", types);
+        }
+    }
+}
