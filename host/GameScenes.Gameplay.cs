@@ -210,6 +210,9 @@ namespace Host
             BackTerritory back = canvas.GetComponentInChildren<BackTerritory>(true);
             Set(back, "_cameraMap", boardCamera);
             Set(back, "_prefab", icon);
+            // The re-roll offer stays hidden until a roll shows it.
+            DiceExchangeScreen diceExchange = canvas.GetComponentInChildren<DiceExchangeScreen>(true);
+            Set(diceExchange, "_screen", UI("Screen", diceExchange.gameObject, false));
 
             Finish();
             _resources = null;

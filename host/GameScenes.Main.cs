@@ -54,6 +54,15 @@ namespace Host
                 Set(item, "_type", UnityEngine.Purchasing.ProductType.Consumable);
                 return item;
             })).ToArray());
+            // The gold packs and the re-roll packs the store's lists sell, also consumables.
+            Set(storeManager, "_items", ((BaseItem[])Get(storeManager, "_items")).Concat(GoldProducts.Concat(DiceProducts).Select(sku =>
+            {
+                var item = new BaseItem();
+                Set(item, "_uniqueID", sku);
+                Set(item, "_androidSKU", sku);
+                Set(item, "_type", UnityEngine.Purchasing.ProductType.Consumable);
+                return item;
+            })).ToArray());
             Add<UnityAdsManager>(Obj("UnityAdsManager"));
             GameObject multiplayer = Obj("GameMultiplayerClient");
             multiplayer.tag = "Facebook";
@@ -125,6 +134,8 @@ namespace Host
 
             Set(initial, "lobby", lobby);
             Set(initial, "store", store.gameObject);
+            Store(store, initial);
+            MenuWidgets(canvas, initial, invite, avatarChose, all.OfType<OptionsScreen>().First());
             Set(initial, "globalRankingPrefab", Prefab("GlobalRankingPlayer", typeof(RectTransform), typeof(GlobalRankingPlayer)));
             Set(initial, "matchButtonPrefab", Prefab("MatchButton", typeof(RectTransform), typeof(Match)));
             Set(initial, "receivedInviteButtonPrefab", Prefab("ReceivedInviteButton", typeof(RectTransform), typeof(Invite)));
@@ -133,7 +144,14 @@ namespace Host
             Set(initial, "playerName", playerName);
             InitialLists(initial);
             DailyBonus(initial, canvas);
+            InvitesPopups(canvas);
             LoginButton login = Add<LoginButton>(UI("LoginButton", initial.gameObject));
+            // The menu's one sound button: a tap switches all sound and its picture.
+            SoundButton sound = Add<SoundButton>(UI("SoundButton", initial.gameObject));
+            sound.gameObject.AddComponent<Image>();
+            Set(sound, "audioOn", new Sprite { name = "AudioOn" });
+            Set(sound, "audioOff", new Sprite { name = "AudioOff" });
+            sound.gameObject.AddComponent<Button>().onClick.AddListener(sound.ChangeSound);
             Add<AdMobAdsManager>(UI("AdMobAdsManager", canvas));
 
             GameObject fb = Obj("FBConnect");
@@ -141,8 +159,6 @@ namespace Host
             FBConnect connect = Add<FBConnect>(fb);
             Set(connect, "playerNameLabel", playerName);
             Set(connect, "loginButtonInitialScreen", login);
-            Set(connect, "playerImage", UI<Image>("PlayerImage", initial.gameObject).gameObject);
-            Add<NotificationRegister>(Obj("PushWoosh"));
             Set(connect, "playerImage", UI<Image>("PlayerImage", initial.gameObject).gameObject);
             connect.friendDataPrefab = Prefab("FriendData", typeof(RectTransform), typeof(FriendContent));
             connect.invitableFriendDataPrefab = Prefab("InvitableFriendData", typeof(RectTransform), typeof(FriendContent));
@@ -181,8 +197,34 @@ namespace Host
         }
 
         /// <summary>
+        /// The popups of a received and of a sent invitation (hidden until a row is tapped): the
+        /// window over its background, the room's name, the countdown and a slot per seat (four),
+        /// each with the player's name and picture over an empty-seat cover.
+        /// </summary>
+        private static void InvitesPopups(GameObject canvas)
+        {
+            foreach (Type type in new[] { typeof(ReceivedInvitesPopup), typeof(SentInvitesPopup) })
+            {
+                GameObject popup = UI(type.Name, canvas);
+                Component component = Add(popup, type);
+                GameObject window = UI("Window", popup);
+                Set(component, "_window", window);
+                var slots = new List<InvitesPopupPlayerInfo>();
+                var empty = new List<GameObject>();
+                for (int i = 0; i < 4; i++)
+                {
+                    slots.Add(Add<InvitesPopupPlayerInfo>(UI("Player" + (i + 1), window)));
+                    empty.Add(UI("Empty" + (i + 1), window));
+                }
+                Set(component, "playerSlots", slots);
+                Set(component, "emptySlot", empty);
+            }
+        }
+
+        /// <summary>
         /// The album: the card, mission and trophy prefabs, a trophy picture per challenge, the
-        /// four tab titles, and the main menu it checks for being hidden.
+        /// four tab titles, the main menu it checks for being hidden, and the AlbumManager that
+        /// counts a bought card on it.
         /// </summary>
         private static AlbumScreen Album(AlbumScreen album, InitialScreen initial, StoreScreen store)
         {
@@ -190,8 +232,10 @@ namespace Host
             Set(album, "storeScreen", store);
             GameObject card = Prefab("AlbumCard", typeof(RectTransform));
             _prefabs.Add(card);
-            Add<AlbumCard>(card);
+            // A locked card opens for 5 gold.
+            Set(Add<AlbumCard>(card), "price", 5);
             Set(album, "albumCard", card);
+            Set(Add<AlbumManager>(Obj("AlbumManager")), "_albumScreen", album);
             GameObject mission = Prefab("Mission", typeof(RectTransform), typeof(Text));
             PrefabChild("Done", mission).SetActive(false);
             Set(album, "missionsPrefab", mission);
@@ -240,6 +284,81 @@ namespace Host
         }
 
         /// <summary>
+        /// The menus' small widgets: the invitation and match lists growing 150 a row (MatchGrid),
+        /// the invitable players' list 175 a row (AnotherPlayersList), the avatar grid 420 a pair
+        /// (AvatarGrid), the pulsing "connecting" sign (AlphaFade), the wait overlay's turning
+        /// globe (NewLoading) and the language flags, the chosen one bright (PersonalizedToggle).
+        /// </summary>
+        private static void MenuWidgets(GameObject canvas, InitialScreen initial, InviteOtherPlayersScreen invite, AvatarChoseScreen avatarChose, OptionsScreen options)
+        {
+            foreach (string list in new[] { "matchListGrid", "receivedInvitesListGrid", "sentInvitesListGrid" })
+            {
+                GameObject grid = UI(list, initial.gameObject);
+                grid.GetComponent<RectTransform>().sizeDelta = new Vector2(600, 200);
+                Set(Add<MatchGrid>(grid), "multiplier", 150f);
+                Set(initial, list, grid.transform);
+            }
+            GameObject players = UI("PlayersGrid", invite.gameObject);
+            players.GetComponent<RectTransform>().sizeDelta = new Vector2(600, 100);
+            Add<AnotherPlayersList>(players);
+            Set(invite, "playersGrid", players);
+            GameObject avatars = avatarChose.transform.Find("AvatarGrid").gameObject;
+            avatars.GetComponent<RectTransform>().sizeDelta = new Vector2(635, 400);
+            Add<AvatarGrid>(avatars);
+
+            GameObject connecting = UI("Connecting", initial.gameObject, false);
+            connecting.AddComponent<Image>();
+            Set(Add<AlphaFade>(connecting), "_time", 1f);
+            Set(initial, "connecting", connecting);
+            PleaseWait wait = canvas.GetComponentInChildren<PleaseWait>(true);
+            GameObject globe = UI("World", wait.gameObject);
+            NewLoading spinner = Add<NewLoading>(globe);
+            Set(spinner, "spriteImage", globe.AddComponent<Image>());
+            Set(spinner, "spriteList", Enumerable.Range(1, 8).Select(i => new Sprite { name = "World" + i }).ToList());
+            Set(spinner, "frameInterval", 3);
+            Set(wait, "worldObject", globe);
+
+            PersonalizedToggle flags = Add<PersonalizedToggle>(UI("Flags", options.gameObject));
+            flags.toggle = new[] { "brFlag", "enFlag", "esFlag" }.Select(f =>
+            {
+                GameObject flag = options.transform.Find(f).gameObject;
+                flag.AddComponent<Image>();
+                return flag;
+            }).ToList();
+        }
+
+        /// <summary>
+        /// The store: the category chooser and the lives, gold and re-roll lists (hidden until one
+        /// is shown), each a grid widening with its items (ItensGrid) and holding a StoreItem per
+        /// product; the main menu's gold and lives buttons open its gold and lives lists.
+        /// </summary>
+        private static void Store(StoreScreen store, InitialScreen initial)
+        {
+            Set(store, "initialScreen", initial.gameObject);
+            Set(store, "choseStore", UI("ChoseStore", store.gameObject));
+            foreach (var (list, items, products) in new[]
+            {
+                ("itemListLives", "storeLives", LifeProducts),
+                ("itemListGold", "storeGolds", GoldProducts),
+                ("itemListDice", "storeDices", DiceProducts),
+            })
+            {
+                GameObject grid = UI(list, store.gameObject, false);
+                grid.GetComponent<RectTransform>().sizeDelta = new Vector2(635, 400);
+                Add<ItensGrid>(grid);
+                Set(store, list, grid);
+                Set(store, items, products.Select(sku =>
+                {
+                    StoreItem item = Add<StoreItem>(UI("Item_" + sku, grid));
+                    item.myIDAndroid = sku;
+                    return item;
+                }).ToList());
+            }
+            Set(initial, "goldStore", Get(store, "itemListGold"));
+            Set(initial, "lifeStore", Get(store, "itemListLives"));
+        }
+
+        /// <summary>
         /// The daily bonus strip (hidden until a sign-in answers a day streak): five days, each
         /// paying its prize of gold or dice re-rolls.
         /// </summary>
@@ -271,6 +390,12 @@ namespace Host
         /// </summary>
         /// <summary>The life packs in the store: 3, 12, 24 and 50 lives.</summary>
         private static readonly string[] LifeProducts = { "c1", "c2", "c3", "c4" };
+
+        /// <summary>The gold packs in the store: 20, 120, 250, 450, 1200 and 2500 gold.</summary>
+        private static readonly string[] GoldProducts = { "c6", "c7", "c8", "c9", "c10", "c11" };
+
+        /// <summary>The re-roll packs in the store: 3, 8, 20 and 50 re-rolls.</summary>
+        private static readonly string[] DiceProducts = { "c30", "c31", "c32", "c33" };
 
         /// <summary>The avatars' products in the store: the free one and one bought for 0.99.</summary>
         private static readonly string[] AvatarProducts = { "free1", "c12" };

@@ -57,6 +57,7 @@ namespace Host
             foreach (PopUp popUp in popups.GetComponentsInChildren<PopUp>(true))
             {
                 PopUpButtons(popUp);
+                PopUpReward(popUp);
             }
             Add<PleaseWait>(UI("PleaseWait", canvas));
             ServerSideManager server = Add<ServerSideManager>(Obj("ServerSideManager"));
@@ -316,6 +317,19 @@ namespace Host
                 UI<Text>("Label", button);
                 Set(popUp, name, Add<Button>(button));
             }
+        }
+
+        /// <summary>
+        /// What a popup shows when it pays gold: the rising "+1" label and the particle burst it
+        /// copies once the reward animation ends.
+        /// </summary>
+        private static void PopUpReward(PopUp popUp)
+        {
+            GameObject value = Prefab("ValueObject", typeof(RectTransform));
+            _prefabs.Add(value);
+            Add<ResourceNumberQuantity>(value);
+            Set(popUp, "_valueObject", value);
+            Set(popUp, "_particle", Prefab("Particle"));
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.IO;
 using ProjectParadise;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -49,5 +50,29 @@ public class StartTests
             return SceneManager.GetActiveScene().name == "01_Main_Scene";
         }, 600));
         Assert.True(screens.Count > 1);
+    }
+
+    [Fact]
+    public void AFailedXpDownloadRestartsLoadingWithoutBuildingTheXpTable()
+    {
+        TestScenes.Launch(playedTutorial: true);
+        string data = Path.Combine(Path.GetTempPath(), "game-tests", "no-xp-" + System.Guid.NewGuid().ToString("N"));
+        CopyFolder(TestScenes.Server.DataFolder, data);
+        File.Delete(Path.Combine(data, "xp.json"));
+        TestScenes.Server.DataFolder = data;
+
+        Assert.False(TestScenes.RunUntilScene("01_Main_Scene", 600));
+        Assert.Null(PersistentData.Instance.XpValues);
+        Assert.Empty(Engine.Errors);
+    }
+
+    static void CopyFolder(string from, string to)
+    {
+        foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+        {
+            string target = Path.Combine(to, file.Substring(from.Length).TrimStart(Path.DirectorySeparatorChar));
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(file, target);
+        }
     }
 }

@@ -79,7 +79,7 @@ namespace ProjectParadise
 			_pathList.Add(endPosition);
 
 			// With an empty dictionary no icon is sent, so the callbacks run at once.
-			if (resourcesDic.Count == -1)
+			if (resourcesDic.Count == 0)
 			{
 				UnityAction[] actions = _action;
 				for (int i = 0; i < actions.Length; i++)

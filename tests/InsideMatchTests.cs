@@ -1,0 +1,231 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using ProjectParadise;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Xunit.Abstractions;
+
+/// <summary>
+/// The jobs inside a single-player match: exchanges with unowned territories, offers between
+/// players, completing a business, drawing cards, challenges and the board's panels.
+/// </summary>
+public class InsideMatchTests
+{
+    readonly ITestOutputHelper _out;
+
+    public InsideMatchTests(ITestOutputHelper output)
+    {
+        _out = output;
+    }
+
+    /// <summary>
+    /// A single-player match against two CPU players, started as the main menu starts one, run
+    /// until the human has the turn and its buttons.
+    /// </summary>
+    static Player StartMatch()
+    {
+        TestScenes.Launch(playedTutorial: true);
+        Assert.True(TestScenes.RunUntilScene("01_Main_Scene"));
+        // The main menu signs the player in before a match is chosen.
+        Assert.True(Engine.RunUntil(() => !string.IsNullOrEmpty(PersistentData.Instance.PlayerID), 300));
+        Engine.Frames(30);
+        PersistentData.Instance.SetSingleplayer();
+        PersistentData.Instance.SaveGameTypeAndNumberOfPlayers(GameTypeObject.GameType.LONG, 3);
+        PersistentData.Instance.WillLoad = false;
+        // A returning player 10 XP short of level 2.
+        PlayerPrefs.SetInt(DatabaseConstants.EXPERIENCE, 90);
+        SceneManager.LoadScene("02_Gameplay_Scene");
+        Assert.True(TestScenes.RunUntilScene("02_Gameplay_Scene", 100));
+        var choose = (ChooseTerritoryScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(ChooseTerritoryScreen));
+        FieldInfo picking = typeof(ChooseTerritoryScreen).GetField("playerSelectTerritory", BindingFlags.NonPublic | BindingFlags.Instance);
+        Assert.True(Engine.RunUntil(() => choose.gameObject.activeSelf && picking.GetValue(choose) is Player p && p && !p.IsCPU, 3000));
+        Territory free = GameManager.Instance.GameMap.TerritoryList.First(t => !t.HaveOwner);
+        GameManager.Instance.SelectTerritory(free);
+        free.OnTouch();
+        choose.SelectTerritory();
+        Engine.Frames(60);
+        TerritoryCardScreen.Instance.SetChallengeValues();
+        Engine.Frames(60);
+        TerritoryCardScreen.Instance.HideCard();
+        Player human = GameManager.Instance.HumanPlayer;
+        bool ok = Engine.RunUntil(() => GameManager.Instance.PlayerTurn == human && human.IsMyTurn && GameManager.Instance.ButtonEndTurn.activeSelf
+            && ((GameObject)Field(GUIManager.Instance, "_buttonWorldResources")).activeSelf, 20000);
+        Assert.True(ok);
+        // The exchange die leaves the board after its result has shown.
+        Engine.Frames(60);
+        return human;
+    }
+
+    static object Field(object target, string name)
+    {
+        for (Type t = target.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+            if (f != null)
+            {
+                return f.GetValue(target);
+            }
+        }
+        throw new MissingFieldException(target.GetType().Name, name);
+    }
+
+    static void Call(object target, string method)
+    {
+        target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, null);
+    }
+
+    static GameObject WorldResourcesButton()
+    {
+        return (GameObject)Field(GUIManager.Instance, "_buttonWorldResources");
+    }
+
+    /// <summary>
+    /// Taps an unowned territory (what the tap's hit calls), answers yes to the exchange popup and
+    /// returns the exchange screen once it shows.
+    /// </summary>
+    static ExchangeScreen OpenExchange(Territory other)
+    {
+        GameManager.Instance.SelectTerritory(other);
+        other.OnTouch();
+        Call(GameManager.Instance.GameCamera, "ZoomIn");
+        ExchangePopup popup = ExchangePopup.Instance;
+        Assert.True(Engine.RunUntil(() => ((GameObject)Field(popup, "_popup")).activeSelf && !(bool)Field(popup, "_clicked"), 600));
+        popup.Yes();
+        ExchangeScreen screen = UnityEngine.Object.FindObjectOfType<ExchangeScreen>();
+        Assert.True(Engine.RunUntil(() => ((GameObject)Field(screen, "_panel")).activeSelf, 600));
+        return screen;
+    }
+
+    static int Stock(Territory t, string resource)
+    {
+        return t.Resources.First(r => r.R.N == resource).Q;
+    }
+
+    [Fact]
+    public void ExchangingWithAnUnownedTerritoryTradesStocksAndTalentAtTheDieRate()
+    {
+        Player human = StartMatch();
+        int errors = Engine.Errors.Count;
+        Territory mine = human.MyTerritory;
+        Territory other = GameManager.Instance.GameMap.TerritoryList.First(t => !t.HaveOwner);
+        ExchangeScreen screen = OpenExchange(other);
+        var controllers = (CustomOfferController[])Field(screen, "_resourceControllers");
+        var talent = (CustomOfferController)Field(screen, "_playerTalent");
+        int rate = GameManager.Instance.ExchangeValue;
+        string asked = controllers[1].resource.N;
+        string given = controllers[0].resource.N;
+        int[] before = { Stock(mine, asked), Stock(other, asked), Stock(mine, given), Stock(other, given), Stock(other, "Talent"), human.Talent };
+
+        // Asking 10 and giving nothing breaks the balance rule: the popup tells the gap.
+        controllers[1].AskValue();
+        screen.Deal();
+        Assert.Contains(LanguageManager.LoadText("Popup", "ExchangeOfferMore").Replace("{0}", (10 * rate).ToString()),
+            PopUpManager.Instance.GetComponentsInChildren<UnityEngine.UI.Text>(true).Select(t => t.text));
+        Assert.Equal(before[0], Stock(mine, asked));
+
+        // Giving 10 talent and 10 of another resource per step of the rate balances it.
+        talent.OfferValue();
+        for (int i = 1; i < rate; i++)
+        {
+            controllers[0].OfferValue();
+        }
+        screen.Deal();
+        // The territory panel shows the new stock as soon as it changes.
+        Assert.Equal((before[0] + 10).ToString(), ((UnityEngine.UI.Text)Field(TerritoryPanel.Instance, "_knowledgeText")).text);
+        Assert.True(Engine.RunUntil(() => WorldResourcesButton().activeSelf, 2000));
+
+        Assert.Equal(before[0] + 10, Stock(mine, asked));
+        Assert.Equal(before[1] - 10, Stock(other, asked));
+        Assert.Equal(before[2] - 10 * (rate - 1), Stock(mine, given));
+        Assert.Equal(before[3] + 10 * (rate - 1), Stock(other, given));
+        Assert.Equal(before[4] + 10, Stock(other, "Talent"));
+        Assert.Equal(before[5] - 10, human.Talent);
+        Assert.Empty(Engine.Errors.Skip(errors));
+    }
+
+    [Fact]
+    public void AnExchangeOfNothingGivesTheTurnItsButtonsBack()
+    {
+        Player human = StartMatch();
+        int errors = Engine.Errors.Count;
+        Territory other = GameManager.Instance.GameMap.TerritoryList.First(t => !t.HaveOwner);
+        ExchangeScreen screen = OpenExchange(other);
+
+        screen.Deal();
+
+        // Back within a second, while the turn is still the human's.
+        Assert.True(Engine.RunUntil(() => WorldResourcesButton().activeSelf, 20));
+        Assert.Same(human, GameManager.Instance.PlayerTurn);
+        Assert.Empty(Engine.Errors.Skip(errors));
+    }
+
+    [Fact]
+    public void CompletingABusinessPaysOwnerAndPartnerByTheDiceAndMovesToANewTerritoryCardAndLevel()
+    {
+        Player human = StartMatch();
+        int errors = Engine.Errors.Count;
+        Player cpu = GameManager.Instance.PlayersListOffline.First(p => p.IsCPU);
+        BusinessCard card = human.MyBusinessCard;
+        Territory first = human.MyTerritory;
+        // Earlier trades gave the CPU a 20% entrepreneur share and 30% investor share and filled
+        // the territory with what the card needs.
+        card.AddPartner(cpu, 20, 30);
+        foreach (TerritoryResource need in card.RequiredResources)
+        {
+            first.Resources.First(r => r.R.N == need.R.N).Q = need.ValueToFinishBusiness;
+        }
+        // The insight card that will be picked rewards every territory.
+        var insights = (System.Collections.Generic.List<BaseCard>)Field(GameManager.Instance.InsightDeck, "_shuffledDeck");
+        if (insights.Count == 0)
+        {
+            GameManager.Instance.InsightDeck.Shuffle();
+        }
+        BaseCard world = insights.First(c => ((InsightCard)c).RewardType == InsightCard.InsightTypeReward.ALLTERRITORIES);
+        insights.Remove(world);
+        insights.Insert(0, world);
+        int humanTalent = human.Talent;
+        int cpuTalent = cpu.Talent;
+        int gold = (int)Field(human, "_gold");
+        int level = human.Level;
+
+        GameManager.Instance.EndTurn();
+
+        var choose = (ChooseTerritoryScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(ChooseTerritoryScreen));
+        Assert.True(Engine.RunUntil(() => choose.gameObject.activeSelf && (Player)Field(choose, "playerSelectTerritory") == human, 20000));
+        // The two dice paid the owner and the partner their shares.
+        int entrepreneur = card.EntrepreneurRewardMultiply * card.EntrepreneurValue;
+        int investor = card.InvestorRewardMultiply * card.InvestorValue;
+        Assert.Equal(humanTalent + entrepreneur * 80 / 100 + investor * 70 / 100 + BonusOf(human, card), human.Talent);
+        Assert.Equal(cpuTalent + entrepreneur * 20 / 100 + investor * 30 / 100, cpu.Talent);
+        Assert.Contains(card, first.FinishedBusinessHereOffline);
+
+        Territory next = GameManager.Instance.GameMap.TerritoryList.First(t => !t.HaveOwner && t != first);
+        GameManager.Instance.SelectTerritory(next);
+        choose.SelectTerritory();
+        Engine.Frames(60);
+        TerritoryCardScreen.Instance.SetChallengeValues();
+        Engine.Frames(60);
+        TerritoryCardScreen.Instance.HideCard();
+
+        // 90 XP saved plus 160 + 70 for the shares kept covers the next two thresholds (100, 200).
+        Assert.True(Engine.RunUntil(() => human.Level == level + 2 && (int)Field(human, "_gold") > gold, 3000));
+        Assert.Equal(next, human.MyTerritory);
+        Assert.False(first.HaveOwner);
+        Assert.NotSame(card, human.MyBusinessCard);
+        Assert.Equal(gold + PersistentData.Instance.XpValues.GoldOnLevelUp, (int)Field(human, "_gold"));
+        Assert.Empty(Engine.Errors.Skip(errors));
+    }
+
+    static int BonusOf(Player p, BusinessCard card)
+    {
+        switch (card.CompletedState)
+        {
+            case CompletedState.Made_Sustainable: return 200;
+            case CompletedState.Keep_Sustainable: return 100;
+            case CompletedState.Made_Unsustainable: return -100;
+            default: return 0;
+        }
+    }
+}

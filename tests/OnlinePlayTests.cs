@@ -1,0 +1,334 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ExitGames.Client.Photon;
+using ExitGames.Client.Photon.LoadBalancing;
+using Facebook.Unity;
+using ProjectParadise;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using Xunit.Abstractions;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
+using Object = UnityEngine.Object;
+using PhotonPlayer = ExitGames.Client.Photon.LoadBalancing.Player;
+
+/// <summary>
+/// Online play through the Photon stand-in. Player 1 is the game itself (its scenes, its
+/// GameMultiplayerClient and TurnbasedClient singletons); player 2 is a second Photon client of
+/// the same process that sets the room properties and raises the events the game's code would on
+/// that side, with the same keys (the engine holds one world, so a second game cannot run).
+/// </summary>
+public class OnlinePlayTests : IDisposable
+{
+    const string Me = "100000000000001";
+    const string FriendId = "100000000000002";
+    const string FriendName = "Friend Player";
+    const string ThirdId = "100000000000003";
+    const string ThirdName = "Third Player";
+
+    readonly ITestOutputHelper _out;
+    readonly List<OtherPlayer> _others = new List<OtherPlayer>();
+
+    public OnlinePlayTests(ITestOutputHelper output)
+    {
+        _out = output;
+        Environment.SetEnvironmentVariable("FB_FRIENDS", FriendId + ":" + FriendName);
+    }
+
+    public void Dispose()
+    {
+        foreach (OtherPlayer other in _others)
+        {
+            other.Dispose();
+        }
+        Environment.SetEnvironmentVariable("FB_FRIENDS", null);
+        Environment.SetEnvironmentVariable("FB_USER_ID", null);
+        Environment.SetEnvironmentVariable("FB_USER_NAME", null);
+    }
+
+    [Fact]
+    public void ConnectingReachesTheLobbyWithTheSavedGamesAndTheFriendsInvitationRegistered()
+    {
+        StartSignedOut();
+        // Earlier: the player played "OldRoom" with the friend, and the friend asked the player
+        // through Facebook to join "FriendRoom".
+        lock (TestScenes.Server.Store)
+        {
+            GameServer.Game old = TestScenes.Server.Store.Game("OldRoom", FriendId, DateTime.UtcNow);
+            old.Players.Add(Me);
+            old.Started = true;
+            old.MaxTurns = 10;
+            TestScenes.Server.Store.Game("FriendRoom", FriendId, DateTime.UtcNow).MaxTurns = 10;
+            TestScenes.Server.Store.User(FriendId).Name = FriendName;
+        }
+        OtherPlayer earlier = Other(Me, "Earlier Me");
+        earlier.Create("OldRoom", 2, true);
+        earlier.Client.OpLeaveRoom(true);
+        earlier.Service();
+        SendFacebookRequest(FriendId, Me, "FriendRoom");
+
+        SignIn();
+
+        Assert.Equal(ClientState.JoinedLobby, GameMultiplayerClient.Instance.ClientState);
+        Assert.True(GameMultiplayerClient.Instance.IsConnected);
+        Assert.Equal("OldRoom", Assert.Single(GameMultiplayerClient.Instance.GetSavedRoomsInfo()).RoomName);
+        Assert.Contains(Object.FindObjectsOfType<Match>(), m => m.transform.parent != null);
+        lock (TestScenes.Server.Store)
+        {
+            Assert.Contains(Me, TestScenes.Server.Store.Game("FriendRoom").Invited);
+        }
+        Assert.Single(Object.FindObjectsOfType<Invite>());
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void APrivateMatchIsCreatedHiddenAndInvitesOnlyThePlayersPickedThisTime()
+    {
+        StartSignedOutWithFriends();
+        SignIn();
+        InviteOtherPlayersScreen invite = OpenInviteScreen(privateMatch: true, players: 3);
+        PickPlayer(ThirdName);
+        // The player goes back and comes again: only the new pick counts.
+        ScreenManager.Instance.ChangeScreen(ScreenManager.Instance.GetScreenTypeOf(typeof(GameModeScreen)));
+        Engine.Frames(2);
+        invite = OpenInviteScreen(privateMatch: true, players: 3);
+        PickPlayer(FriendName);
+
+        invite.SendInvites();
+        // The room is made (a life spent on it) and the match waits in the gameplay scene.
+        Assert.True(TestScenes.RunUntilScene("02_Gameplay_Scene", 200));
+
+        Room room = GameMultiplayerClient.Instance.Client.CurrentRoom;
+        Assert.False(room.IsVisible);
+        Assert.Equal(3, room.MaxPlayers);
+        lock (TestScenes.Server.Store)
+        {
+            GameServer.Game game = TestScenes.Server.Store.Game(room.Name);
+            Assert.Equal(new[] { FriendId }, game.Invited);
+        }
+        lock (TestScenes.Server.Store)
+        {
+            Assert.Equal(1, TestScenes.Server.Store.User(Me).LifeBack.Count(l => l != null));
+        }
+        // The invited friend finds the room by its name and sits down in it.
+        OtherPlayer friend = Other(FriendId, FriendName);
+        Assert.True(friend.Client.OpJoinRoom(room.Name));
+        friend.Service();
+        Assert.Equal(ClientState.Joined, friend.Client.State);
+        Engine.Frames(10);
+        Assert.Equal(2, GameMultiplayerClient.Instance.Client.CurrentRoom.PlayerCount);
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void WhenTheMatchCannotBeMadeNobodyIsInvitedAndTheProblemIsShown()
+    {
+        StartSignedOutWithFriends();
+        SignIn();
+
+        // The game server cannot be reached: the connection problem is told.
+        InviteOtherPlayersScreen invite = OpenInviteScreen(privateMatch: true, players: 2);
+        PickPlayer(FriendName);
+        string server = Environment.GetEnvironmentVariable("GAME_SERVER");
+        Environment.SetEnvironmentVariable("GAME_SERVER", "http://127.0.0.1:1");
+        invite.SendInvites();
+        Engine.Frames(20);
+        Environment.SetEnvironmentVariable("GAME_SERVER", server);
+        Assert.True(PopupMessages().Contains("Connection problem. Please try again."), string.Join("|", PopupMessages()));
+        ClosePopups();
+
+        // Photon is lost: the room cannot be made, and nobody is invited to it.
+        ScreenManager.Instance.ChangeScreen(ScreenManager.Instance.GetScreenTypeOf(typeof(GameModeScreen)));
+        Engine.Frames(2);
+        invite = OpenInviteScreen(privateMatch: true, players: 2);
+        PickPlayer(FriendName);
+        GameMultiplayerClient.Instance.Client.SimulateConnectionLoss();
+        Engine.Frames(10);
+        invite.SendInvites();
+        Engine.Frames(30);
+        Assert.True(PopupMessages().Contains("Could not enter the room. Try again?"), string.Join("|", PopupMessages()) + string.Join("\n", Engine.Errors));
+        lock (TestScenes.Server.Store)
+        {
+            Assert.All(TestScenes.Server.Store.Games.Values, g => Assert.Empty(g.Invited));
+        }
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void QuickPlayJoinsTheFullestOpenPublicMatchAndStartsIt()
+    {
+        StartSignedOutWithFriends();
+        OtherPlayer friend = Other(FriendId, FriendName);
+        friend.Create("Public&Friend-000001", 3, true);
+        OtherPlayer third = Other(ThirdId, ThirdName);
+        third.Create("Public&Third-000002", 3, true);
+        OtherPlayer fourth = Other("100000000000004", "Fourth Player");
+        Assert.True(fourth.Client.OpJoinRoom("Public&Third-000002"));
+        fourth.Service();
+        lock (TestScenes.Server.Store)
+        {
+            TestScenes.Server.Store.Game("Public&Friend-000001", FriendId, DateTime.UtcNow).MaxTurns = 10;
+            TestScenes.Server.Store.Game("Public&Third-000002", ThirdId, DateTime.UtcNow).MaxTurns = 10;
+        }
+        SignIn();
+
+        typeof(InitialScreen).GetMethod("QuickPlay", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(Initial(), null);
+
+        Assert.True(TestScenes.RunUntilScene("02_Gameplay_Scene", 200));
+        Assert.Equal("Public&Third-000002", GameMultiplayerClient.Instance.CurrentRoomName);
+        Assert.True(PersistentData.Instance.IsMultiplayer);
+        lock (TestScenes.Server.Store)
+        {
+            Assert.Contains(Me, TestScenes.Server.Store.Game("Public&Third-000002").Players);
+        }
+        Assert.Empty(Engine.Errors);
+    }
+
+    // ------------------------------------------------------------------ the two players
+
+    static InitialScreen Initial()
+    {
+        return (InitialScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(InitialScreen));
+    }
+
+    /// <summary>The main scene, not yet signed in; the friend and a third player are known to the server.</summary>
+    void StartSignedOutWithFriends()
+    {
+        StartSignedOut();
+        lock (TestScenes.Server.Store)
+        {
+            TestScenes.Server.Store.User(FriendId).Name = FriendName;
+            TestScenes.Server.Store.User(ThirdId).Name = ThirdName;
+        }
+    }
+
+    /// <summary>
+    /// From the lobby's new match button: the number of players, private or public, a short
+    /// match, other players to invite; confirmed, the invite screen lists the players.
+    /// </summary>
+    static InviteOtherPlayersScreen OpenInviteScreen(bool privateMatch, int players)
+    {
+        Initial().SetMultiplayer();
+        Engine.Frames(2);
+        GameModeScreen mode = (GameModeScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(GameModeScreen));
+        ScreenManager.Instance.ChangeScreen(mode);
+        Engine.Frames(2);
+        Toggle toggle = Field<Toggle>(mode, "_privateMatchToggle");
+        toggle.isOn = privateMatch;
+        mode.PrivateMatchToggleChange();
+        mode.SetPlayerNumber(players);
+        if (Object.FindObjectsOfType<GameTypeObject>().Length == 0)
+        {
+            // Coming back, the second step is still shown.
+            mode.NextStep();
+            Engine.Frames(2);
+        }
+        Object.FindObjectsOfType<GameTypeObject>().First(t => t.MyGameType == GameTypeObject.GameType.SHORT).SelectMe();
+        mode.SetChosenGameWhoToCall("invite");
+        mode.Confirm();
+        InviteOtherPlayersScreen invite = (InviteOtherPlayersScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(InviteOtherPlayersScreen));
+        Assert.True(Engine.RunUntil(() => invite.gameObject.activeInHierarchy && Object.FindObjectsOfType<AnotherPlayer>().Length > 0, 100));
+        return invite;
+    }
+
+    static void PickPlayer(string name)
+    {
+        Object.FindObjectsOfType<AnotherPlayer>().First(p => p.MyName == name).Select();
+    }
+
+    static T Field<T>(object target, string name)
+    {
+        return (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(target);
+    }
+
+    /// <summary>The messages of the popups on screen.</summary>
+    static List<string> PopupMessages()
+    {
+        return Object.FindObjectsOfType<PopUp>().Where(p => p.gameObject.activeInHierarchy).Select(p => Field<Text>(p, "messagePopUp").text).ToList();
+    }
+
+    /// <summary>The player taps each popup's button until none is left.</summary>
+    static void ClosePopups()
+    {
+        for (int i = 0; i < 10 && PopupMessages().Count > 0; i++)
+        {
+            PopUpManager.Instance.ClosePopup();
+        }
+    }
+
+    /// <summary>The main scene, not yet signed in.</summary>
+    void StartSignedOut()
+    {
+        TestScenes.Launch(playedTutorial: true);
+        Assert.True(TestScenes.RunUntilScene("01_Main_Scene"));
+        Engine.Frames(5);
+    }
+
+    /// <summary>The player taps the sign-in button; done when the lists of the main menu are filled.</summary>
+    void SignIn()
+    {
+        Initial().LoginHandle();
+        Assert.True(Engine.RunUntil(() => GameMultiplayerClient.Instance.IsConnected, 200));
+        Engine.Frames(60);
+    }
+
+    /// <summary>A Facebook request sent from another user's game (the SDK's own call, signed in as that user).</summary>
+    static void SendFacebookRequest(string from, string to, string roomName)
+    {
+        Environment.SetEnvironmentVariable("FB_USER_ID", from);
+        FB.LogInWithReadPermissions(null, null);
+        FB.AppRequest("Join my game", new[] { to }, data: roomName);
+        FB.LogOut();
+        Environment.SetEnvironmentVariable("FB_USER_ID", null);
+        Engine.Frames(2);
+    }
+
+    OtherPlayer Other(string userId, string name)
+    {
+        OtherPlayer other = new OtherPlayer(userId, name);
+        _others.Add(other);
+        return other;
+    }
+
+    /// <summary>
+    /// Another player's Photon client: it is serviced on every engine frame, keeps what it
+    /// receives, and acts on the room with the game's own keys.
+    /// </summary>
+    sealed class OtherPlayer : IDisposable
+    {
+        public readonly LoadBalancingClient Client = new LoadBalancingClient();
+        public readonly List<EventData> Events = new List<EventData>();
+
+        public OtherPlayer(string userId, string name)
+        {
+            Client.UserId = userId;
+            Client.NickName = name;
+            Client.OnEventAction += e => Events.Add(e);
+            Engine.FrameTick += Service;
+            Client.ConnectToRegionMaster("US");
+            Service();
+            Service();
+        }
+
+        public void Service()
+        {
+            Client.Service();
+        }
+
+        public void Create(string roomName, int maxPlayers, bool visible)
+        {
+            RoomOptions options = new RoomOptions { MaxPlayers = (byte)maxPlayers, IsVisible = visible, PlayerTtl = int.MaxValue, EmptyRoomTtl = int.MaxValue };
+            options.CustomRoomProperties = new Hashtable { { GameMultiplayerClient.ROOM_TYPE, visible ? "Public" : "Private" } };
+            Assert.True(Client.OpCreateRoom(roomName, options, TypedLobby.Default));
+            Service();
+            Assert.Equal(ClientState.Joined, Client.State);
+        }
+
+        public void Dispose()
+        {
+            Engine.FrameTick -= Service;
+        }
+    }
+}
