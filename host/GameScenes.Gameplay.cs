@@ -215,6 +215,7 @@ namespace Host
             Set(diceExchange, "_screen", UI("Screen", diceExchange.gameObject, false));
 
             Finish();
+            //TutorialHands(canvas);
             _resources = null;
         }
 
@@ -260,6 +261,37 @@ namespace Host
             select.businessCardParent = select.businessCards[0].transform.parent.gameObject;
             select.insightCardParent = select.insightCards[0].transform.parent.gameObject;
             select.challengeCardParent = select.challengeCards[0].transform.parent.gameObject;
+        }
+
+        /// <summary>
+        /// The tutorial's pointing hands, hidden until their step shows them; each loops down to
+        /// an end mark beside it.
+        /// </summary>
+        private static void TutorialHands(GameObject canvas)
+        {
+            foreach (MonoBehaviour owner in canvas.GetComponentsInChildren<MonoBehaviour>(true))
+            {
+                for (Type t = owner.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                {
+                    foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        string name = f.Name.ToLowerInvariant();
+                        if (f.FieldType != typeof(GameObject) || !name.Contains("tutorial") || !name.Contains("hand"))
+                        {
+                            continue;
+                        }
+                        var hand = (GameObject)f.GetValue(owner);
+                        if (hand == null || hand.GetComponent<TutorialHand>() != null)
+                        {
+                            continue;
+                        }
+                        hand.SetActive(false);
+                        GameObject end = UI(hand.name + "End", hand.transform.parent.gameObject);
+                        end.transform.position = hand.transform.position + new Vector3(0, -50, 0);
+                        Set(hand.AddComponent<TutorialHand>(), "_endPosition", end);
+                    }
+                }
+            }
         }
     }
 }

@@ -24,7 +24,7 @@ public class InsideMatchTests
     /// A single-player match against two CPU players, started as the main menu starts one, run
     /// until the human has the turn and its buttons.
     /// </summary>
-    static Player StartMatch()
+    internal static Player StartMatch()
     {
         TestScenes.Launch(playedTutorial: true);
         Assert.True(TestScenes.RunUntilScene("01_Main_Scene"));

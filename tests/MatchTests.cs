@@ -5,6 +5,7 @@ using ProjectParadise;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using TelvaVik;
 using Xunit;
 
 /// <summary>A single-player match against CPU players, from the main menu to the end ranking.</summary>
@@ -130,6 +131,310 @@ public class MatchTests
         Assert.Equal("01_Main_Scene", SceneManager.GetActiveScene().name);
         Assert.False(locked.isOpened);
         Assert.Empty(Engine.Errors);
+    }
+
+    /// <summary>
+    /// Match start: the turn and talent screen (turn 6, talent 300), then the turn order with one
+    /// slot per player, then the territory choice in that order: the human's pick deals a
+    /// business and a challenge card, each CPU takes another free territory and draws its cards.
+    /// </summary>
+    [Fact]
+    public void TheMatchStartShowsTheTurnOrderAndGivesEachPlayerHisOwnTerritoryAndCards()
+    {
+        SetUpGameFromMainMenu(2, GameTypeObject.GameType.SHORT);
+        var talentScreen = (TurnTalentScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(TurnTalentScreen));
+        Assert.True(Engine.RunUntil(() => talentScreen.valueTalent > 0, 100));
+        Assert.True(talentScreen.gameObject.activeSelf);
+        Assert.Equal(6, talentScreen.valueTurn);
+        Assert.Equal(300, talentScreen.valueTalent);
+        Assert.Equal(PersistentData.Instance.AvatarName, talentScreen.PlayerName);
+
+        // The turn order: the human and the two CPUs, highest turn first, each with his talent.
+        var rank = (RankTurnScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(RankTurnScreen));
+        var grid = (Transform)Get(rank, "gridTransform");
+        Assert.True(Engine.RunUntil(() => rank.gameObject.activeSelf && grid.childCount == 3, 400));
+        Assert.False(talentScreen.gameObject.activeSelf);
+        List<Player> order = ServerSideManager.Instance.listPlayers;
+        Assert.Equal(new[] { false, true, true }, order.Select(p => p.IsCPU));
+        for (int i = 0; i < 3; i++)
+        {
+            Slot slot = grid.GetChild(i).GetComponent<Slot>();
+            Assert.Equal(order[i].Name, slot.nameValue.text);
+            Assert.Equal((i + 1).ToString(), slot.numberPosition.text);
+            Assert.Equal("6", slot.turnValue.text);
+            Assert.Equal("300", slot.talentValue.text);
+        }
+        Assert.Equal(3, order.Select(p => p.Color).Distinct().Count());
+
+        // The human picks first; his pick deals his cards.
+        Territory home = ChooseHumanTerritory();
+        Player human = order[0];
+        Assert.Same(home, human.MyTerritory);
+        Assert.Same(human, home.TerrytoryOwner);
+        Assert.NotNull(human.MyBusinessCard);
+        Assert.NotNull(human.MyChallengeCard);
+
+        // Then each CPU in turn, and the first turn goes to the first in the order.
+        Assert.True(Engine.RunUntil(() => GameManager.Instance.PlayerTurn != null, 1000));
+        Assert.Same(human, GameManager.Instance.PlayerTurn);
+        Assert.Equal(order, GameManager.Instance.PlayersListOffline);
+        Assert.Equal(3, order.Select(p => p.MyTerritory).Distinct().Count());
+        Assert.All(order, p => Assert.Same(p, p.MyTerritory.TerrytoryOwner));
+        Assert.Equal(9, GameManager.Instance.GameMap.TerritoryList.Count(t => !t.HaveOwner));
+        // Each CPU draws a business card of its own (CPUs hold no challenge card).
+        Assert.Equal(3, order.Where(p => p.MyBusinessCard != null).Select(p => p.MyBusinessCard.Id).Distinct().Count());
+        Assert.Empty(Engine.Errors);
+    }
+
+    /// <summary>
+    /// The turn cycle: the end-turn button ends the human's turn at once and the next player's
+    /// turn screen names that CPU; a CPU turn ends when the two-minute timer runs out; after the
+    /// last player the round counts up and the human plays again.
+    /// </summary>
+    [Fact]
+    public void TheEndTurnButtonOrTheTimerPassesTheTurnAndAFullCycleCountsARound()
+    {
+        SetUpGameFromMainMenu(2, GameTypeObject.GameType.SHORT);
+        ChooseHumanTerritory();
+        GameManager manager = GameManager.Instance;
+        Player human = manager.HumanPlayer;
+        Assert.True(Engine.RunUntil(() => manager.PlayerTurn == human && manager.ButtonEndTurn.activeSelf, 2000));
+        Assert.Equal(0, manager.RoundNumber);
+        Text roundLabel = TurnInfoLabel();
+        Assert.Equal("1/3", roundLabel.text);
+
+        // The end-turn button first shows the mentor's end-turn tip; closing it passes the turn.
+        manager.EndTurn();
+        Assert.False(manager.ButtonEndTurn.activeSelf);
+        var closeTip = (Button)Get(MentorManager.Instance, "_closeButton");
+        Assert.True(((GameObject)Get(MentorManager.Instance, "_tip")).activeSelf);
+        closeTip.onClick.Invoke();
+        Player first = manager.PlayersListOffline[1];
+        Assert.Same(first, manager.PlayerTurn);
+        var turnText = (Text)Get(PlayerTurnScreen.Instance, "_turn");
+        Assert.Equal(string.Format(LanguageManager.LoadText("Gameplay", "PlayerTurn"), first.Name), turnText.text);
+
+        // A CPU turn lasts the two minutes of the timer, then the next CPU plays.
+        float start = Time.time;
+        Player second = manager.PlayersListOffline[2];
+        Assert.True(Engine.RunUntil(() => manager.PlayerTurn == second, 4000));
+        Assert.InRange(Time.time - start, 120f, 130f);
+        Assert.Equal(0, manager.RoundNumber);
+
+        Assert.True(Engine.RunUntil(() => manager.PlayerTurn == human, 4000));
+        Assert.Equal(1, manager.RoundNumber);
+        Assert.Equal("2/3", roundLabel.text);
+        Assert.Equal(LanguageManager.LoadText("Gameplay", "Yourturn"), turnText.text);
+        Assert.Empty(Engine.Errors);
+    }
+
+    /// <summary>
+    /// The exchange die at the start of the human's turn with one re-roll item saved: the roll
+    /// offers the item, using it spends it in PlayerPrefs and rolls again; with none left the
+    /// second roll only asks for an OK and its value becomes the turn's exchange rate.
+    /// </summary>
+    [Fact]
+    public void AReRollSpendsTheSavedItemAndWithNoneLeftTheRollStands()
+    {
+        SetUpGameFromMainMenu(2, GameTypeObject.GameType.SHORT);
+        PlayerPrefs.SetInt(DatabaseConstants.DICE_AGAIN, 1);
+        ChooseHumanTerritory();
+        GameManager manager = GameManager.Instance;
+        PopUp popup = PopUpManager.Instance.GetComponentsInChildren<PopUp>(true).First(p => p.name == "GenericPopUp");
+        var message = (Text)Get(popup, "messagePopUp");
+        string rollText = LanguageManager.LoadText("Popup", "RollExchangeDice");
+        Assert.True(Engine.RunUntil(() => manager.PlayerTurn == manager.HumanPlayer && popup.gameObject.activeSelf && message.text == rollText, 2000));
+
+        DiceExchangeScreen exchange = DiceExchangeScreen.Instance;
+        var screen = (GameObject)Get(exchange, "_screen");
+        Press(popup, "Ok");
+        Assert.True(Engine.RunUntil(() => screen.activeSelf, 600));
+        int firstRoll = manager.ExchangeValue;
+        Assert.InRange(firstRoll, 1, 6);
+        Assert.Equal("x1", ((Text)Get(exchange, "_textItemQty")).text);
+        Assert.Equal("x" + firstRoll, ((Text)Get(exchange, "_textDiceValue")).text);
+
+        exchange.UseItem();
+        Assert.Equal(0, PlayerPrefs.GetInt(DatabaseConstants.DICE_AGAIN));
+        string lastRollText = LanguageManager.LoadText("Gameplay", "PopupExtraExchange");
+        Assert.True(Engine.RunUntil(() => popup.gameObject.activeSelf && message.text == lastRollText, 600));
+        Assert.False(screen.activeSelf);
+        int secondRoll = manager.ExchangeValue;
+        Assert.InRange(secondRoll, 1, 6);
+
+        Press(popup, "Ok");
+        var label = (Text)Get(manager, "_exchangeLabel");
+        Assert.True(Engine.RunUntil(() => label.text == "x" + secondRoll && manager.ButtonEndTurn.activeSelf, 600));
+        Assert.Equal(secondRoll, manager.ExchangeValue);
+        Assert.Equal(0, PlayerPrefs.GetInt(DatabaseConstants.DICE_AGAIN));
+        Assert.False(screen.activeSelf);
+        Assert.Empty(Engine.Errors);
+    }
+
+    /// <summary>
+    /// CPU players through the LanteNo messages: at the turn change each CPU that has less than
+    /// the human in three resources turns to its bad mood; on a CPU's turn the other CPU offers
+    /// what that CPU's business needs and, in the bad mood, asks 20-30 investor percent per
+    /// resource; the CPU judges once every other player answered (here the human's "no offer"),
+    /// rejects an offer above its bad-mood limit of 35 percent and its turn ends at once.
+    /// </summary>
+    [Fact]
+    public void ACpuInItsBadMoodRejectsAnOfferAboveItsLimitAndEndsItsTurnOnceEveryoneAnswered()
+    {
+        SetUpGameFromMainMenu(2, GameTypeObject.GameType.SHORT);
+        ChooseHumanTerritory();
+        GameManager manager = GameManager.Instance;
+        Player human = manager.HumanPlayer;
+        Assert.True(Engine.RunUntil(() => manager.PlayerTurn == human && Offers(human).Count == 2, 3000));
+        Player first = manager.PlayersListOffline[1];
+        Player second = manager.PlayersListOffline[2];
+
+        // Before the turn passes, the human holds more of the three resources his business does
+        // not need than either CPU; the first CPU holds nothing and the second one just enough of
+        // what the first one's business needs.
+        manager.EndTurn();
+        List<string> humanNeeds = human.MyBusinessCard.RequiredResources.Select(r => r.R.N).ToList();
+        List<TerritoryResource> firstNeeds = first.MyBusinessCard.RequiredResources;
+        foreach (TerritoryResource r in human.MyTerritory.Resources.Where(r => !humanNeeds.Contains(r.R.N)))
+        {
+            r.Q = 1900;
+        }
+        first.MyTerritory.Resources.ForEach(r => r.Q = 0);
+        foreach (TerritoryResource r in second.MyTerritory.Resources)
+        {
+            TerritoryResource need = firstNeeds.FirstOrDefault(n => n.R.N == r.R.N);
+            if (need != null)
+            {
+                r.Q = need.ValueToFinishBusiness + 1;
+            }
+            else if (!humanNeeds.Contains(r.R.N))
+            {
+                r.Q = 0;
+            }
+        }
+        int[] secondStock = second.MyTerritory.Resources.Select(r => r.Q).ToArray();
+        ((Button)Get(MentorManager.Instance, "_closeButton")).onClick.Invoke();
+        Assert.Same(first, manager.PlayerTurn);
+        Assert.IsType<PlayerCPUBadState>(first.FSM.CurrentState);
+        Assert.IsType<PlayerCPUBadState>(second.FSM.CurrentState);
+
+        // On the first CPU's turn the second one offers what the first one's business needs.
+        Assert.True(Engine.RunUntil(() => Offers(first).Count == 1, 200));
+        List<Offer> firstOffers = Offers(first);
+        float turnStart = Time.time;
+        Offer offer = firstOffers[0];
+        Assert.Same(second, offer.FromPlayer);
+        Assert.Equal(firstNeeds.Take(2).Select(n => n.R.N + ":" + n.TotalRequired).OrderBy(x => x), offer.ResourcesOffered.Select(r => r.R.N + ":" + r.Q).OrderBy(x => x));
+        Assert.Empty(offer.ResourcesAsked);
+        int extra = offer.ResourcesOffered.Count;
+        Assert.Contains(offer.InvestorPercentAsked, new[] { 20 * extra, 30 * extra });
+        Assert.Contains(offer.EntrepreneurPercentAsked, new[] { 0, 10 * extra, 20 * extra });
+
+        // The human's answer completes the answers: the offer is rejected and the turn passes.
+        human.MakeNoOffer();
+        Assert.True(Engine.RunUntil(() => manager.PlayerTurn == second, 600));
+        Assert.True(Time.time - turnStart < 60f);
+        Assert.Empty(firstOffers);
+        Assert.All(first.MyTerritory.Resources, r => Assert.Equal(0, r.Q));
+        Assert.Equal(secondStock, second.MyTerritory.Resources.Select(r => r.Q).ToArray());
+        Assert.Empty(Engine.Errors);
+    }
+
+    /// <summary>
+    /// End of game: the ranking counts completed business and challenge cards (100 each), talent
+    /// and 10% per sustainable territory, lists every player once, highest first, tied players
+    /// at consecutive places; left alone for a minute it continues the game with the round limit
+    /// doubled.
+    /// </summary>
+    [Fact]
+    public void TheRankingCountsCompletedCardsAndSustainableTerritoriesAndContinuesByItselfAfterAMinute()
+    {
+        SetUpGameFromMainMenu(2, GameTypeObject.GameType.SHORT);
+        ChooseHumanTerritory();
+        GameManager manager = GameManager.Instance;
+        Player human = manager.HumanPlayer;
+        Assert.True(Engine.RunUntil(() => manager.PlayerTurn == human && manager.ButtonEndTurn.activeSelf, 3000));
+        Player first = manager.PlayersListOffline[1];
+        Player second = manager.PlayersListOffline[2];
+
+        // What the players gained earlier in the match: the human (500 + 10%) ties with the
+        // first CPU's talent; the second CPU's two businesses rank it ahead of both.
+        Gained(human, 300, 1, 1, 1);
+        Gained(first, 550, 0, 0, 0);
+        Gained(second, 500, 2, 0, 0);
+
+        float step = Engine.FrameStep;
+        try
+        {
+            // Only the turn timer moves the match to its end; coarser frames keep the test short.
+            Engine.FrameStep = 0.5f;
+            Assert.True(Engine.RunUntil(() => manager.GameEnded, 3000));
+            Engine.Frames(2);
+            var slots = RankingTalent.Instance.GetComponentsInChildren<SlotRankingTalent>(true).Where(s => s.gameObject.activeSelf).ToList();
+            Assert.Equal(new[] { "700", "550", "550" }, slots.Select(s => Label(s, "_totalPoints")));
+            Assert.Equal(new[] { "1º", "2º", "3º" }, slots.Select(s => Label(s, "numberPosition")));
+            Assert.Equal(second.Name, Label(slots[0], "nameValue"));
+            Assert.Equal(new[] { human.Name, first.Name }.OrderBy(n => n), slots.Skip(1).Select(s => Label(s, "nameValue")).OrderBy(n => n));
+
+            // Nobody answers the ranking for a minute: the game goes on to round 6.
+            GameObject rankScreen = RankingTalent.Instance.transform.Find("RankTalentScreen").gameObject;
+            Assert.True(rankScreen.activeSelf);
+            Engine.Frames(110);
+            Assert.True(manager.GameEnded);
+            Assert.True(Engine.RunUntil(() => !manager.GameEnded, 20));
+            Assert.False(rankScreen.activeSelf);
+            Assert.Equal(3, manager.TurnsLeft);
+            Assert.Equal("4/6", TurnInfoLabel().text);
+        }
+        finally
+        {
+            Engine.FrameStep = step;
+        }
+        Assert.Empty(Engine.Errors);
+    }
+
+    /// <summary>Talent, completed business and challenge cards and sustainable territories won so far.</summary>
+    static void Gained(Player player, int talent, int businesses, int challenges, int sustainable)
+    {
+        typeof(Player).GetField("_talent", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(player, talent);
+        for (int i = 0; i < businesses; i++)
+        {
+            player.CompletedBusiness.Add(ScriptableObject.CreateInstance<BusinessCard>());
+        }
+        for (int i = 0; i < challenges; i++)
+        {
+            player.CompletedChallenges.Add(ScriptableObject.CreateInstance<ChallengeCard>());
+        }
+        typeof(Player).GetField("_sustainableTerritories", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(player, sustainable);
+    }
+
+    /// <summary>What a popup button's press calls (the prefab wires the button to it).</summary>
+    static void Press(PopUp popup, string handler)
+    {
+        typeof(PopUp).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(popup, null);
+    }
+
+    static List<Offer> Offers(Player player)
+    {
+        return (List<Offer>)Get(player, "_receivedOffers") ?? new List<Offer>();
+    }
+
+    static Text TurnInfoLabel()
+    {
+        return ((PlayerInfoScreen)Get(GUIManager.Instance, "_playerInfoScreen")).turnInfoLabel;
+    }
+
+    static object Get(object target, string field)
+    {
+        for (System.Type t = target.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+            if (f != null)
+            {
+                return f.GetValue(target);
+            }
+        }
+        throw new System.MissingFieldException(target.GetType().Name, field);
     }
 
     static string Label(SlotRankingTalent slot, string field)

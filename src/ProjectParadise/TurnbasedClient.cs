@@ -90,6 +90,15 @@ namespace ProjectParadise
         {
             base.OnOperationResponse(operationResponse);
 
+            // A room joined only to decline its invitation (GameMultiplayerClient.EnterRoomAndAbandon)
+            // is left for good at once.
+            if (operationResponse.OperationCode == OperationCode.JoinGame && operationResponse.ReturnCode == ErrorCode.Ok && GameMultiplayerClient.Instance.AbandonRoom)
+            {
+                GameMultiplayerClient.Instance.AbandonRoom = false;
+                OpLeaveRoom(false);
+                return;
+            }
+
             if (operationResponse.OperationCode != OperationCode.WebRpc || operationResponse.ReturnCode != ErrorCode.Ok)
             {
                 return;
