@@ -213,10 +213,44 @@ namespace Host
             // The re-roll offer stays hidden until a roll shows it.
             DiceExchangeScreen diceExchange = canvas.GetComponentInChildren<DiceExchangeScreen>(true);
             Set(diceExchange, "_screen", UI("Screen", diceExchange.gameObject, false));
+            // A challenge's gold flies from the card to the gold counter.
+            ChallengeCardPanel challengePanel = canvas.GetComponentInChildren<ChallengeCardPanel>(true);
+            Set(challengePanel, "_goldObject", SendObjectPrefab());
+            Set(challengePanel, "_goldCommomObject", SendObjectPrefab());
+            // The partnership and finished-business lists copy a row prefab per line.
+            GameObject partnerRow = RowPrefab(typeof(RowBusinessComplete));
+            GameObject businessRow = RowPrefab(typeof(RowTerritoryBusiness));
+            Set(canvas.GetComponentInChildren<OtherPlayerBusinessPartners>(true), "_prefabRowInfo", partnerRow);
+            Set(canvas.GetComponentInChildren<PlayerBusinessCardComplete>(true), "_prefabRowInfo", partnerRow);
+            Set(canvas.GetComponentInChildren<OtherTerritoryCard>(true), "_prefabRowInfo", businessRow);
+            Set(canvas.GetComponentInChildren<TerritoryPanel>(true), "_prefabRowInfo", businessRow);
+            // The territory panel's list stays closed while a territory is being chosen or an
+            // insight card is on show.
+            Set(canvas.GetComponentInChildren<TerritoryPanel>(true), "_chooseTerritoryScreen", choose.gameObject);
+            Set(canvas.GetComponentInChildren<TerritoryPanel>(true), "_insightCard", canvas.GetComponentInChildren<SelectCardScreen>(true).insightCardParent);
 
             Finish();
-            //TutorialHands(canvas);
+            TutorialHands(canvas);
+            // The partnership panels of the player cards and of the own card open only while
+            // neither the maximized business card nor the card choice shows; both start closed.
+            GameObject cardMaximized = (GameObject)Get(complete, "_cardMaximized");
+            cardMaximized.SetActive(false);
+            GameObject selectPanel = canvas.GetComponentInChildren<SelectCardScreen>(true).panel;
+            foreach (Component owner in canvas.GetComponentsInChildren<PlayerCard>(true).Cast<Component>().Append(canvas.GetComponentInChildren<PlayerBusinessCardComplete>(true)))
+            {
+                Set(owner, "_businessCardMaximized", cardMaximized);
+                Set(owner, "_panelSelectCards", selectPanel);
+            }
             _resources = null;
+        }
+
+        /// <summary>A list row (its texts and image as its own children).</summary>
+        private static GameObject RowPrefab(Type row)
+        {
+            GameObject prefab = Prefab(row.Name, typeof(RectTransform));
+            _prefabs.Add(prefab);
+            Add(prefab, row);
+            return prefab;
         }
 
         /// <summary>

@@ -24,6 +24,7 @@ public static class TestScenes
         string folder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
         Engine.Reset(folder);
+        UnityEngine.Random.InitState(1);
         LocalPhotonServer.Reset();
         FB.ResetStandIn();
         StoreSimulator.Reset();
