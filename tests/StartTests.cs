@@ -66,6 +66,16 @@ public class StartTests
         Assert.Empty(Engine.Errors);
     }
 
+    [Fact]
+    public void AFailedBundleDownloadRestartsLoadingInsteadOfGoingOn()
+    {
+        TestScenes.Launch(playedTutorial: true);
+        TestScenes.Server.Missing.Add("MentorBundle-5.unity3d");
+
+        Assert.False(TestScenes.RunUntilScene("01_Main_Scene", 600));
+        Assert.Empty(Engine.Errors);
+    }
+
     static void CopyFolder(string from, string to)
     {
         foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))

@@ -38,6 +38,9 @@ namespace GameServer
         /// <summary>Paths asked for, in order (path and query as received).</summary>
         public List<string> Requests { get; } = new List<string>();
 
+        /// <summary>Path endings answered 404 (for a test of a failed download).</summary>
+        public List<string> Missing { get; } = new List<string>();
+
         /// <summary>Version answered for every deck and for the XP table; change it to make the game download again.</summary>
         public string ContentVersion { get; set; } = "1";
 
@@ -111,6 +114,11 @@ namespace GameServer
             lock (Store)
             {
                 Requests.Add(request.Url.PathAndQuery);
+                if (Missing.Any(m => route.EndsWith(m, StringComparison.Ordinal)))
+                {
+                    Send(context.Response, 404, "text/plain", Encoding.UTF8.GetBytes("missing: " + route));
+                    return;
+                }
 
                 // Content: decks, XP table, language files, blank bundles and pictures.
                 string[] parts = route.Split('/');
