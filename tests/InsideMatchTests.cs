@@ -22,15 +22,24 @@ public class InsideMatchTests
 
     /// <summary>
     /// A single-player match against two CPU players, started as the main menu starts one, run
-    /// until the human has the turn and its buttons.
+    /// until the human has the turn and its buttons. With <paramref name="signInToPlayGames"/> the
+    /// player first signs in to the platform from Options (out of it otherwise).
     /// </summary>
-    internal static Player StartMatch()
+    internal static Player StartMatch(bool signInToPlayGames = false)
     {
+        Social.Active = new UnityEngine.SocialPlatforms.Local();
         TestScenes.Launch(playedTutorial: true);
         Assert.True(TestScenes.RunUntilScene("01_Main_Scene"));
         // The main menu signs the player in before a match is chosen.
         Assert.True(Engine.RunUntil(() => !string.IsNullOrEmpty(PersistentData.Instance.PlayerID), 300));
         Engine.Frames(30);
+        if (signInToPlayGames)
+        {
+            var options = (OptionsScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(OptionsScreen));
+            ScreenManager.Instance.ChangeScreen(options);
+            Engine.Frames(2);
+            options.LoginOnGooglePlayServices();
+        }
         PersistentData.Instance.SetSingleplayer();
         PersistentData.Instance.SaveGameTypeAndNumberOfPlayers(GameTypeObject.GameType.LONG, 3);
         PersistentData.Instance.WillLoad = false;
@@ -162,9 +171,10 @@ public class InsideMatchTests
     }
 
     [Fact]
-    public void CompletingABusinessPaysOwnerAndPartnerByTheDiceAndMovesToANewTerritoryCardAndLevel()
+    public void CompletingABusinessPaysOwnerAndPartnerByTheDiceMovesToANewTerritoryCardAndLevelAndPostsTheScore()
     {
-        Player human = StartMatch();
+        Player human = StartMatch(signInToPlayGames: true);
+        UnityEngine.SocialPlatforms.Local.ReportedScores.Clear();
         int errors = Engine.Errors.Count;
         Player cpu = GameManager.Instance.PlayersListOffline.First(p => p.IsCPU);
         BusinessCard card = human.MyBusinessCard;
@@ -200,6 +210,9 @@ public class InsideMatchTests
         Assert.Equal(humanTalent + entrepreneur * 80 / 100 + investor * 70 / 100 + BonusOf(human, card), human.Talent);
         Assert.Equal(cpuTalent + entrepreneur * 20 / 100 + investor * 30 / 100, cpu.Talent);
         Assert.Contains(card, first.FinishedBusinessHereOffline);
+        // The platform's leaderboard got the player's first completed business.
+        Assert.Contains(new System.Collections.Generic.KeyValuePair<string, long>("LEADERBOARD_BUSINESS_COMPLETED_ID", 1),
+            UnityEngine.SocialPlatforms.Local.ReportedScores);
 
         Territory next = GameManager.Instance.GameMap.TerritoryList.First(t => !t.HaveOwner && t != first);
         GameManager.Instance.SelectTerritory(next);

@@ -341,6 +341,56 @@ public class MatchTests
     }
 
     /// <summary>
+    /// CPUs that the human outdoes in fewer than three resources at the turn change keep their
+    /// good mood: the other CPU offers what the first one's business needs for 10 or 20 investor
+    /// percent per resource and no entrepreneur share, and the first accepts 40 percent, above
+    /// the bad mood's limit of 35 and within the good mood's 50, taking the resources and the
+    /// sender as an investor.
+    /// </summary>
+    [Fact]
+    public void ACpuInItsGoodMoodAcceptsAnOfferAboveTheBadMoodLimit()
+    {
+        SetUpGameFromMainMenu(2, GameTypeObject.GameType.SHORT);
+        ChooseHumanTerritory();
+        GameManager manager = GameManager.Instance;
+        Player human = manager.HumanPlayer;
+        Assert.True(Engine.RunUntil(() => manager.PlayerTurn == human && Offers(human).Count == 2, 3000));
+        Player first = manager.PlayersListOffline[1];
+        Player second = manager.PlayersListOffline[2];
+
+        // Before the turn passes, the human and the first CPU hold nothing; the second CPU holds
+        // what the first one's business needs and one more of each.
+        manager.EndTurn();
+        List<TerritoryResource> firstNeeds = first.MyBusinessCard.RequiredResources;
+        human.MyTerritory.Resources.ForEach(r => r.Q = 0);
+        first.MyTerritory.Resources.ForEach(r => r.Q = 0);
+        foreach (TerritoryResource need in firstNeeds)
+        {
+            second.MyTerritory.Resources.First(r => r.R.N == need.R.N).Q = need.ValueToFinishBusiness + 1;
+        }
+        // A seed under which the second CPU draws the higher of its two rates, 20 per resource.
+        UnityEngine.Random.InitState(2);
+        ((Button)Get(MentorManager.Instance, "_closeButton")).onClick.Invoke();
+        Assert.Same(first, manager.PlayerTurn);
+        Assert.IsType<PlayerCPUGoodState>(first.FSM.CurrentState);
+
+        Assert.True(Engine.RunUntil(() => Offers(first).Count == 1, 200));
+        Offer offer = Offers(first)[0];
+        Assert.Same(second, offer.FromPlayer);
+        Assert.Equal(40, offer.InvestorPercentAsked);
+        Assert.Equal(0, offer.EntrepreneurPercentAsked);
+
+        human.MakeNoOffer();
+        Assert.True(Engine.RunUntil(() => first.MyBusinessCard.Partners.Any(p => p.Partner == second), 600));
+        Assert.Equal(40, first.MyBusinessCard.Partners.First(p => p.Partner == second).InvestorPercentage);
+        foreach (TerritoryResource given in offer.ResourcesOffered)
+        {
+            Assert.Equal(given.Q, first.MyTerritory.Resources.First(r => r.R.N == given.R.N).Q);
+        }
+        Assert.Empty(Engine.Errors);
+    }
+
+    /// <summary>
     /// End of game: the ranking counts completed business and challenge cards (100 each), talent
     /// and 10% per sustainable territory, lists every player once, highest first, tied players
     /// at consecutive places; left alone for a minute it continues the game with the round limit

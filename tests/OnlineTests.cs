@@ -244,23 +244,43 @@ public class OnlineTests : IDisposable
         Assert.Empty(Engine.Errors);
     }
 
+    /// <summary>
+    /// A signed-in player completes a business in a single-player match: the XP, the level and
+    /// the gold it brings and the done deal go to the server with setdata, and the same player on
+    /// a new device gets them back.
+    /// </summary>
     [Fact]
     public void ProgressSentToTheServerEncryptedIsReadBackOnANewDevice()
     {
-        TestScenes.Launch(playedTutorial: true);
+        Player human = InsideMatchTests.StartMatch();
         User user = KnownPlayer();
-        lock (TestScenes.Server.Store)
+        BusinessCard card = human.MyBusinessCard;
+        // Trades left the CPU 80% of both shares, so the XP (90 saved) crosses one threshold.
+        card.AddPartner(GameManager.Instance.PlayersListOffline.First(p => p.IsCPU), 80, 80);
+        foreach (TerritoryResource need in card.RequiredResources)
         {
-            user.LastLoginDay = DateTime.UtcNow.Date.AddDays(-1);
-            user.DayStreak = 3;
+            human.MyTerritory.Resources.First(r => r.R.N == need.R.N).Q = need.ValueToFinishBusiness;
         }
-        Assert.True(TestScenes.RunUntilScene("01_Main_Scene"));
-        int gold = 10 + Host.GameScenes.DailyPrizes[4].Quantity;
+        int gold = Database.Instance.GetHardCurrency() + PersistentData.Instance.XpValues.GoldOnLevelUp;
+        GameManager.Instance.EndTurn();
+        var choose = (ChooseTerritoryScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(ChooseTerritoryScreen));
+        var picking = typeof(ChooseTerritoryScreen).GetField("playerSelectTerritory", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        Assert.True(Engine.RunUntil(() => choose.gameObject.activeSelf && (Player)picking.GetValue(choose) == human, 20000));
+        GameManager.Instance.SelectTerritory(GameManager.Instance.GameMap.TerritoryList.First(t => !t.HaveOwner && t != human.MyTerritory));
+        choose.SelectTerritory();
+        Engine.Frames(60);
+        TerritoryCardScreen.Instance.SetChallengeValues();
+        Engine.Frames(60);
+        TerritoryCardScreen.Instance.HideCard();
         // The server takes only values encrypted with the game's key: it decrypts and keeps them.
-        Assert.True(Engine.RunUntil(() => Stored(user, "gold") == gold.ToString(), 600));
+        Assert.True(Engine.RunUntil(() => Stored(user, "level") == "2" && Stored(user, "done_deals") == "1" && Stored(user, "gold") == gold.ToString()
+            && Stored(user, "xp") == PlayerPrefs.GetInt(DatabaseConstants.EXPERIENCE).ToString(), 3000));
+        int xp = PlayerPrefs.GetInt(DatabaseConstants.EXPERIENCE);
+        // Left over past the threshold: a value a new device would not start with.
+        Assert.NotEqual(0, xp);
         Assert.Empty(Engine.Errors);
 
-        // The same player on a new device (nothing saved there) gets the gold back from the server.
+        // The same player on a new device (nothing saved there) gets them back from the server.
         TestScenes.ResetEngine();
         PlayerPrefs.SetInt("playedTutorial", 1);
         Host.GameScenes.RegisterAll();
@@ -269,6 +289,10 @@ public class OnlineTests : IDisposable
         Assert.True(Engine.RunUntil(() => Database.Instance.GetHardCurrency() == gold, 600));
         Engine.Frames(10);
         Assert.Equal(gold.ToString(), GameObject.Find("goldText").GetComponent<Text>().text);
+        Assert.Equal("2", GameObject.Find("levelText").GetComponent<Text>().text);
+        Assert.Equal(2, Database.Instance.GetLevel());
+        Assert.Equal(xp, PlayerPrefs.GetInt(DatabaseConstants.EXPERIENCE));
+        Assert.Equal(1, PersistentData.Instance.PlayerDoneDeals);
         Assert.Equal(gold.ToString(), Stored(user, "gold"));
         Assert.Empty(Engine.Errors);
     }
