@@ -163,6 +163,19 @@ namespace Host
             {
                 Add(UI(panel.Name, canvas), panel);
             }
+            // The enders' rows: one skill ("ender_" + resource) for each resource, adding 100 of
+            // it; the row's label shows the resource's name.
+            EndersScreen enders = (EndersScreen)_made.Last(c => c is EndersScreen);
+            Set(enders, "_listCell", resources.Select(r =>
+            {
+                EnderCell cell = Add<EnderCell>(UI("EnderCell " + r.N, enders.gameObject));
+                Set(cell, "_id", "ender_" + r.N.ToLower());
+                Set(cell, "_valueEnder", 100);
+                Set(cell, "_resourceName", r.N);
+                Set(cell, "_resourceText", UI<Text>("Resource", cell.gameObject));
+                cell.ResourceText = r.N;
+                return cell;
+            }).ToList());
             // The end ranking: one slot per player, best first, and the continue-or-leave popup.
             RankingTalent ranking = Add<RankingTalent>(UI("RankingTalent", canvas));
             GameObject rankScreen = UI("RankTalentScreen", ranking.gameObject, false);

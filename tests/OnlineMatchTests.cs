@@ -209,7 +209,7 @@ public class OnlineMatchTests : IDisposable
     /// The match of the waiting room above, started by the force start, with the friend back in
     /// the room (seat 2) and the game's first turn shown.
     /// </summary>
-    OtherPlayer StartMatch(out string room)
+    internal OtherPlayer StartMatch(out string room)
     {
         room = WaitInOwnPublicRoom();
         lock (TestScenes.Server.Store)
@@ -231,7 +231,7 @@ public class OnlineMatchTests : IDisposable
     /// The game's turn from its start: the turn banner, the exchange die rolled from its popup
     /// and kept; done when the end turn button shows. Returns the exchange value.
     /// </summary>
-    static int PlayMyTurn()
+    internal static int PlayMyTurn()
     {
         GameManager manager = GameManager.Instance;
         PopUp popup = Field<PopUp>(PopUpManager.Instance, "genericPopUp");
@@ -249,7 +249,7 @@ public class OnlineMatchTests : IDisposable
     }
 
     /// <summary>The end turn tip of the mentor, closed by its button.</summary>
-    static void CloseMentorTip()
+    internal static void CloseMentorTip()
     {
         if (Field<GameObject>(MentorManager.Instance, "_tip").activeSelf)
         {
@@ -330,7 +330,7 @@ public class OnlineMatchTests : IDisposable
     /// Another player's Photon client: it is serviced on every engine frame, keeps what it
     /// receives, and acts on the room with the game's own keys.
     /// </summary>
-    sealed class OtherPlayer : IDisposable
+    internal sealed class OtherPlayer : IDisposable
     {
         public readonly LoadBalancingClient Client = new LoadBalancingClient();
         public readonly List<EventData> Events = new List<EventData>();
