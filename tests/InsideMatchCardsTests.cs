@@ -6,6 +6,7 @@ using ProjectParadise;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static InsideMatchTests;
 
 /// <summary>
 /// The cards of a single-player match: the challenges paying gold, and the board's panels that
@@ -13,19 +14,6 @@ using Xunit;
 /// </summary>
 public class InsideMatchCardsTests
 {
-    static object Field(object target, string name)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-            if (f != null)
-            {
-                return f.GetValue(target);
-            }
-        }
-        throw new MissingFieldException(target.GetType().Name, name);
-    }
-
     static int Gold(Player p)
     {
         return (int)Field(p, "_gold");

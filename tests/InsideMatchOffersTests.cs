@@ -6,6 +6,7 @@ using ProjectParadise;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static InsideMatchTests;
 
 /// <summary>
 /// Offers between the players of a single-player match: made on the offer screen, answered in the
@@ -13,19 +14,6 @@ using Xunit;
 /// </summary>
 public class InsideMatchOffersTests
 {
-    static object Field(object target, string name)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-            if (f != null)
-            {
-                return f.GetValue(target);
-            }
-        }
-        throw new MissingFieldException(target.GetType().Name, name);
-    }
-
     /// <summary>The board card that shows the given opponent, with its offer button.</summary>
     static Button OfferButton(Player opponent)
     {

@@ -67,7 +67,8 @@ public class InsideMatchTests
         return human;
     }
 
-    static object Field(object target, string name)
+    /// <summary>A field of the object or of a class it derives from, public or not.</summary>
+    internal static object Field(object target, string name)
     {
         for (Type t = target.GetType(); t != null; t = t.BaseType)
         {

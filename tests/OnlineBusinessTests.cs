@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using Xunit;
 using Xunit.Abstractions;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
-using OtherPlayer = OnlineMatchTests.OtherPlayer;
+using static OnlineHelpers;
 
 /// <summary>
 /// Offers between the two players of an online match and businesses completed online. Player 1
@@ -18,7 +18,6 @@ using OtherPlayer = OnlineMatchTests.OtherPlayer;
 /// </summary>
 public class OnlineBusinessTests : IDisposable
 {
-    const string FriendId = "100000000000002";
     const int MyId = 1;
     const int FriendSeat = 2;
 
@@ -351,23 +350,5 @@ public class OnlineBusinessTests : IDisposable
     static Button OfferButton(int seat)
     {
         return Field<Button>(Card(seat), "_offerButton");
-    }
-
-    static string Log()
-    {
-        return string.Join("\n", Engine.Errors);
-    }
-
-    static T Field<T>(object target, string name)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-            if (f != null)
-            {
-                return (T)f.GetValue(target);
-            }
-        }
-        throw new MissingFieldException(target.GetType().Name, name);
     }
 }

@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static OnlineHelpers;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 using Object = UnityEngine.Object;
 
@@ -17,25 +18,18 @@ using Object = UnityEngine.Object;
 /// </summary>
 public class OnlineInvitationTests : IDisposable
 {
-    const string Me = "100000000000001";
-    const string FriendId = "100000000000002";
-    const string FriendName = "Friend Player";
     const string FriendRoom = "Weekend&Friend Player-000001";
 
     readonly List<OtherPlayer> _others = new List<OtherPlayer>();
 
     public OnlineInvitationTests()
     {
-        Environment.SetEnvironmentVariable("FB_FRIENDS", FriendId + ":" + FriendName);
+        BeFriends();
     }
 
     public void Dispose()
     {
-        foreach (OtherPlayer other in _others)
-        {
-            other.Dispose();
-        }
-        Environment.SetEnvironmentVariable("FB_FRIENDS", null);
+        EndOthers(_others);
     }
 
     [Fact]
@@ -227,66 +221,8 @@ public class OnlineInvitationTests : IDisposable
         Assert.True(Engine.RunUntil(() => window.activeSelf, 100));
     }
 
-    static T Field<T>(object target, string name)
-    {
-        return (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(target);
-    }
-
-    /// <summary>The main scene, not yet signed in.</summary>
-    static void StartSignedOut()
-    {
-        TestScenes.Launch(playedTutorial: true);
-        Assert.True(TestScenes.RunUntilScene("01_Main_Scene"));
-        Engine.Frames(5);
-    }
-
-    /// <summary>The player taps the sign-in button; done when the lists of the main menu are filled.</summary>
-    static void SignIn()
-    {
-        ((InitialScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(InitialScreen))).LoginHandle();
-        Assert.True(Engine.RunUntil(() => GameMultiplayerClient.Instance.IsConnected, 200));
-        Engine.Frames(60);
-    }
-
     OtherPlayer Other(string userId, string name)
     {
-        OtherPlayer other = new OtherPlayer(userId, name);
-        _others.Add(other);
-        return other;
-    }
-
-    /// <summary>Another player's Photon client, serviced on every engine frame.</summary>
-    sealed class OtherPlayer : IDisposable
-    {
-        public readonly LoadBalancingClient Client = new LoadBalancingClient();
-
-        public OtherPlayer(string userId, string name)
-        {
-            Client.UserId = userId;
-            Client.NickName = name;
-            Engine.FrameTick += Service;
-            Client.ConnectToRegionMaster("US");
-            Service();
-            Service();
-        }
-
-        public void Service()
-        {
-            Client.Service();
-        }
-
-        public void Create(string roomName, int maxPlayers, bool visible)
-        {
-            RoomOptions options = new RoomOptions { MaxPlayers = (byte)maxPlayers, IsVisible = visible, PlayerTtl = int.MaxValue, EmptyRoomTtl = int.MaxValue };
-            options.CustomRoomProperties = new Hashtable { { GameMultiplayerClient.ROOM_TYPE, visible ? "Public" : "Private" } };
-            Assert.True(Client.OpCreateRoom(roomName, options, TypedLobby.Default));
-            Service();
-            Assert.Equal(ClientState.Joined, Client.State);
-        }
-
-        public void Dispose()
-        {
-            Engine.FrameTick -= Service;
-        }
+        return OnlineHelpers.Other(_others, userId, name);
     }
 }

@@ -10,6 +10,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using Xunit.Abstractions;
+using static OnlineHelpers;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 using Object = UnityEngine.Object;
 using PhotonPlayer = ExitGames.Client.Photon.LoadBalancing.Player;
@@ -22,9 +23,6 @@ using PhotonPlayer = ExitGames.Client.Photon.LoadBalancing.Player;
 /// </summary>
 public class OnlinePlayTests : IDisposable
 {
-    const string Me = "100000000000001";
-    const string FriendId = "100000000000002";
-    const string FriendName = "Friend Player";
     const string ThirdId = "100000000000003";
     const string ThirdName = "Third Player";
 
@@ -34,16 +32,12 @@ public class OnlinePlayTests : IDisposable
     public OnlinePlayTests(ITestOutputHelper output)
     {
         _out = output;
-        Environment.SetEnvironmentVariable("FB_FRIENDS", FriendId + ":" + FriendName);
+        BeFriends();
     }
 
     public void Dispose()
     {
-        foreach (OtherPlayer other in _others)
-        {
-            other.Dispose();
-        }
-        Environment.SetEnvironmentVariable("FB_FRIENDS", null);
+        EndOthers(_others);
         Environment.SetEnvironmentVariable("FB_USER_ID", null);
         Environment.SetEnvironmentVariable("FB_USER_NAME", null);
     }
@@ -188,11 +182,6 @@ public class OnlinePlayTests : IDisposable
 
     // ------------------------------------------------------------------ the two players
 
-    static InitialScreen Initial()
-    {
-        return (InitialScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(InitialScreen));
-    }
-
     /// <summary>The main scene, not yet signed in; the friend and a third player are known to the server.</summary>
     void StartSignedOutWithFriends()
     {
@@ -204,43 +193,9 @@ public class OnlinePlayTests : IDisposable
         }
     }
 
-    /// <summary>
-    /// From the lobby's new match button: the number of players, private or public, a short
-    /// match, other players to invite; confirmed, the invite screen lists the players.
-    /// </summary>
-    static InviteOtherPlayersScreen OpenInviteScreen(bool privateMatch, int players)
-    {
-        Initial().SetMultiplayer();
-        Engine.Frames(2);
-        GameModeScreen mode = (GameModeScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(GameModeScreen));
-        ScreenManager.Instance.ChangeScreen(mode);
-        Engine.Frames(2);
-        Toggle toggle = Field<Toggle>(mode, "_privateMatchToggle");
-        toggle.isOn = privateMatch;
-        mode.PrivateMatchToggleChange();
-        mode.SetPlayerNumber(players);
-        if (Object.FindObjectsOfType<GameTypeObject>().Length == 0)
-        {
-            // Coming back, the second step is still shown.
-            mode.NextStep();
-            Engine.Frames(2);
-        }
-        Object.FindObjectsOfType<GameTypeObject>().First(t => t.MyGameType == GameTypeObject.GameType.SHORT).SelectMe();
-        mode.SetChosenGameWhoToCall("invite");
-        mode.Confirm();
-        InviteOtherPlayersScreen invite = (InviteOtherPlayersScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(InviteOtherPlayersScreen));
-        Assert.True(Engine.RunUntil(() => invite.gameObject.activeInHierarchy && Object.FindObjectsOfType<AnotherPlayer>().Length > 0, 100));
-        return invite;
-    }
-
     static void PickPlayer(string name)
     {
         Object.FindObjectsOfType<AnotherPlayer>().First(p => p.MyName == name).Select();
-    }
-
-    static T Field<T>(object target, string name)
-    {
-        return (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(target);
     }
 
     /// <summary>The messages of the popups on screen.</summary>
@@ -258,22 +213,6 @@ public class OnlinePlayTests : IDisposable
         }
     }
 
-    /// <summary>The main scene, not yet signed in.</summary>
-    void StartSignedOut()
-    {
-        TestScenes.Launch(playedTutorial: true);
-        Assert.True(TestScenes.RunUntilScene("01_Main_Scene"));
-        Engine.Frames(5);
-    }
-
-    /// <summary>The player taps the sign-in button; done when the lists of the main menu are filled.</summary>
-    void SignIn()
-    {
-        Initial().LoginHandle();
-        Assert.True(Engine.RunUntil(() => GameMultiplayerClient.Instance.IsConnected, 200));
-        Engine.Frames(60);
-    }
-
     /// <summary>A Facebook request sent from another user's game (the SDK's own call, signed in as that user).</summary>
     static void SendFacebookRequest(string from, string to, string roomName)
     {
@@ -287,48 +226,6 @@ public class OnlinePlayTests : IDisposable
 
     OtherPlayer Other(string userId, string name)
     {
-        OtherPlayer other = new OtherPlayer(userId, name);
-        _others.Add(other);
-        return other;
-    }
-
-    /// <summary>
-    /// Another player's Photon client: it is serviced on every engine frame, keeps what it
-    /// receives, and acts on the room with the game's own keys.
-    /// </summary>
-    sealed class OtherPlayer : IDisposable
-    {
-        public readonly LoadBalancingClient Client = new LoadBalancingClient();
-        public readonly List<EventData> Events = new List<EventData>();
-
-        public OtherPlayer(string userId, string name)
-        {
-            Client.UserId = userId;
-            Client.NickName = name;
-            Client.OnEventAction += e => Events.Add(e);
-            Engine.FrameTick += Service;
-            Client.ConnectToRegionMaster("US");
-            Service();
-            Service();
-        }
-
-        public void Service()
-        {
-            Client.Service();
-        }
-
-        public void Create(string roomName, int maxPlayers, bool visible)
-        {
-            RoomOptions options = new RoomOptions { MaxPlayers = (byte)maxPlayers, IsVisible = visible, PlayerTtl = int.MaxValue, EmptyRoomTtl = int.MaxValue };
-            options.CustomRoomProperties = new Hashtable { { GameMultiplayerClient.ROOM_TYPE, visible ? "Public" : "Private" } };
-            Assert.True(Client.OpCreateRoom(roomName, options, TypedLobby.Default));
-            Service();
-            Assert.Equal(ClientState.Joined, Client.State);
-        }
-
-        public void Dispose()
-        {
-            Engine.FrameTick -= Service;
-        }
+        return OnlineHelpers.Other(_others, userId, name);
     }
 }
