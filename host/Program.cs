@@ -34,10 +34,16 @@ namespace Host
             SceneManager.LoadScene(0);
 
             int frames = 0;
+            string scene = null;
             while (!Engine.QuitRequested && (maxFrames < 0 || frames < maxFrames))
             {
                 Engine.Frame();
                 frames++;
+                if (SceneManager.GetActiveScene().name != scene)
+                {
+                    scene = SceneManager.GetActiveScene().name;
+                    Console.WriteLine("[Scene] " + scene);
+                }
             }
             server?.Stop();
             return 0;
