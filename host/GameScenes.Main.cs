@@ -45,17 +45,9 @@ namespace Host
                 Set(item, "_type", UnityEngine.Purchasing.ProductType.NonConsumable);
                 return item;
             }).ToArray());
-            // The life packs (3, 12, 24 and 50 lives) are sold as consumables.
-            Set(storeManager, "_items", ((BaseItem[])Get(storeManager, "_items")).Concat(LifeProducts.Select(sku =>
-            {
-                var item = new BaseItem();
-                Set(item, "_uniqueID", sku);
-                Set(item, "_androidSKU", sku);
-                Set(item, "_type", UnityEngine.Purchasing.ProductType.Consumable);
-                return item;
-            })).ToArray());
-            // The gold packs and the re-roll packs the store's lists sell, also consumables.
-            Set(storeManager, "_items", ((BaseItem[])Get(storeManager, "_items")).Concat(GoldProducts.Concat(DiceProducts).Select(sku =>
+            // The life packs (3, 12, 24 and 50 lives), the gold packs and the re-roll packs the
+            // store's lists sell are consumables.
+            Set(storeManager, "_items", ((BaseItem[])Get(storeManager, "_items")).Concat(LifeProducts.Concat(GoldProducts).Concat(DiceProducts).Select(sku =>
             {
                 var item = new BaseItem();
                 Set(item, "_uniqueID", sku);

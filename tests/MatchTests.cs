@@ -272,6 +272,18 @@ public class MatchTests
     }
 
     /// <summary>
+    /// A SHORT match of the human and two CPUs, at the human's first turn once both CPUs' offers
+    /// have reached him.
+    /// </summary>
+    static void AtTheHumansFirstTurnWithBothCpuOffers()
+    {
+        SetUpGameFromMainMenu(2, GameTypeObject.GameType.SHORT);
+        ChooseHumanTerritory();
+        GameManager manager = GameManager.Instance;
+        Assert.True(Engine.RunUntil(() => manager.PlayerTurn == manager.HumanPlayer && Offers(manager.HumanPlayer).Count == 2, 3000));
+    }
+
+    /// <summary>
     /// CPU players through the LanteNo messages: at the turn change each CPU that has less than
     /// the human in three resources turns to its bad mood; on a CPU's turn the other CPU offers
     /// what that CPU's business needs and, in the bad mood, asks 20-30 investor percent per
@@ -281,11 +293,9 @@ public class MatchTests
     [Fact]
     public void ACpuInItsBadMoodRejectsAnOfferAboveItsLimitAndEndsItsTurnOnceEveryoneAnswered()
     {
-        SetUpGameFromMainMenu(2, GameTypeObject.GameType.SHORT);
-        ChooseHumanTerritory();
+        AtTheHumansFirstTurnWithBothCpuOffers();
         GameManager manager = GameManager.Instance;
         Player human = manager.HumanPlayer;
-        Assert.True(Engine.RunUntil(() => manager.PlayerTurn == human && Offers(human).Count == 2, 3000));
         Player first = manager.PlayersListOffline[1];
         Player second = manager.PlayersListOffline[2];
 
@@ -350,11 +360,9 @@ public class MatchTests
     [Fact]
     public void ACpuInItsGoodMoodAcceptsAnOfferAboveTheBadMoodLimit()
     {
-        SetUpGameFromMainMenu(2, GameTypeObject.GameType.SHORT);
-        ChooseHumanTerritory();
+        AtTheHumansFirstTurnWithBothCpuOffers();
         GameManager manager = GameManager.Instance;
         Player human = manager.HumanPlayer;
-        Assert.True(Engine.RunUntil(() => manager.PlayerTurn == human && Offers(human).Count == 2, 3000));
         Player first = manager.PlayersListOffline[1];
         Player second = manager.PlayersListOffline[2];
 

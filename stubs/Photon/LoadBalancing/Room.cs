@@ -60,14 +60,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
             {
                 if (entry.Key is string)
                 {
-                    if (entry.Value == null)
-                    {
-                        CustomProperties.Remove(entry.Key);
-                    }
-                    else
-                    {
-                        CustomProperties[entry.Key] = entry.Value;
-                    }
+                    MergeCustom(CustomProperties, entry);
                 }
                 else if (entry.Key is byte)
                 {
@@ -90,6 +83,19 @@ namespace ExitGames.Client.Photon.LoadBalancing
                             break;
                     }
                 }
+            }
+        }
+
+        /// <summary>Merges one string-keyed property into a custom property table: null removes it.</summary>
+        internal static void MergeCustom(Hashtable custom, KeyValuePair<object, object> entry)
+        {
+            if (entry.Value == null)
+            {
+                custom.Remove(entry.Key);
+            }
+            else
+            {
+                custom[entry.Key] = entry.Value;
             }
         }
 
@@ -285,14 +291,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
             {
                 if (entry.Key is string)
                 {
-                    if (entry.Value == null)
-                    {
-                        CustomProperties.Remove(entry.Key);
-                    }
-                    else
-                    {
-                        CustomProperties[entry.Key] = entry.Value;
-                    }
+                    RoomInfo.MergeCustom(CustomProperties, entry);
                 }
                 else if (entry.Key is byte)
                 {
