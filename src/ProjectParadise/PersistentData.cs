@@ -22,8 +22,6 @@ namespace ProjectParadise
 
         private List<string> _completedBusiness = new List<string>();
         private Dictionary<string, Sprite> _pictures = new Dictionary<string, Sprite>();
-        private Image _playerImage;
-        private bool _mainScreenLoaded;
 
         #region Match choices
 
@@ -219,9 +217,11 @@ namespace ProjectParadise
             Gender = gender;
         }
 
+        /// <summary>
+        /// Nothing in the game reads the saved image back.
+        /// </summary>
         public void SaveImage(Image image)
         {
-            _playerImage = image;
         }
 
         public void SavePlayerPicture(Sprite picture)
@@ -398,11 +398,10 @@ namespace ProjectParadise
         }
 
         /// <summary>
-        /// Called by the loading overlay once the main menu's art is in place.
+        /// Called by the loading overlay once the main menu's art is in place; nothing reads it.
         /// </summary>
         public void AlreadyLoadedMainScreen()
         {
-            _mainScreenLoaded = true;
         }
 
         #endregion

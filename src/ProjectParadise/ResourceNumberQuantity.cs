@@ -1,4 +1,3 @@
-using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -9,7 +8,7 @@ namespace ProjectParadise
     /// UI it appears beside a target (left, right or centred) and drifts up. Either way it
     /// destroys itself when the motion ends.
     /// </summary>
-    public class ResourceNumberQuantity : MonoBehaviour
+    public class ResourceNumberQuantity : FloatingToken
     {
         private const float BOARD_RISE = 1f;
         private const float UI_OFFSET = 100f;
@@ -17,13 +16,6 @@ namespace ProjectParadise
         private const float UI_TIME = 1f;
 
         public Text textValue;
-
-        private Camera _camera;
-
-        public void SetCamera(Camera camera)
-        {
-            _camera = camera;
-        }
 
         /// <summary>
         /// Rises one unit from position over time seconds.
@@ -51,27 +43,6 @@ namespace ProjectParadise
             }
 
             StartCoroutine(Move(start, start + new Vector3(0f, UI_RISE, 0f), UI_TIME));
-        }
-
-        private void LateUpdate()
-        {
-            if (_camera != null)
-            {
-                transform.rotation = _camera.transform.rotation;
-            }
-        }
-
-        private IEnumerator Move(Vector3 from, Vector3 to, float time)
-        {
-            float elapsed = 0f;
-            transform.position = from;
-            while (elapsed < time)
-            {
-                yield return null;
-                elapsed += Time.deltaTime;
-                transform.position = Vector3.Lerp(from, to, elapsed / time);
-            }
-            Destroy(gameObject);
         }
     }
 }

@@ -10,7 +10,7 @@ namespace ProjectParadise
     /// rises from a territory, or drops onto one; each ends by destroying the token. The image
     /// shows the resource whose name contains one of the known words (talent otherwise).
     /// </summary>
-    public class ResourcesMovement : MonoBehaviour
+    public class ResourcesMovement : FloatingToken
     {
         private const float SEGMENT_TIME = 0.75f;
         private const float RISE = 1f;
@@ -26,13 +26,6 @@ namespace ProjectParadise
         [SerializeField] private Sprite _resourceKnowledge;
         [SerializeField] private Sprite _resourceTalent;
         [SerializeField] private Sprite _resourcePeople;
-
-        private Camera _camera;
-
-        public void SetCamera(Camera camera)
-        {
-            _camera = camera;
-        }
 
         /// <summary>
         /// Flies through the points of path in order (the list is copied, so the caller may reuse
@@ -60,14 +53,6 @@ namespace ProjectParadise
             StartCoroutine(Move(position, position + new Vector3(0f, -DROP, 0f), DROP_TIME));
         }
 
-        private void LateUpdate()
-        {
-            if (_camera != null)
-            {
-                transform.rotation = _camera.transform.rotation;
-            }
-        }
-
         private IEnumerator FollowPath(List<Vector3> path)
         {
             transform.position = path[0];
@@ -77,24 +62,6 @@ namespace ProjectParadise
             }
             SingletonMonoBehaviour<SendResourcesManager>.Instance.ResourceDecrement();
             Destroy(gameObject);
-        }
-
-        private IEnumerator Move(Vector3 from, Vector3 to, float time)
-        {
-            yield return StartCoroutine(Travel(from, to, time));
-            Destroy(gameObject);
-        }
-
-        private IEnumerator Travel(Vector3 from, Vector3 to, float time)
-        {
-            float elapsed = 0f;
-            transform.position = from;
-            while (elapsed < time)
-            {
-                yield return null;
-                elapsed += Time.deltaTime;
-                transform.position = Vector3.Lerp(from, to, elapsed / time);
-            }
         }
 
         private Sprite GetResourceImage(string name)
