@@ -33,15 +33,20 @@ public class LanteNoTests
         Entity entity = NewEntity();
         var state = new Recorder("good");
         entity.ChangeState(state);
+        var other = new Recorder("other");
+        new GameObject("cpu2").AddComponent<Entity>().ChangeState(other);
 
         MessageDispatcher.Instance().DispatchMessage(0, -1, entity.ID, MessageType.MAKE_OFFER, null);
         MessageDispatcher.Instance().DispatchMessage(1, -1, entity.ID, MessageType.CHECK_OFFER_LIST, null);
+        // A delayed broadcast: two telegrams due at the same moment.
+        MessageDispatcher.Instance().DispatchMessage(0.5, -1, EntityType.DEFAULT_ENTITY_TYPE, MessageType.TURN_GOOD, null, true);
         MessageDispatcher.Instance().DispatchDelayedMessages();
         Assert.Equal(new[] { "good.Enter", "good:MAKE_OFFER" }, state.Calls);
 
         Engine.RunUntil(() => Time.time > 1.1f, 100);
         MessageDispatcher.Instance().DispatchDelayedMessages();
-        Assert.Equal("good:CHECK_OFFER_LIST", state.Calls[2]);
+        Assert.Equal(new[] { "good.Enter", "good:MAKE_OFFER", "good:TURN_GOOD", "good:CHECK_OFFER_LIST" }, state.Calls);
+        Assert.Equal(new[] { "other.Enter", "other:TURN_GOOD" }, other.Calls);
     }
 
     [Fact]
@@ -66,11 +71,14 @@ public class LanteNoTests
         var keys = new List<float> { 2f, 9f, 1f, 5f };
         var high = new PriorityQ(4);
         var low = new IndexedPriorityQLow(keys, 4);
+        var lowest = new PriorityQLow(4);
         for (int i = 0; i < keys.Count; i++)
         {
             high.Insert(keys[i]);
             low.insert(i);
+            lowest.insert(keys[i]);
         }
+        Assert.Equal(new[] { 1f, 2f, 5f, 9f }, new[] { lowest.pop(), lowest.pop(), lowest.pop(), lowest.pop() });
         Assert.Equal(new[] { 9f, 5f, 2f, 1f }, new[] { high.pop(), high.pop(), high.pop(), high.pop() });
         Assert.Equal(new[] { 2, 0, 3, 1 }, new[] { low.Pop(), low.Pop(), low.Pop(), low.Pop() });
     }

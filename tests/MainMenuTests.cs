@@ -386,8 +386,8 @@ public class MainMenuTests
     [Fact]
     public void SoundChoicesAreKeptAndTheSoundButtonSwitchesAllSound()
     {
-        // Sound was left on by the sound button before.
-        InitialScreen menu = MainMenu(store => PlayerPrefs.SetInt(DatabaseConstants.SOUND_STATE, 1));
+        // A fresh install: no sound state stored yet.
+        InitialScreen menu = MainMenu();
         var options = (OptionsScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(OptionsScreen));
         ScreenManager.Instance.ChangeScreen(options);
         Toggle sfx = options.transform.Find("soundfxToggle").GetComponent<Toggle>();
@@ -407,6 +407,13 @@ public class MainMenuTests
         Assert.Equal("AudioOff", sound.GetComponent<Image>().sprite.name);
         Assert.Equal(0f, AudioController.GetCategoryVolume("Music"));
         Assert.Equal(0f, AudioController.GetCategoryVolume("SFX"));
+        // Still off at the next launch with the same saved data.
+        Engine.Reset(Application.persistentDataPath);
+        Host.GameScenes.RegisterAll();
+        SceneManager.LoadScene(0);
+        Assert.True(TestScenes.RunUntilScene("01_Main_Scene"));
+        Assert.False(Database.Instance.CheckSoundState());
+        sound = Object.FindObjectOfType<InitialScreen>().transform.Find("SoundButton").GetComponent<Button>();
         sound.onClick.Invoke();
         Assert.Equal("AudioOn", sound.GetComponent<Image>().sprite.name);
         Assert.Equal(0.75f, AudioController.GetCategoryVolume("Music"));

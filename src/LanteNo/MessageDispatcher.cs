@@ -10,11 +10,11 @@ namespace LanteNo
         public const object NO_ADDITIONAL_INFO = null;
         public const int SENDER_ID_IRRELEVANT = -1;
 
-        private SortedDictionary<double, Telegram> priorityQ;
+        private List<Telegram> priorityQ;
 
         private MessageDispatcher()
         {
-            priorityQ = new SortedDictionary<double, Telegram>();
+            priorityQ = new List<Telegram>();
         }
 
         private static MessageDispatcher instance = new MessageDispatcher();
@@ -81,7 +81,7 @@ namespace LanteNo
                 telegram.DispatchTime = CurrentTime + delay;
 
                 // and put it in the queue
-                priorityQ.Add(telegram.DispatchTime, telegram);
+                priorityQ.Add(telegram);
             }
         }
 
@@ -105,7 +105,7 @@ namespace LanteNo
             {
                 double CurrentTime = Time.time;
                 telegram.DispatchTime = CurrentTime + delay;
-                priorityQ.Add(telegram.DispatchTime, telegram);
+                priorityQ.Add(telegram);
             }
         }
 
@@ -152,7 +152,7 @@ namespace LanteNo
         {
             double CurrentTime = Time.time;
 
-            List<Telegram> refList = new List<Telegram>(priorityQ.Values);
+            List<Telegram> refList = priorityQ;
             TelegramComparer<Telegram> comparer = new TelegramComparer<Telegram>();
             refList.Sort(comparer);
 
@@ -163,8 +163,6 @@ namespace LanteNo
                 BaseGameEntity pReceiver = EntityManager.Instance().GetEntityFromID(telegram.Receiver);
 
                 Discharge(ref pReceiver, telegram);
-
-                priorityQ.Remove(refList[0].DispatchTime);
 
                 refList.RemoveAt(0);
             }

@@ -65,7 +65,7 @@ namespace LanteNo
         /// Add a new time into the queue
         /// </summary>
         /// <param name="item">Time to Save</param>
-        private void insert(float item)
+        public void insert(float item)
         {
             if (mSize + 1 > mMaxSize)
                 throw new Exception("mSize+1 must be minor than or equal mMaxSize");

@@ -227,8 +227,7 @@ namespace ProjectParadise
         }
         public void ChangeSound()
         {
-            // A missing key reads as 0 here, so toggling before any check stores 1.
-            int sound = PlayerPrefs.GetInt(DatabaseConstants.SOUND_STATE);
+            int sound = PlayerPrefs.GetInt(DatabaseConstants.SOUND_STATE, 1);
             if (sound == 1)
             {
                 PlayerPrefs.SetInt(DatabaseConstants.SOUND_STATE, 0);
