@@ -98,7 +98,7 @@ public class MainMenuTests
         for (int i = 0; i < 2; i++)
         {
             int before = Requests("listmyplayinggamesv2");
-            // Back in the app: the menu drops the connection, and focus coming back connects again.
+            // Back in the app: the menu drops the connection and connects again.
             Engine.ApplicationPause(true);
             Engine.ApplicationPause(false);
             Engine.Frames(5);
@@ -451,6 +451,12 @@ public class MainMenuTests
     public void LoggingOutRestartsTheGameSignedOut()
     {
         MainMenu();
+        // Back on the main menu from the lobby: the menu makes a fresh connection.
+        ScreenManager.Instance.ChangeScreen(ScreenManager.Instance.GetScreenTypeOf(typeof(MultiplayerLobby)));
+        Engine.Frames(5);
+        ScreenManager.Instance.ChangeScreen(ScreenManager.Instance.GetScreenTypeOf(typeof(InitialScreen)));
+        Engine.Frames(60);
+        Assert.Equal(ExitGames.Client.Photon.LoadBalancing.ClientState.JoinedLobby, GameMultiplayerClient.Instance.ClientState);
         var options = (OptionsScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(OptionsScreen));
         ScreenManager.Instance.ChangeScreen(options);
         Assert.True(options.transform.Find("logout").GetComponent<Button>().interactable);

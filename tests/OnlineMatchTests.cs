@@ -174,7 +174,13 @@ public class OnlineMatchTests : IDisposable
         invite.SendInvites();
         Assert.True(TestScenes.RunUntilScene("02_Gameplay_Scene", 3000), Log());
         string room = GameMultiplayerClient.Instance.CurrentRoomName;
+        ChooseTerritoryAndWait();
+        return room;
+    }
 
+    /// <summary>The player chooses a free territory and waits in the room's waiting screen.</summary>
+    internal static void ChooseTerritoryAndWait()
+    {
         ChooseTerritoryScreen choose = (ChooseTerritoryScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(ChooseTerritoryScreen));
         Assert.True(Engine.RunUntil(() => choose.gameObject.activeSelf && Field<bool>(choose, "selectingTerritory"), 2000), Log());
         // The player taps a free territory and confirms it.
@@ -188,7 +194,6 @@ public class OnlineMatchTests : IDisposable
         TerritoryCardScreen.Instance.HideCard();
         RankTurnScreen rank = (RankTurnScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(RankTurnScreen));
         Assert.True(Engine.RunUntil(() => rank.gameObject.activeSelf && Field<List<ChooseTerritoryTimeout>>(rank, "_timeouts")?.Count == 1, 600), Log());
-        return room;
     }
 
     /// <summary>

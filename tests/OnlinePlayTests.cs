@@ -106,6 +106,10 @@ public class OnlinePlayTests : IDisposable
         {
             Assert.Equal(1, TestScenes.Server.Store.User(Me).LifeBack.Count(l => l != null));
         }
+        // The player chooses a territory: the room waits for the invited friend.
+        OnlineMatchTests.ChooseTerritoryAndWait();
+        Engine.Frames(60);
+        Assert.False(GameManager.Instance.IsGameStarted);
         // The invited friend finds the room by its name and sits down in it.
         OtherPlayer friend = Other(FriendId, FriendName);
         Assert.True(friend.Client.OpJoinRoom(room.Name));

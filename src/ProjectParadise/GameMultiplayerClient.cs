@@ -439,6 +439,8 @@ namespace ProjectParadise
                         if (_client.IsCreatingRoom && !SingletonMonoBehaviour<PersistentData>.Instance.JoinedDummyRoom)
                         {
                             _client.IsCreatingRoom = false;
+                            // The invited count, saved once the room was asked for, goes into the room.
+                            _client.CurrentRoom.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { PLAYERS_INVITED, SingletonMonoBehaviour<PersistentData>.Instance.NumberOfPlayersInvited } });
                             NetworkConnection.Instance.UseLife();
                         }
                         else

@@ -292,9 +292,9 @@ namespace ProjectParadise
 
             Debug.Log(" Photon isConnected:" + GameMultiplayerClient.Instance.IsConnected + " FB isLoggedIn:" + FB.IsLoggedIn);
 
-            // Connects only when not connected and logged in. Without a login the player stays
-            // offline in single-player mode.
-            if (!GameMultiplayerClient.Instance.IsConnected && FB.IsLoggedIn)
+            // Connects when logged in. Without a login the player stays offline in single-player
+            // mode.
+            if (FB.IsLoggedIn)
             {
                 GameMultiplayerClient.Instance.Connect();
             }
