@@ -354,9 +354,9 @@ namespace ProjectParadise
             {
                 if (GameMultiplayerClient.Instance.IsPrivateRoom())
                 {
-                    // A private room starts as soon as it holds the invited count or the room
-                    // maximum. A public room needs the maximum.
-                    if (playerList.Count >= numberOfInvitedFriends || playerList.Count >= GameMultiplayerClient.Instance.MaxPlayersInRoom)
+                    // A private room starts as soon as it holds its creator and every invited
+                    // friend, or the room maximum. A public room needs the maximum.
+                    if (playerList.Count > numberOfInvitedFriends || playerList.Count >= GameMultiplayerClient.Instance.MaxPlayersInRoom)
                     {
                         GameMultiplayerClient.Instance.ForceStart(false);
                         StopCoroutine(RefreshOnlineRank()); //Guarantee that won't reorder when players are rolling dice
