@@ -138,6 +138,10 @@ namespace Host
             Add<PlayerTurnScreen>(UI("PlayerTurnScreen", canvas));
             Add<StarterScreen>(UI("StarterScreen", canvas));
             Add<TelvaVik.SendVideoGold>(UI("SendVideoGold", canvas));
+            // The in-match options panel: its screen and background stay closed until it opens.
+            GameOptions gameOptions = Add<GameOptions>(UI("GameOptions", canvas));
+            Set(gameOptions, "_screen", UI("Screen", gameOptions.gameObject, false));
+            Set(gameOptions, "_background", UI("Background", gameOptions.gameObject, false));
 
             PlayersCardsManager cards = Add<PlayersCardsManager>(UI("PlayersCardsManager", canvas));
             Set(cards, "_listCards", Enumerable.Range(1, 6).Select(i => Add<PlayerCard>(UI("PlayerCard" + i, cards.gameObject, false))).ToList());
@@ -243,6 +247,8 @@ namespace Host
             Set(canvas.GetComponentInChildren<TerritoryPanel>(true), "_insightCard", canvas.GetComponentInChildren<SelectCardScreen>(true).insightCardParent);
 
             Finish();
+            DragIcons(exchange);
+            DragIcons(makeOffer);
             TutorialHands(canvas);
             // The partnership panels of the player cards and of the own card open only while
             // neither the maximized business card nor the card choice shows; both start closed.
@@ -255,6 +261,24 @@ namespace Host
                 Set(owner, "_panelSelectCards", selectPanel);
             }
             _resources = null;
+        }
+
+        /// <summary>
+        /// The two drag icons of each amount control of a trade screen: "Offer" drags down onto
+        /// "Ask" to offer, "Ask" drags up onto "Offer" to ask.
+        /// </summary>
+        private static void DragIcons(Component screen)
+        {
+            foreach (Component control in screen.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().Name == "CustomOfferController"))
+            {
+                GameObject offer = UI("Offer", control.gameObject);
+                GameObject ask = UI("Ask", control.gameObject);
+                offer.transform.localPosition = new Vector3(0, 100, 0);
+                offer.AddComponent<Image>();
+                ask.AddComponent<Image>();
+                Set(offer.AddComponent<DragOfferResource>(), "_dropContainer", ask.transform);
+                Set(ask.AddComponent<DragOfferResource>(), "_dropContainer", offer.transform);
+            }
         }
 
         /// <summary>A list row (its texts and image as its own children).</summary>

@@ -134,6 +134,10 @@ namespace Host
             Set(initial, "sentInviteButtonPrefab", Prefab("SentInviteButton", typeof(RectTransform), typeof(SentInvite)));
             Text playerName = UI<Text>("PlayerName", initial.gameObject);
             Set(initial, "playerName", playerName);
+            // The caption beside it, in the chosen language.
+            MultiLanguageText nameLabel = Add<MultiLanguageText>(UI<Text>("NameLabel", initial.gameObject).gameObject);
+            Set(nameLabel, "_firstParent", "General");
+            Set(nameLabel, "_node", "Name");
             InitialLists(initial);
             DailyBonus(initial, canvas);
             InvitesPopups(canvas);

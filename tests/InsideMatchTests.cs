@@ -108,6 +108,17 @@ public class InsideMatchTests
         return screen;
     }
 
+    /// <summary>A finger's drag of a trade control's "Offer" or "Ask" icon onto the other one.</summary>
+    static void Drag(Component control, string icon)
+    {
+        var drag = control.transform.Find(icon).GetComponent<DragOfferResource>();
+        var data = new UnityEngine.EventSystems.PointerEventData(null) { position = ((Transform)Field(drag, "_dropContainer")).position };
+        drag.OnBeginDrag(data);
+        drag.OnDrag(data);
+        drag.OnEndDrag(data);
+        Engine.Frames(10);
+    }
+
     static int Stock(Territory t, string resource)
     {
         return t.Resources.First(r => r.R.N == resource).Q;
@@ -129,17 +140,17 @@ public class InsideMatchTests
         int[] before = { Stock(mine, asked), Stock(other, asked), Stock(mine, given), Stock(other, given), Stock(other, "Talent"), human.Talent };
 
         // Asking 10 and giving nothing breaks the balance rule: the popup tells the gap.
-        controllers[1].AskValue();
+        Drag(controllers[1], "Ask");
         screen.Deal();
         Assert.Contains(LanguageManager.LoadText("Popup", "ExchangeOfferMore").Replace("{0}", (10 * rate).ToString()),
             PopUpManager.Instance.GetComponentsInChildren<UnityEngine.UI.Text>(true).Select(t => t.text));
         Assert.Equal(before[0], Stock(mine, asked));
 
         // Giving 10 talent and 10 of another resource per step of the rate balances it.
-        talent.OfferValue();
+        Drag(talent, "Offer");
         for (int i = 1; i < rate; i++)
         {
-            controllers[0].OfferValue();
+            Drag(controllers[0], "Offer");
         }
         screen.Deal();
         // The territory panel shows the new stock as soon as it changes.
@@ -205,6 +216,7 @@ public class InsideMatchTests
 
         var choose = (ChooseTerritoryScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(ChooseTerritoryScreen));
         Assert.True(Engine.RunUntil(() => choose.gameObject.activeSelf && (Player)Field(choose, "playerSelectTerritory") == human, 20000));
+        Assert.DoesNotContain("not found", ((UnityEngine.UI.Text)Field(MentorManager.Instance, "_tipText")).text);
         // The two dice paid the owner and the partner their shares.
         int entrepreneur = card.EntrepreneurRewardMultiply * card.EntrepreneurValue;
         int investor = card.InvestorRewardMultiply * card.InvestorValue;

@@ -148,6 +148,7 @@ public class MainMenuTests
         Assert.Equal("pt", PlayerPrefs.GetString("SavedLanguage"));
         Assert.Contains("<Language>", PlayerPrefs.GetString("Language_Data_Portuguese"));
         Assert.NotEqual("Yes", LanguageManager.LoadText("General", "Yes"));
+        Assert.Equal("Nome", Object.FindObjectOfType<MultiLanguageText>().GetComponent<Text>().text);
         Assert.Empty(Engine.Errors);
     }
 
@@ -162,6 +163,30 @@ public class MainMenuTests
         Assert.Equal(0f, AudioController.GetCategoryVolume("Music"));
     }
 
+    /// <summary>The in-match options panel opens, turns music and effects off and closes again.</summary>
+    [Fact]
+    public void TheInMatchOptionsTurnMusicAndEffectsOff()
+    {
+        MainMenu();
+        PersistentData.Instance.SetSingleplayer();
+        PersistentData.Instance.SaveGameTypeAndNumberOfPlayers(GameTypeObject.GameType.SHORT, 3);
+        SceneManager.LoadScene("02_Gameplay_Scene");
+        Assert.True(TestScenes.RunUntilScene("02_Gameplay_Scene", 100));
+        GameOptions options = Object.FindObjectOfType<GameOptions>();
+        var screen = (GameObject)Get(options, "_screen");
+
+        options.OpenScreen();
+        Assert.True(screen.activeSelf);
+        options.SetMusic();
+        options.SetSFX();
+        Assert.False(Database.Instance.CheckMusicState() || Database.Instance.CheckSFXState());
+        Assert.Equal(0f, AudioController.GetCategoryVolume("Music"));
+        Assert.Equal(0f, AudioController.GetCategoryVolume("SFX"));
+        options.CloseScreen();
+        Assert.True(Engine.RunUntil(() => !screen.activeSelf, 20));
+        Assert.Empty(Engine.Errors);
+    }
+
     [Fact]
     public void TheDailyBonusPaysTheDayOfTheStreak()
     {
@@ -172,14 +197,14 @@ public class MainMenuTests
             me.DayStreak = 1;
         });
 
-        // Day 2 of the streak: day 1 shown as collected, day 2 pays its prize.
-        var (gold, quantity) = Host.GameScenes.DailyPrizes[2];
-        Assert.True(gold);
+        // Day 2 of the streak: day 1 shown as collected, day 2 pays its prize (re-rolls).
+        var (gold, quantity) = Host.GameScenes.DailyPrizes[1];
+        Assert.False(gold);
         DailyBonus bonus = Object.FindObjectOfType<DailyBonus>();
         Assert.True(bonus.gameObject.activeSelf);
-        Assert.Equal(10 + quantity, Database.Instance.GetHardCurrency());
-        Assert.Equal("AlreadyGet", bonus.transform.GetChild(1).GetComponent<Image>().sprite.name);
-        Assert.Equal("ThisDay", bonus.transform.GetChild(2).GetComponent<Image>().sprite.name);
+        Assert.Equal(3 + quantity, PlayerPrefs.GetInt(DatabaseConstants.DICE_AGAIN));
+        Assert.Equal("AlreadyGet", bonus.transform.GetChild(0).GetComponent<Image>().sprite.name);
+        Assert.Equal("ThisDay", bonus.transform.GetChild(1).GetComponent<Image>().sprite.name);
         bonus.Close();
         Assert.Empty(Engine.Errors);
     }

@@ -55,7 +55,7 @@ public class MatchTests
     /// <summary>
     /// Set-up, match start, turn cycle, exchange die, CPU turns and the end ranking in one run:
     /// the only input after the territory choice is the turn timer. A SHORT choice that a shown
-    /// step reset to MEDIUM (FAULTS 5) fails the length and round checks.
+    /// step reset to MEDIUM fails the length and round checks.
     /// </summary>
     [Fact]
     public void AShortMatchFromTheMainMenuEndsOnTheRankingByTotalPoints()
@@ -208,6 +208,7 @@ public class MatchTests
         Assert.False(manager.ButtonEndTurn.activeSelf);
         var closeTip = (Button)Get(MentorManager.Instance, "_closeButton");
         Assert.True(((GameObject)Get(MentorManager.Instance, "_tip")).activeSelf);
+        Assert.DoesNotContain("not found", ((Text)Get(MentorManager.Instance, "_tipText")).text);
         closeTip.onClick.Invoke();
         Player first = manager.PlayersListOffline[1];
         Assert.Same(first, manager.PlayerTurn);

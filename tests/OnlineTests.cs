@@ -26,12 +26,12 @@ public class OnlineTests : IDisposable
     {
         Environment.SetEnvironmentVariable("FB_FRIENDS", "200:Ann,300:Bob");
         LaunchSignedOut();
-        // Signed in for the last three days in a row: today is the fourth.
+        // Signed in for the last four days in a row: today is the fifth.
         User known = KnownPlayer();
         lock (TestScenes.Server.Store)
         {
             known.LastLoginDay = DateTime.UtcNow.Date.AddDays(-1);
-            known.DayStreak = 3;
+            known.DayStreak = 4;
         }
         Assert.False(FB.IsLoggedIn);
 
@@ -47,10 +47,10 @@ public class OnlineTests : IDisposable
             Assert.Equal("Local Player", known.Name);
             Assert.Equal("player" + PlayerId + "@example.com", known.Email);
             Assert.Equal("Android", known.Device);
-            Assert.Equal(4, known.DayStreak);
+            Assert.Equal(5, known.DayStreak);
         }
-        // The fifth slot of the strip (four days in a row, counted from 0) pays its gold on top
-        // of the 10 a new player starts with.
+        // The fifth slot of the strip (four days in a row before today, counted from 0) pays its
+        // gold on top of the 10 a new player starts with.
         Assert.True(GameObject.Find("DailyBonus"));
         Assert.Equal(10 + Host.GameScenes.DailyPrizes[4].Quantity, Database.Instance.GetHardCurrency());
         Assert.Equal("Local Player", PersistentData.Instance.PlayerName);

@@ -93,14 +93,14 @@ namespace GameServer
             user.Device = c["device"];
             user.Gender = c["gender"];
 
-            // The daily bonus: the first sign-in of a day answers the run of days in a row, later ones 0.
+            // The daily bonus: the first sign-in of a day answers the run of days in a row before today, later ones 0.
             DateTime today = Now().Date;
             int streak = 0;
             if (user.LastLoginDay != today)
             {
                 user.DayStreak = user.LastLoginDay == today.AddDays(-1) ? user.DayStreak + 1 : 1;
                 user.LastLoginDay = today;
-                streak = user.DayStreak;
+                streak = user.DayStreak - 1;
             }
             return Ok(new JObject { ["day_streak"] = streak, ["user_id"] = user.Id });
         }

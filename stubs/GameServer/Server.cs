@@ -96,6 +96,10 @@ namespace GameServer
                 {
                     Answer(context);
                 }
+                catch (ObjectDisposedException)
+                {
+                    return; // closed by Stop with a request in flight
+                }
                 catch (Exception e)
                 {
                     Console.WriteLine("GameServer: " + context.Request.Url.PathAndQuery + ": " + e);

@@ -191,7 +191,8 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Not Unity API: fills the serialized fields a scene would have set, as DESIGN.md says.</summary>
+    /// <summary>Not Unity API: fills the serialized fields a scene would have set (the scene's one object of a component's
+    /// type or a blank child, a blank asset, an empty array or list).</summary>
     internal static class FieldFiller
     {
         private const int MaxObjectDepth = 2;
