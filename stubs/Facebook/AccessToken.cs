@@ -1,6 +1,5 @@
 // Stands in for Facebook.Unity.AccessToken (Facebook SDK for Unity). Plain stand-in: the token the
 // stand-in FB hands out on login.
-using System;
 using System.Collections.Generic;
 
 namespace Facebook.Unity
@@ -8,13 +7,11 @@ namespace Facebook.Unity
     /// <summary>The signed-in user's token and granted permissions.</summary>
     public class AccessToken
     {
-        public AccessToken(string tokenString, string userId, DateTime expirationTime, IEnumerable<string> permissions, DateTime? lastRefresh)
+        public AccessToken(string tokenString, string userId, IEnumerable<string> permissions)
         {
             TokenString = tokenString;
             UserId = userId;
-            ExpirationTime = expirationTime;
             Permissions = permissions;
-            LastRefresh = lastRefresh;
         }
 
         /// <summary>Null while signed out.</summary>
@@ -24,10 +21,6 @@ namespace Facebook.Unity
 
         public string UserId { get; private set; }
 
-        public DateTime ExpirationTime { get; private set; }
-
         public IEnumerable<string> Permissions { get; private set; }
-
-        public DateTime? LastRefresh { get; private set; }
     }
 }

@@ -52,7 +52,7 @@ namespace Facebook.Unity
 
             string userId = Engine.Setting("FB_USER_ID", "100000000000001");
             _userName = Engine.Setting("FB_USER_NAME", "Local Player");
-            AccessToken token = new AccessToken("local-token-" + userId, userId, DateTime.UtcNow.AddDays(60), granted, DateTime.UtcNow);
+            AccessToken token = new AccessToken("local-token-" + userId, userId, granted);
             AccessToken.CurrentAccessToken = token;
 
             JObject raw = new JObject
@@ -61,10 +61,9 @@ namespace Facebook.Unity
                 ["user_id"] = userId,
                 ["permissions"] = string.Join(",", granted),
                 ["granted_permissions"] = new JArray(granted),
-                ["declined_permissions"] = new JArray(declined),
-                ["expiration_timestamp"] = ((DateTimeOffset)token.ExpirationTime).ToUnixTimeSeconds()
+                ["declined_permissions"] = new JArray(declined)
             };
-            FBResult result = new FBResult(raw.ToString(Formatting.None)) { AccessToken = token };
+            FBResult result = new FBResult(raw.ToString(Formatting.None));
             Call(callback, result);
         }
 

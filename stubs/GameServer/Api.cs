@@ -26,35 +26,31 @@ namespace GameServer
                 ["users/login"] = Login,
                 ["users/setdata"] = SetData,
                 ["users/getdata"] = c => Ok(new JArray(UserData(Store.User(c["fbid"])))),
-                ["users/setitem"] = SetItem,
-                ["users/getitems"] = c => Ok(new JArray(Store.User(c["fbid"]).Items.Select(i => new JObject { ["code"] = i }))),
+                ["users/getitems"] = c => Ok(new JArray()),
                 ["users/checklifetimeout"] = c => Ok(Lives(Store.User(c["fbid"]))),
                 ["users/uselife"] = UseLife,
                 ["users/resetlife"] = ResetLife,
                 ["users/listinvitableusers"] = c => Ok(new JArray(Store.Users.Values.Where(u => u.Fbid != c["fbid"]).Select(Person))),
                 ["users/inviteusers"] = InviteUsers,
                 ["users/choosingterritoryinroom"] = ChoosingTerritory,
-                ["users/checkterritorytimeoutinroom"] = TerritoryTimeouts,
                 ["games/checkterritorytimeoutinroom"] = TerritoryTimeouts,
                 ["games/creategame"] = CreateGame,
-                ["games/enterGameAndDontRemoveFromInvites"] = EnterGame,
-                ["games/registeruserinvitation"] = RegisterInvitation,
+                ["games/enterGameAndDontRemoveFromInvites"] = InRoom(EnterGame, joining: true),
+                ["games/registeruserinvitation"] = InRoom(RegisterInvitation),
                 ["games/removeinvitation"] = RemoveInvitation,
                 ["games/declineinvitation"] = DeclineInvitation,
                 ["games/listinvitedgames"] = c => Ok(new JArray(OpenGames().Where(g => g.Invited.Contains(c["fbid"])).Select(Invitation))),
                 ["games/listmyinvitations"] = c => Ok(new JArray(OpenGames().Where(g => g.CreatedBy == c["fbid"]).Select(Invitation))),
                 ["games/listgameusers"] = c => Ok(new JArray((Store.Game(c["room_name"])?.Players ?? new List<string>()).Select(f => Person(Store.User(f))))),
                 ["games/getRoomStatus"] = c => Ok(new JObject { ["is_closed"] = Store.Game(c["room_name"])?.Open == true ? 0 : 1 }),
-                ["games/closeRoom"] = CloseRoom,
-                ["games/startgame/v2"] = StartGame,
-                ["games/gamestarttimeout"] = GameStartTimeout,
-                ["games/gamenextturntimeoutv2"] = NextTurnTimeout,
-                ["games/endturn/v2"] = EndTurn,
+                ["games/closeRoom"] = InRoom(CloseRoom),
+                ["games/startgame/v2"] = InRoom(StartGame),
+                ["games/gamenextturntimeoutv2"] = InRoom(NextTurnTimeout),
+                ["games/endturn/v2"] = InRoom(EndTurn),
                 ["games/abandongame"] = AbandonGame,
                 ["games/listmyplayinggamesv2"] = PlayingGames,
                 ["server/newglobalranking"] = Ranking,
                 ["server/createmessagebycode"] = CreateMessage,
-                ["server/checkprice"] = c => Ok(new JObject { ["label_price"] = c["label_price"] }),
                 ["student/listFromGroup"] = c => Ok(new JArray(Student(Store.User(c["screenName"])))),
                 ["student"] = c => c.Token != null && Store.TokenUsers.ContainsKey(c.Token)
                     ? Ok(new JArray(Student(Store.User(Store.TokenUsers[c.Token]))))
@@ -77,6 +73,16 @@ namespace GameServer
             return new JObject { ["code"] = 1, ["message"] = message };
         }
 
+        /// <summary>A route about an existing room (one not closed, when joining): "room not found" for any other room_name.</summary>
+        private Func<Call, JObject> InRoom(Func<Call, Game, JObject> route, bool joining = false)
+        {
+            return c =>
+            {
+                Game game = Store.Game(c["room_name"]);
+                return game == null || (joining && game.Closed) ? Fail("room not found") : route(c, game);
+            };
+        }
+
         private int SecondsLeft(DateTime since, int length)
         {
             return Math.Max(0, (int)Math.Ceiling(length - (Now() - since).TotalSeconds));
@@ -89,9 +95,7 @@ namespace GameServer
             User user = Store.User(c["fbid"]);
             user.Name = c["name"] ?? user.Name;
             user.Email = c["email"];
-            user.Language = c["language"];
             user.Device = c["device"];
-            user.Gender = c["gender"];
 
             // The daily bonus: the first sign-in of a day answers the run of days in a row, later ones 0.
             DateTime today = Now().Date;
@@ -153,16 +157,6 @@ namespace GameServer
         private static JObject Student(User user)
         {
             return new JObject { ["fbid"] = user.Fbid, ["name"] = user.Name, ["talent_points"] = user.Number("talent_points") };
-        }
-
-        private JObject SetItem(Call c)
-        {
-            User user = Store.User(c["fbid"]);
-            if (!user.Items.Contains(c["item_code"]))
-            {
-                user.Items.Add(c["item_code"]);
-            }
-            return Ok();
         }
 
         // Lives: three, each back LifeSeconds after it was used.
@@ -258,25 +252,15 @@ namespace GameServer
             }
         }
 
-        private JObject RegisterInvitation(Call c)
+        private JObject RegisterInvitation(Call c, Game game)
         {
-            Game game = Store.Game(c["room_name"]);
-            if (game == null)
-            {
-                return Fail("room not found");
-            }
             Invite(game, c["fbid"]);
             return Ok();
         }
 
         /// <summary>Joins the room; the invitation stays until games/removeinvitation.</summary>
-        private JObject EnterGame(Call c)
+        private JObject EnterGame(Call c, Game game)
         {
-            Game game = Store.Game(c["room_name"]);
-            if (game == null || game.Closed)
-            {
-                return Fail("room not found");
-            }
             User user = Store.User(c["fbid"]);
             if (!game.Players.Contains(user.Fbid))
             {
@@ -304,13 +288,8 @@ namespace GameServer
             return Ok();
         }
 
-        private JObject CloseRoom(Call c)
+        private JObject CloseRoom(Call c, Game game)
         {
-            Game game = Store.Game(c["room_name"]);
-            if (game == null)
-            {
-                return Fail("room not found");
-            }
             game.Closed = true;
             return Ok();
         }
@@ -369,13 +348,8 @@ namespace GameServer
 
         // Turns
 
-        private JObject StartGame(Call c)
+        private JObject StartGame(Call c, Game game)
         {
-            Game game = Store.Game(c["room_name"]);
-            if (game == null)
-            {
-                return Fail("room not found");
-            }
             game.Started = true;
             if (!game.Players.Contains(c["fbid"]))
             {
@@ -385,24 +359,9 @@ namespace GameServer
             return Ok();
         }
 
-        private JObject GameStartTimeout(Call c)
-        {
-            Game game = Store.Game(c["room_name"]);
-            if (game == null)
-            {
-                return Fail("room not found");
-            }
-            return Ok(new JObject { ["game_start_timeout_in_seconds"] = SecondsLeft(game.CreatedAt, RoomSeconds) });
-        }
-
         /// <summary>Seconds left in the turn; once it is over, how many whole turns passed (and the clock moves on by them).</summary>
-        private JObject NextTurnTimeout(Call c)
+        private JObject NextTurnTimeout(Call c, Game game)
         {
-            Game game = Store.Game(c["room_name"]);
-            if (game == null)
-            {
-                return Fail("room not found");
-            }
             if (c["reset"] == "1" || game.TurnStart == null)
             {
                 game.TurnStart = Now();
@@ -414,13 +373,8 @@ namespace GameServer
             return Ok(new JObject { ["next_turn_timeout_in_seconds"] = timeout, ["past_turns"] = pastTurns, ["turn"] = game.Turn });
         }
 
-        private JObject EndTurn(Call c)
+        private JObject EndTurn(Call c, Game game)
         {
-            Game game = Store.Game(c["room_name"]);
-            if (game == null)
-            {
-                return Fail("room not found");
-            }
             game.Turn++;
             game.TurnStart = Now();
             return Ok();
@@ -461,7 +415,7 @@ namespace GameServer
         {
             foreach (string fbid in (c["fbids"] ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
             {
-                Store.Messages.Add(new PushMessage { ToFbid = fbid, Code = c["code"], RoomName = c["room_name"], HostFbid = c["host_fbid"] });
+                Store.Messages.Add(new PushMessage { ToFbid = fbid, Code = c["code"], RoomName = c["room_name"] });
             }
             return Ok();
         }

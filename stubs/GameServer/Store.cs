@@ -12,15 +12,10 @@ namespace GameServer
         public string Fbid;
         public string Name = string.Empty;
         public string Email;
-        public string Language;
         public string Device;
-        public string Gender;
 
         /// <summary>Values stored with users/setdata (decrypted), by form field: gold, xp, level, done_deals, ...</summary>
         public Dictionary<string, string> Data = new Dictionary<string, string>();
-
-        /// <summary>Item codes stored with users/setitem.</summary>
-        public List<string> Items = new List<string>();
 
         /// <summary>When each of the three lives comes back; null while that life is there.</summary>
         public DateTime?[] LifeBack = new DateTime?[3];
@@ -80,7 +75,6 @@ namespace GameServer
         public string ToFbid;
         public string Code;
         public string RoomName;
-        public string HostFbid;
     }
 
     /// <summary>Users, games and push messages. Tests read and seed it directly (lock it while the server runs).</summary>

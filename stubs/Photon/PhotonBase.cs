@@ -32,17 +32,6 @@ namespace ExitGames.Client.Photon
             }
         }
 
-        public object Clone()
-        {
-            Hashtable copy = new Hashtable();
-            foreach (KeyValuePair<object, object> entry in this)
-            {
-                copy.Add(entry.Key, entry.Value);
-            }
-
-            return copy;
-        }
-
         public override string ToString()
         {
             return "{" + string.Join(", ", this.Select(e => e.Key + "=" + e.Value).ToArray()) + "}";
@@ -102,12 +91,9 @@ namespace ExitGames.Client.Photon
         public PhotonPeer(IPhotonPeerListener listener, ConnectionProtocol protocolType)
         {
             Listener = listener;
-            UsedProtocol = protocolType;
         }
 
         public IPhotonPeerListener Listener { get; private set; }
-
-        public ConnectionProtocol UsedProtocol { get; private set; }
 
         /// <summary>The stand-in has no background thread: nothing to stop.</summary>
         public void StopThread()
@@ -139,16 +125,6 @@ namespace ExitGames.Client.Photon
             set
             {
                 Parameters[key] = value;
-            }
-        }
-
-        /// <summary>Actor number of the sender (parameter 254), -1 when absent.</summary>
-        public int Sender
-        {
-            get
-            {
-                object value = this[254];
-                return value is int ? (int)value : -1;
             }
         }
 

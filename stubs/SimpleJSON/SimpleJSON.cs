@@ -27,11 +27,6 @@ namespace SimpleJSON
             _token = token;
         }
 
-        internal JToken Token
-        {
-            get { return _token; }
-        }
-
         /// <summary>Null for empty text or plain text without brackets, as SimpleJSON gives.</summary>
         public static JSONNode Parse(string aJSON)
         {
@@ -161,25 +156,6 @@ namespace SimpleJSON
             {
                 double d;
                 return double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out d) ? d : 0.0;
-            }
-        }
-
-        public float AsFloat
-        {
-            get { return (float)AsDouble; }
-        }
-
-        public bool AsBool
-        {
-            get
-            {
-                bool b;
-                if (bool.TryParse(Value, out b))
-                {
-                    return b;
-                }
-
-                return !string.IsNullOrEmpty(Value);
             }
         }
 

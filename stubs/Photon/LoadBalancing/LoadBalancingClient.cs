@@ -23,7 +23,6 @@ namespace ExitGames.Client.Photon.LoadBalancing
             loadBalancingPeer = new LoadBalancingPeer(this, protocol);
             LocalPlayer = new Player(string.Empty, -1, true, null, this);
             RoomInfoList = new Dictionary<string, RoomInfo>();
-            AutoJoinLobby = true;
         }
 
         public LoadBalancingPeer loadBalancingPeer { get; private set; }
@@ -59,11 +58,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
             set { LocalPlayer.NickName = value; }
         }
 
-        public bool AutoJoinLobby { get; set; }
-
         public bool EnableLobbyStatistics { get; set; }
-
-        public string CloudRegion { get; private set; }
 
         public ServerConnection Server { get; private set; }
 
@@ -72,8 +67,6 @@ namespace ExitGames.Client.Photon.LoadBalancing
         public Action<ClientState> OnStateChangeAction;
 
         public Action<EventData> OnEventAction;
-
-        public Action<OperationResponse> OnOpResponseAction;
 
         /// <summary>Setting it calls OnStateChangeAction.</summary>
         public ClientState State
@@ -127,7 +120,6 @@ namespace ExitGames.Client.Photon.LoadBalancing
                 return false;
             }
 
-            CloudRegion = region;
             DisconnectedCause = DisconnectCause.None;
             _disconnectRequested = false;
             Server = ServerConnection.NameServer;
@@ -211,7 +203,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
             }
         }
 
-        public virtual bool OpCreateRoom(string roomName, RoomOptions roomOptions, TypedLobby lobby, string[] expectedUsers = null)
+        public virtual bool OpCreateRoom(string roomName, RoomOptions roomOptions, TypedLobby lobby)
         {
             if (!OnMaster)
             {
@@ -219,9 +211,10 @@ namespace ExitGames.Client.Photon.LoadBalancing
             }
 
             string name = string.IsNullOrEmpty(roomName) ? Guid.NewGuid().ToString() : roomName;
-            return EnterRoom(OperationCode.CreateGame, name, 0, expectedUsers, roomOptions ?? new RoomOptions());
+            return EnterRoom(OperationCode.CreateGame, name, 0, roomOptions ?? new RoomOptions());
         }
 
+        /// <summary>expectedUsers is accepted and ignored: the stand-in keeps no seats for expected users.</summary>
         public virtual bool OpJoinRoom(string roomName, string[] expectedUsers = null)
         {
             return OpJoinRoom(roomName, 0, expectedUsers);
@@ -235,24 +228,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
                 return false;
             }
 
-            return EnterRoom(OperationCode.JoinGame, roomName, actorNumber, expectedUsers, null);
-        }
-
-        public virtual bool OpJoinRandomRoom(Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers, MatchmakingMode matchmakingMode = MatchmakingMode.FillRoom, TypedLobby lobby = null, string sqlLobbyFilter = null, string[] expectedUsers = null)
-        {
-            if (!OnMaster)
-            {
-                return false;
-            }
-
-            string name = LocalPhotonServer.FindRandomRoom(expectedCustomRoomProperties, expectedMaxPlayers);
-            if (name == null)
-            {
-                Respond(OperationCode.JoinRandomGame, ErrorCode.NoRandomMatchFound, "No match found", null);
-                return true;
-            }
-
-            return EnterRoom(OperationCode.JoinRandomGame, name, 0, expectedUsers, null);
+            return EnterRoom(OperationCode.JoinGame, roomName, actorNumber, null);
         }
 
         /// <summary>Leaves the room (inactive when willComeBack); back in the lobby on the next Service().</summary>
@@ -286,12 +262,6 @@ namespace ExitGames.Client.Photon.LoadBalancing
         public virtual bool OpSetCustomPropertiesOfRoom(Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false)
         {
             return CurrentRoom != null && CurrentRoom.SetCustomProperties(propertiesToSet, expectedValues, webForward);
-        }
-
-        public virtual bool OpSetCustomPropertiesOfActor(int actorNr, Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false)
-        {
-            Player player = CurrentRoom == null ? null : CurrentRoom.GetPlayer(actorNr);
-            return player != null && player.SetCustomProperties(propertiesToSet, expectedValues, webForward);
         }
 
         public virtual bool OpRaiseEvent(byte eventCode, object customEventContent, bool sendReliable, RaiseEventOptions raiseEventOptions)
@@ -463,7 +433,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
             LocalPhotonServer.Connect(this);
             LocalPlayer.UserId = UserId;
             State = ClientState.ConnectedToMaster;
-            if (AutoJoinLobby && State == ClientState.ConnectedToMaster)
+            if (State == ClientState.ConnectedToMaster)
             {
                 RoomInfoList = LocalPhotonServer.Lobby();
                 State = ClientState.JoinedLobby;
@@ -472,7 +442,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
         }
 
         /// <summary>Asks the server to create or join; the room is entered (or the error answered) on the next Service().</summary>
-        private bool EnterRoom(byte operationCode, string roomName, int actorNumber, string[] expectedUsers, RoomOptions createOptions)
+        private bool EnterRoom(byte operationCode, string roomName, int actorNumber, RoomOptions createOptions)
         {
             if (_serverRoom != null)
             {
@@ -481,7 +451,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
                 return true;
             }
 
-            short error = LocalPhotonServer.Join(this, roomName, actorNumber, expectedUsers, createOptions);
+            short error = LocalPhotonServer.Join(this, roomName, actorNumber, createOptions);
             if (error != 0)
             {
                 Respond(operationCode, error, "Could not enter room '" + roomName + "': error " + error, null);
@@ -554,10 +524,6 @@ namespace ExitGames.Client.Photon.LoadBalancing
                 }
 
                 OnOperationResponse(response);
-                if (OnOpResponseAction != null)
-                {
-                    OnOpResponseAction(response);
-                }
             };
 
             if (now)

@@ -45,7 +45,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
             _clients.Remove(client);
         }
 
-        /// <summary>The visible rooms as the lobby lists them (only the custom properties listed for the lobby).</summary>
+        /// <summary>The visible rooms as the lobby lists them (no custom properties).</summary>
         internal static Dictionary<string, RoomInfo> Lobby()
         {
             Dictionary<string, RoomInfo> list = new Dictionary<string, RoomInfo>();
@@ -56,14 +56,6 @@ namespace ExitGames.Client.Photon.LoadBalancing
                 properties[GamePropertyKey.IsOpen] = room.IsOpen;
                 properties[GamePropertyKey.IsVisible] = room.IsVisible;
                 properties[GamePropertyKey.PlayerCount] = (byte)room.Actors.Count;
-                foreach (string key in room.LobbyProperties ?? new string[0])
-                {
-                    if (room.Custom.ContainsKey(key))
-                    {
-                        properties[key] = Copy(room.Custom[key]);
-                    }
-                }
-
                 list[room.Name] = new RoomInfo(room.Name, properties);
             }
 
@@ -71,7 +63,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
         }
 
         /// <summary>Creates (options given) or joins a room; actorNumber above 0 rejoins that seat. Gives the error code or 0.</summary>
-        internal static short Join(LoadBalancingClient client, string roomName, int actorNumber, string[] expectedUsers, RoomOptions createOptions)
+        internal static short Join(LoadBalancingClient client, string roomName, int actorNumber, RoomOptions createOptions)
         {
             ServerRoom room;
             _rooms.TryGetValue(roomName, out room);
@@ -87,9 +79,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
                     Name = roomName,
                     MaxPlayers = createOptions.MaxPlayers,
                     IsOpen = createOptions.IsOpen,
-                    IsVisible = createOptions.IsVisible,
-                    LobbyProperties = createOptions.CustomRoomPropertiesForLobby,
-                    ExpectedUsers = expectedUsers
+                    IsVisible = createOptions.IsVisible
                 };
                 Merge(room.Custom, createOptions.CustomRoomProperties);
                 _rooms[roomName] = room;
@@ -125,8 +115,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
                     return ErrorCode.GameClosed;
                 }
 
-                int reserved = (room.ExpectedUsers ?? new string[0]).Count(u => u != userId && room.Actors.Values.All(a => a.UserId != u));
-                if (room.MaxPlayers > 0 && room.Actors.Count + reserved >= room.MaxPlayers)
+                if (room.MaxPlayers > 0 && room.Actors.Count >= room.MaxPlayers)
                 {
                     if (room.Actors.Count == 0)
                     {
@@ -141,34 +130,12 @@ namespace ExitGames.Client.Photon.LoadBalancing
                 room.Actors.Add(actor.Number, actor);
             }
 
-            if (expectedUsers != null && createOptions == null)
-            {
-                room.ExpectedUsers = (room.ExpectedUsers ?? new string[0]).Union(expectedUsers).ToArray();
-            }
-
             actor.Client = client;
             actor.NickName = client.NickName;
             client._serverRoom = room;
             client._actorNumber = actor.Number;
             UpdateMaster(room);
             return 0;
-        }
-
-        /// <summary>Joins the oldest open visible room with a free seat that matches; the name of the room, or null.</summary>
-        internal static string FindRandomRoom(Hashtable expectedProperties, byte expectedMaxPlayers)
-        {
-            foreach (ServerRoom room in _rooms.Values)
-            {
-                bool free = room.MaxPlayers == 0 || room.Actors.Count < room.MaxPlayers;
-                bool size = expectedMaxPlayers == 0 || room.MaxPlayers == expectedMaxPlayers;
-                bool match = expectedProperties == null || expectedProperties.All(e => Equals(room.Custom[e.Key], e.Value));
-                if (room.IsOpen && room.IsVisible && free && size && match)
-                {
-                    return room.Name;
-                }
-            }
-
-            return null;
         }
 
         /// <summary>What the joining client learns about the room: its properties and every player's.</summary>
@@ -301,11 +268,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
             {
                 receivers = receivers.Where(a => options.TargetActors.Contains(a.Number));
             }
-            else if (options.Receivers == ReceiverGroup.MasterClient)
-            {
-                receivers = receivers.Where(a => a.Number == room.MasterClientId);
-            }
-            else if (options.Receivers == ReceiverGroup.Others)
+            else
             {
                 receivers = receivers.Where(a => a.Number != sender);
             }
@@ -452,9 +415,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
             properties[GamePropertyKey.IsOpen] = room.IsOpen;
             properties[GamePropertyKey.IsVisible] = room.IsVisible;
             properties[GamePropertyKey.PlayerCount] = (byte)room.Actors.Count;
-            properties[GamePropertyKey.PropsListedInLobby] = room.LobbyProperties;
             properties[GamePropertyKey.MasterClientId] = room.MasterClientId;
-            properties[GamePropertyKey.ExpectedUsers] = room.ExpectedUsers;
             return properties;
         }
 
@@ -475,8 +436,6 @@ namespace ExitGames.Client.Photon.LoadBalancing
             public byte MaxPlayers;
             public bool IsOpen;
             public bool IsVisible;
-            public string[] LobbyProperties;
-            public string[] ExpectedUsers;
             public int MasterClientId;
             public int NextActorNumber = 1;
             public readonly SortedDictionary<int, ServerActor> Actors = new SortedDictionary<int, ServerActor>();

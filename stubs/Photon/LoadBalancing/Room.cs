@@ -21,11 +21,9 @@ namespace ExitGames.Client.Photon.LoadBalancing
             ApplyProperties(properties);
         }
 
-        public bool removedFromList;
-
         public string Name { get; private set; }
 
-        /// <summary>Custom (string-keyed) properties; a room in the lobby shows only those listed for the lobby.</summary>
+        /// <summary>Custom (string-keyed) properties; a room in the lobby shows none.</summary>
         public Hashtable CustomProperties { get; private set; }
 
         public byte MaxPlayers
@@ -78,9 +76,6 @@ namespace ExitGames.Client.Photon.LoadBalancing
                         case GamePropertyKey.PlayerCount:
                             _playerCount = (byte)entry.Value;
                             break;
-                        case GamePropertyKey.Removed:
-                            removedFromList = (bool)entry.Value;
-                            break;
                     }
                 }
             }
@@ -121,10 +116,6 @@ namespace ExitGames.Client.Photon.LoadBalancing
         public Dictionary<int, Player> Players { get; private set; }
 
         public int MasterClientId { get; private set; }
-
-        public string[] ExpectedUsers { get; private set; }
-
-        public string[] PropertiesListedInLobby { get; private set; }
 
         /// <summary>Number of players, inactive ones included.</summary>
         public override byte PlayerCount
@@ -183,16 +174,6 @@ namespace ExitGames.Client.Photon.LoadBalancing
             if (properties[GamePropertyKey.MasterClientId] != null)
             {
                 MasterClientId = (int)properties[GamePropertyKey.MasterClientId];
-            }
-
-            if (properties.ContainsKey(GamePropertyKey.ExpectedUsers))
-            {
-                ExpectedUsers = properties[GamePropertyKey.ExpectedUsers] as string[];
-            }
-
-            if (properties.ContainsKey(GamePropertyKey.PropsListedInLobby))
-            {
-                PropertiesListedInLobby = properties[GamePropertyKey.PropsListedInLobby] as string[];
             }
         }
 

@@ -16,13 +16,9 @@ namespace UnityEngine
 
         public static float deltaTime => Engine._deltaTime;
 
-        public static float unscaledDeltaTime => Engine.FrameStep;
-
         public static float realtimeSinceStartup => (float)Engine._realtime;
 
         public static float timeScale { get; set; } = 1f;
-
-        public static int frameCount => Engine._frameCount;
     }
 
     /// <summary>The language of the device.</summary>
@@ -196,12 +192,6 @@ namespace UnityEngine
             {
                 Save();
             }
-        }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            Save();
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stands in for Unity's coroutine scheduler and its yield instructions (YieldInstruction, WaitForSeconds,
-// WaitForEndOfFrame, WaitUntil, WaitWhile, CustomYieldInstruction, AsyncOperation, Coroutine).
+// WaitForEndOfFrame, CustomYieldInstruction, AsyncOperation, Coroutine).
 // Working replacement on the Engine's frame clock.
 using System;
 using System.Collections;
@@ -45,40 +45,12 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Waits until the predicate is true.</summary>
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            _predicate = predicate;
-        }
-
-        public override bool keepWaiting => !_predicate();
-    }
-
-    /// <summary>Waits while the predicate is true.</summary>
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            _predicate = predicate;
-        }
-
-        public override bool keepWaiting => _predicate();
-    }
-
     /// <summary>An operation that finishes later (scene load, asset request); a coroutine waits until isDone.</summary>
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
 
         public float progress { get; internal set; }
-
-        public bool allowSceneActivation { get; set; } = true;
     }
 
     /// <summary>A running coroutine; yielding it waits until it ends.</summary>

@@ -288,11 +288,6 @@ namespace UnityEngine
             _invokes.RemoveAll(i => i.Owner == owner && (method == null || i.Method == method));
         }
 
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return _invokes.Any(i => i.Owner == owner && (method == null || i.Method == method));
-        }
-
         private static void RunInvokes()
         {
             foreach (InvokeEntry entry in _invokes.ToArray())
@@ -427,11 +422,6 @@ namespace UnityEngine
                 }
             }
             return -1;
-        }
-
-        internal static string SceneName(int index)
-        {
-            return _scenes.TryGetValue(index, out KeyValuePair<string, Action> s) ? s.Key : "";
         }
 
         private static void LoadNow(int index)

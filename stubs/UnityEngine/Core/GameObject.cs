@@ -64,15 +64,8 @@ namespace UnityEngine
 
         public string tag { get; set; } = "Untagged";
 
-        public int layer { get; set; }
-
         /// <summary>True for objects in the running scene (not destroyed, not part of a prefab).</summary>
         internal bool IsLive => !_destroyed && !_prefab;
-
-        public bool CompareTag(string tag)
-        {
-            return this.tag == tag;
-        }
 
         public void SetActive(bool value)
         {
@@ -179,22 +172,6 @@ namespace UnityEngine
             {
                 Collect(child._gameObject, includeInactive, found);
             }
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = _transform; t != null; t = t._parent)
-            {
-                if (t._gameObject.activeInHierarchy)
-                {
-                    T c = t._gameObject.GetComponent<T>();
-                    if (c != null)
-                    {
-                        return c;
-                    }
-                }
-            }
-            return default(T);
         }
 
         /// <summary>Calls the named method (any visibility, 0 or 1 argument) on every MonoBehaviour of this object.</summary>

@@ -20,11 +20,6 @@ namespace UnityEngine
             set { _name = value; }
         }
 
-        public int GetInstanceID()
-        {
-            return _instanceId;
-        }
-
         /// <summary>A field-by-field copy with its own id (Instantiate of an asset).</summary>
         internal Object CloneObject()
         {

@@ -83,7 +83,7 @@ namespace UnityEngine
 
         private static GameObject CloneTree(GameObject source, Dictionary<Object, Object> map, List<Component> created, List<Component> sources)
         {
-            var go = new GameObject(source.name) { tag = source.tag, layer = source.layer };
+            var go = new GameObject(source.name) { tag = source.tag };
             go._activeSelf = source._activeSelf;
             if (source._transform is RectTransform)
             {

@@ -25,11 +25,6 @@ namespace UnityEngine.Events
             _listeners.Add(listener);
         }
 
-        protected void Remove(System.Delegate listener)
-        {
-            _listeners.Remove(listener);
-        }
-
         /// <summary>A copy, so listeners may add or remove listeners while the event runs.</summary>
         protected System.Delegate[] Snapshot()
         {
@@ -43,11 +38,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call)
         {
             Add(call);
-        }
-
-        public void RemoveListener(UnityAction call)
-        {
-            Remove(call);
         }
 
         public void Invoke()
@@ -65,11 +55,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call)
         {
             Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            Remove(call);
         }
 
         public void Invoke(T0 arg0)

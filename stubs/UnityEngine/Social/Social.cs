@@ -39,16 +39,8 @@ namespace UnityEngine
 
 namespace UnityEngine.SocialPlatforms
 {
-    /// <summary>A player known to the platform.</summary>
-    public interface IUserProfile
-    {
-        string userName { get; }
-
-        string id { get; }
-    }
-
     /// <summary>The player on this device.</summary>
-    public interface ILocalUser : IUserProfile
+    public interface ILocalUser
     {
         bool authenticated { get; }
 
@@ -112,10 +104,6 @@ namespace UnityEngine.SocialPlatforms
     public class LocalUser : ILocalUser
     {
         public bool authenticated { get; private set; }
-
-        public string id => "0";
-
-        public string userName => "Local User";
 
         public void Authenticate(Action<bool> callback)
         {
