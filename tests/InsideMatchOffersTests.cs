@@ -81,8 +81,23 @@ public class InsideMatchOffersTests
         string asked = HeldResource(cpu);
         int[] before = { Stock(human, asked), Stock(cpu, asked), human.Talent, cpu.Talent, human.MyBusinessCard.BusinessOwner.InvestorPercentage };
 
+        // An offer for all the shares of the CPU's business, which it cannot take, is rejected at
+        // once, so that the next offer gets its answer.
         OfferButton(cpu).onClick.Invoke();
         MakeOfferScreen screen = GUIManager.Instance.MakeOfferWindow;
+        for (int i = 0; i < 10; i++)
+        {
+            Controller(screen, "_askedEntrepreneurController").AskValue();
+            Controller(screen, "_askedInvestorController").AskValue();
+        }
+        Controller(screen, "_talentController").OfferValue();
+        screen.MakeOffer();
+        Assert.Equal(string.Format(LanguageManager.LoadText("Popup", "OfferRejected"), cpu.NameColored), PopUpMessage());
+        PressOk();
+        Assert.Empty(Received(cpu));
+        Assert.Null(PartnerOn(cpu, human));
+
+        OfferButton(cpu).onClick.Invoke();
         Assert.True(screen.IsOpen);
         // Ask 10 of the CPU's resource, offer 10% investor share of the own business and 10 talent.
         ResourceController(screen, "_resourceControllers", asked).AskValue();
@@ -100,6 +115,37 @@ public class InsideMatchOffersTests
         Assert.Equal(before[3] + 10, cpu.Talent);
         Assert.Equal(10, PartnerOn(human, cpu).InvestorPercentage);
         Assert.Equal(before[4] - 10, human.MyBusinessCard.BusinessOwner.InvestorPercentage);
+        Assert.Empty(Engine.Errors.Skip(errors));
+    }
+
+    /// <summary>
+    /// An offer made on the offer screen in the CPU's own turn closes that CPU's offer button
+    /// until the offer is through; the CPU takes it, and its turn ends.
+    /// </summary>
+    [Fact]
+    public void AnOfferMadeInACpusTurnClosesItsButtonUntilTheOfferIsThrough()
+    {
+        Player human = InsideMatchTests.StartMatch();
+        int errors = Engine.Errors.Count;
+        List<Player> players = GameManager.Instance.PlayersListOffline;
+        Player cpu = players[(players.IndexOf(human) + 1) % players.Count];
+        GameManager.Instance.EndTurn();
+        ((Button)Field(MentorManager.Instance, "_closeButton")).onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => GameManager.Instance.PlayerTurn == cpu && OfferButton(cpu).gameObject.activeSelf, 600));
+        string asked = HeldResource(cpu);
+        int[] before = { Stock(human, asked), Stock(cpu, asked) };
+
+        OfferButton(cpu).onClick.Invoke();
+        MakeOfferScreen screen = GUIManager.Instance.MakeOfferWindow;
+        ResourceController(screen, "_resourceControllers", asked).AskValue();
+        Controller(screen, "_talentController").OfferValue();
+        screen.MakeOffer();
+
+        Assert.Equal(string.Format(LanguageManager.LoadText("Popup", "OfferAccept"), cpu.NameColored), PopUpMessage());
+        Assert.False(OfferButton(cpu).gameObject.activeSelf);
+        PressOk();
+        Assert.True(Engine.RunUntil(() => GameManager.Instance.PlayerTurn != cpu, 2000));
+        Assert.Equal(new[] { before[0] + 10, before[1] - 10 }, new[] { Stock(human, asked), Stock(cpu, asked) });
         Assert.Empty(Engine.Errors.Skip(errors));
     }
 

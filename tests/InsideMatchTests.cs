@@ -232,6 +232,45 @@ public class InsideMatchTests
         Assert.Empty(Engine.Errors.Skip(errors));
     }
 
+    /// <summary>
+    /// A CPU whose business the end of the human's turn completes: its popups (completed, the two
+    /// dice) answered, it leaves its territory for a free one with a new card, and the turn passes.
+    /// </summary>
+    [Fact]
+    public void ACpuThatCompletesABusinessMovesToANewTerritoryAndThePlayGoesOn()
+    {
+        StartMatch();
+        int errors = Engine.Errors.Count;
+        Player cpu = GameManager.Instance.PlayersListOffline.First(p => p.IsCPU);
+        BusinessCard card = cpu.MyBusinessCard;
+        Territory first = cpu.MyTerritory;
+        // Earlier trades filled the CPU's territory with what its card needs.
+        foreach (TerritoryResource need in card.RequiredResources)
+        {
+            first.Resources.First(r => r.R.N == need.R.N).Q = need.ValueToFinishBusiness;
+        }
+
+        GameManager.Instance.EndTurn();
+
+        var popup = (PopUp)Field(PopUpManager.Instance, "genericPopUp");
+        var ok = (UnityEngine.UI.Button)Field(popup, "buttonOk");
+        Assert.True(Engine.RunUntil(() =>
+        {
+            if (popup.gameObject.activeSelf && !(bool)Field(popup, "clicked"))
+            {
+                ok.onClick.Invoke();
+            }
+            return cpu.MyTerritory != first;
+        }, 3000));
+        Assert.True(Engine.RunUntil(() => GameManager.Instance.PlayerTurn == cpu, 3000));
+        Assert.Contains(card, cpu.CompletedBusiness);
+        Assert.Contains(card, first.FinishedBusinessHereOffline);
+        Assert.False(first.HaveOwner);
+        Assert.Same(cpu, cpu.MyTerritory.TerrytoryOwner);
+        Assert.NotSame(card, cpu.MyBusinessCard);
+        Assert.Empty(Engine.Errors.Skip(errors));
+    }
+
     static int BonusOf(Player p, BusinessCard card)
     {
         switch (card.CompletedState)

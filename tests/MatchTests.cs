@@ -187,9 +187,10 @@ public class MatchTests
     }
 
     /// <summary>
-    /// The turn cycle: the end-turn button ends the human's turn at once and the next player's
-    /// turn screen names that CPU; a CPU turn ends when the two-minute timer runs out; after the
-    /// last player the round counts up and the human plays again.
+    /// The turn cycle: the end-turn button, pressed at the end of the human's two minutes, ends
+    /// his turn at once and the next player's turn screen names that CPU; a CPU turn ends when its
+    /// own two-minute timer runs out; after the last player the round counts up and the human
+    /// plays again.
     /// </summary>
     [Fact]
     public void TheEndTurnButtonOrTheTimerPassesTheTurnAndAFullCycleCountsARound()
@@ -204,6 +205,8 @@ public class MatchTests
         Assert.Equal("1/3", roundLabel.text);
 
         // The end-turn button first shows the mentor's end-turn tip; closing it passes the turn.
+        // Pressed with under 2 s left, what is left does not shorten the next turn.
+        Assert.True(Engine.RunUntil(() => (float)Get(manager, "_turnTime") is float left && left > 0f && left < 1.5f, 3000));
         manager.EndTurn();
         Assert.False(manager.ButtonEndTurn.activeSelf);
         var closeTip = (Button)Get(MentorManager.Instance, "_closeButton");
@@ -231,7 +234,8 @@ public class MatchTests
     /// <summary>
     /// The exchange die at the start of the human's turn with one re-roll item saved: the roll
     /// offers the item, using it spends it in PlayerPrefs and rolls again; with none left the
-    /// second roll only asks for an OK and its value becomes the turn's exchange rate.
+    /// second roll only asks for an OK and its value becomes the turn's exchange rate. The roll
+    /// popup left alone rolls by itself after 20 s; a turn's own 20 s do not reach the next one's.
     /// </summary>
     [Fact]
     public void AReRollSpendsTheSavedItemAndWithNoneLeftTheRollStands()
@@ -244,6 +248,7 @@ public class MatchTests
         var message = (Text)Get(popup, "messagePopUp");
         string rollText = LanguageManager.LoadText("Popup", "RollExchangeDice");
         Assert.True(Engine.RunUntil(() => manager.PlayerTurn == manager.HumanPlayer && popup.gameObject.activeSelf && message.text == rollText, 2000));
+        float asked = Time.time;
 
         DiceExchangeScreen exchange = DiceExchangeScreen.Instance;
         var screen = (GameObject)Get(exchange, "_screen");
@@ -268,6 +273,26 @@ public class MatchTests
         Assert.Equal(secondRoll, manager.ExchangeValue);
         Assert.Equal(0, PlayerPrefs.GetInt(DatabaseConstants.DICE_AGAIN));
         Assert.False(screen.activeSelf);
+
+        // The next turns go by quickly (the human answers each CPU's turn with no offer): the roll
+        // popup of his next turn opens within the 20 s of this one's, and waits its own 20 s.
+        manager.EndTurn();
+        ((Button)Get(MentorManager.Instance, "_closeButton")).onClick.Invoke();
+        Player answered = null;
+        Assert.True(Engine.RunUntil(() =>
+        {
+            Player turn = manager.PlayerTurn;
+            if (turn.IsCPU && turn != answered && Offers(turn).Count == 1)
+            {
+                answered = turn;
+                manager.HumanPlayer.MakeNoOffer();
+            }
+            return turn == manager.HumanPlayer && popup.gameObject.activeSelf && message.text == rollText;
+        }, 400));
+        float nextRoll = Time.time;
+        Assert.InRange(nextRoll - asked, 0f, 20f);
+        Assert.True(Engine.RunUntil(() => !popup.gameObject.activeSelf, 600));
+        Assert.InRange(Time.time - nextRoll, 19.9f, 20.1f);
         Assert.Empty(Engine.Errors);
     }
 
@@ -287,8 +312,10 @@ public class MatchTests
     /// CPU players through the LanteNo messages: at the turn change each CPU that has less than
     /// the human in three resources turns to its bad mood; on a CPU's turn the other CPU offers
     /// what that CPU's business needs and, in the bad mood, asks 20-30 investor percent per
-    /// resource; the CPU judges once every other player answered (here the human's "no offer"),
-    /// rejects an offer above its bad-mood limit of 35 percent and its turn ends at once.
+    /// resource; the CPU judges once every other player answered (here the human, with an offer
+    /// for what it does not hold, which it cannot take even at the human's low level), rejects
+    /// both, the other CPU's for asking above its bad-mood limit of 35 percent, and its turn ends
+    /// as soon as the human has closed the popup that tells him of the rejection.
     /// </summary>
     [Fact]
     public void ACpuInItsBadMoodRejectsAnOfferAboveItsLimitAndEndsItsTurnOnceEveryoneAnswered()
@@ -340,8 +367,19 @@ public class MatchTests
         Assert.Contains(offer.InvestorPercentAsked, new[] { 20 * extra, 30 * extra });
         Assert.Contains(offer.EntrepreneurPercentAsked, new[] { 0, 10 * extra, 20 * extra });
 
-        // The human's answer completes the answers: the offer is rejected and the turn passes.
-        human.MakeNoOffer();
+        // The human's answer completes the answers: both offers are rejected, and the turn passes
+        // once the human has closed the popup that tells him so.
+        var refused = new Offer(human, first);
+        refused.ResourcesAsked.Add(new TerritoryResource(firstNeeds[0].R, 10));
+        refused.TalentOffered = 10;
+        first.ReceiveOffer(refused);
+        PopUp popup = PopUpManager.Instance.GetComponentsInChildren<PopUp>(true).First(p => p.name == "GenericPopUp");
+        Assert.True(popup.gameObject.activeSelf);
+        Assert.Equal(string.Format(LanguageManager.LoadText("Popup", "OfferRejected"), first.NameColored), ((Text)Get(popup, "messagePopUp")).text);
+        Engine.Frames(40);
+        Assert.Same(first, manager.PlayerTurn);
+        Assert.True(popup.gameObject.activeSelf);
+        Press(popup, "Ok");
         Assert.True(Engine.RunUntil(() => manager.PlayerTurn == second, 600));
         Assert.True(Time.time - turnStart < 60f);
         Assert.Empty(firstOffers);

@@ -346,7 +346,7 @@ namespace ProjectParadise
 		{
 			nextAction = action;
 			playerSelectTerritory = player;
-			if (player.MyChallengeCard.CheckCompleted())
+			if (player.MyChallengeCard != null && player.MyChallengeCard.CheckCompleted())
 			{
 				player.SaveChallenge(player.MyChallengeCard.Id);
 				player.CheckChallengeComplete();

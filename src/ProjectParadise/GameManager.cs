@@ -52,6 +52,8 @@ namespace ProjectParadise
 		private Map _map;
 
 		private float _turnTime;
+		// The running auto-roll of the exchange dice: StopCoroutine stops only the one it was given.
+		private Coroutine _exchangeTimeout;
 		private int _playerTurn;
 		private int _roundNumber;
 
@@ -1816,6 +1818,8 @@ namespace ProjectParadise
 			}
 			else
 			{
+				// A full clock, so that what was left of this turn cannot end the next one.
+				ResetTurnTime();
 				if (PlayerTurn != null && !PlayerTurn.IsCPU)
 				{
                     EndTurnMentor.ShowMentor(PlayerTurn, ShowVideoMentor);
@@ -2010,7 +2014,8 @@ namespace ProjectParadise
                 if (PlayerTurn.IsCPU)
                 {
                     _canRollExchange = false;
-                    StopCoroutine(ExchangeTimeout());
+                    if (_exchangeTimeout != null)
+                        StopCoroutine(_exchangeTimeout);
 
                     GUIManager.Instance.ShowButtonGlobalView();
                     StartTurn();
@@ -2020,7 +2025,7 @@ namespace ProjectParadise
                 {
                     // A human who does not press the roll button within 20 seconds gets an
                     // automatic roll from ExchangeTimeout.
-                    StartCoroutine(ExchangeTimeout());
+                    _exchangeTimeout = StartCoroutine(ExchangeTimeout());
                     PopUpManager.Instance.Open (String.Empty, LanguageManager.LoadText("Popup", "RollExchangeDice"), RollExchangeDice, "Ok", PopupType.Generic);
                 }
 
@@ -2039,7 +2044,8 @@ namespace ProjectParadise
             
             //lock people from using more than once
             _canRollExchange = false;
-            StopCoroutine(ExchangeTimeout());
+            if (_exchangeTimeout != null)
+                StopCoroutine(_exchangeTimeout);
 
             DiceManager.Instance.RollDice(GetExchangeDiceValue, true);
         }

@@ -666,7 +666,7 @@ namespace ProjectParadise
 			_customOffer.TalentOffered = _talentController.OtherValue;
 
 			SingletonMonoBehaviour<GUIManager>.Instance.CloseMakeOfferScreen();
-			SingletonMonoBehaviour<PlayersCardsManager>.Instance.CloseOfferButton(_customOffer.FromPlayer);
+			SingletonMonoBehaviour<PlayersCardsManager>.Instance.CloseOfferButton(_customOffer.ToPlayer);
 
 			Close();
 

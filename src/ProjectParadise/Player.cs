@@ -1753,11 +1753,15 @@ namespace ProjectParadise
             fromPlayerBusiness.SaveOnlineData();
         }
 
-        public void RejectOffer(Offer offerToReject)
+        /// <summary>
+        /// A CPU tells the human that his offer is rejected in a popup; closed, if given, runs
+        /// when the human closes it.
+        /// </summary>
+        public void RejectOffer(Offer offerToReject, Action closed = null)
         {
             if (IsCPU && offerToReject != null && !offerToReject.FromPlayer.IsCPU)
             {
-                PopUpManager.Instance.Open(string.Empty, string.Format(LanguageManager.LoadText("Popup", "OfferRejected"), NameColored), LanguageManager.LoadText("General", "Ok"), PopupType.Generic);
+                PopUpManager.Instance.Open(string.Empty, string.Format(LanguageManager.LoadText("Popup", "OfferRejected"), NameColored), closed, LanguageManager.LoadText("General", "Ok"), PopupType.Generic);
             }
             RemoveOffer(offerToReject);
         }

@@ -31,8 +31,9 @@ namespace ProjectParadise {
       state = "BAD";
     }
     /// <summary>
-    /// While the human player's level is 3 or lower, any offer from the human is accepted without
-    /// checking shares or resources.
+    /// While the human player's level is 3 or lower, any offer from the human that this CPU can
+    /// take is accepted without its limits; one it cannot take goes through the usual judgement,
+    /// which does not accept it.
     /// </summary>
     protected bool ForceAcceptHumanOffer() {
 	  return GameManager.Instance.HumanPlayer.Level <= 3;
@@ -73,7 +74,7 @@ namespace ProjectParadise {
 			{
 				if (item == null) continue;
 
-				if (!item.FromPlayer.IsCPU)
+				if (!item.FromPlayer.IsCPU && CanAcceptOffer(item) && CanContinue(item))
 				{
 					AcceptOffer(item);
 					return;
@@ -101,7 +102,7 @@ namespace ProjectParadise {
 
 			// Checkeo si el jugador que envió la oferta puede aceptarla en caso
 			// de ser elegido.
-		    if (!CanAcceptOffer(offer)) continue;
+		    if (!CanAcceptOffer(offer) || !CanContinue(offer)) continue;
 				
 			bool acceptedByMe = WillCompleteBusiness(offer, this);
 			bool acceptedByPlayer = WillCompleteBusiness(offer, offer.FromPlayer);
@@ -179,12 +180,17 @@ namespace ProjectParadise {
 		}
 		
 		// Each pass rejects index 0, so this relies on RejectOffer removing the offer from
-		// _receivedOffers; the loop runs once per offer present when it starts.
+		// _receivedOffers; the loop runs once per offer present when it starts. The turn passes
+		// once the human has closed the popup that tells him his offer is rejected, as InitTurn
+		// closes popups; at once when he made none.
+		bool humanOffer = _receivedOffers.Exists(o => o != null && !o.FromPlayer.IsCPU);
+		Action passTurn = () => GameManager.Instance.CheckCompletedBusinessPlayers(IsMyTurn);
 		for (Int32 i = _receivedOffers.Count - 1; i > -1 ; i--)
 		{
-			RejectOffer(_receivedOffers[0]);
+			RejectOffer(_receivedOffers[0], passTurn);
 		}
-			GameManager.Instance.CheckCompletedBusinessPlayers(IsMyTurn);
+		if (!humanOffer)
+			passTurn();
 		
 		PlayersCardsManager.Instance.OpenOfferButton(GameManager.Instance.PlayerTurn);
     }
@@ -218,7 +224,7 @@ namespace ProjectParadise {
 			foreach (Offer item in _receivedOffers)
 			{
 				if (item == null) continue;
-				if (!item.FromPlayer.IsCPU)
+				if (!item.FromPlayer.IsCPU && CanAcceptOffer(item) && CanContinue(item))
 				{
 					AcceptOffer(item);
 					return;
@@ -247,7 +253,7 @@ namespace ProjectParadise {
 
 			// Checkeo si el jugador que envió la oferta puede aceptarla en caso
 			// de ser elegido.
-		    if (!CanAcceptOffer(offer)) continue;
+		    if (!CanAcceptOffer(offer) || !CanContinue(offer)) continue;
 				
 			bool acceptedByMe = WillCompleteBusiness(offer, this);
 			bool acceptedByPlayer = WillCompleteBusiness(offer, offer.FromPlayer);
@@ -319,11 +325,15 @@ namespace ProjectParadise {
 			return;
 		}
 		
+		// As in AnalyzeAllOffersBad, the turn passes once the rejection's popup is closed.
+		bool humanOffer = _receivedOffers.Exists(o => o != null && !o.FromPlayer.IsCPU);
+		Action passTurn = () => GameManager.Instance.CheckCompletedBusinessPlayers(IsMyTurn);
 		for (Int32 i = _receivedOffers.Count - 1; i > -1 ; i--)
 		{
-			RejectOffer(_receivedOffers[0]);
+			RejectOffer(_receivedOffers[0], passTurn);
 		}
-			GameManager.Instance.CheckCompletedBusinessPlayers(IsMyTurn);
+		if (!humanOffer)
+			passTurn();
 		
 		PlayersCardsManager.Instance.OpenOfferButton(GameManager.Instance.PlayerTurn);	
     }
@@ -347,7 +357,8 @@ namespace ProjectParadise {
   private void AnalyzeOffer(Offer offerToAnalyze, Action callback) {
     if (offerToAnalyze == null) return;
 
-    if (ForceAcceptHumanOffer()) {
+    bool canTake = CanAcceptOffer(offerToAnalyze) && CanContinue(offerToAnalyze);
+    if (ForceAcceptHumanOffer() && canTake) {
       AcceptOffer(offerToAnalyze);
       return;
     }
@@ -362,7 +373,7 @@ namespace ProjectParadise {
 
     // Chequeo de que el jugador que genera la oferta pueda aceptarla, de lo
     // contrario, la rechazo sin pensar.
-    if (!CanAcceptOffer (offerToAnalyze))
+    if (!canTake)
     {
 	    RejectOffer (offerToAnalyze);
 	    PlayersCardsManager.Instance.OpenOfferButton(GameManager.Instance.PlayerTurn);
