@@ -6,6 +6,7 @@ using ProjectParadise;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Host.SceneKit;
 using static InsideMatchTests;
 
 /// <summary>
@@ -16,7 +17,7 @@ public class InsideMatchCardsTests
 {
     static int Gold(Player p)
     {
-        return (int)Field(p, "_gold");
+        return (int)Get(p, "_gold");
     }
 
     /// <summary>
@@ -27,14 +28,14 @@ public class InsideMatchCardsTests
     static void NextTurnUntilGoldIsOffered(Player human, string text)
     {
         GameManager.Instance.EndTurn();
-        var mentorTip = (GameObject)Field(MentorManager.Instance, "_tip");
-        var sendGold = (GameObject)Field(ChallengeCardPanel.Instance, "_buttonSendGold");
-        var shown = (GameObject)Field(ChallengeCardPanel.Instance, text);
+        var mentorTip = (GameObject)Get(MentorManager.Instance, "_tip");
+        var sendGold = (GameObject)Get(ChallengeCardPanel.Instance, "_buttonSendGold");
+        var shown = (GameObject)Get(ChallengeCardPanel.Instance, text);
         Assert.True(Engine.RunUntil(() =>
         {
             if (GameManager.Instance.PlayerTurn == human && mentorTip.activeSelf)
             {
-                ((Button)Field(MentorManager.Instance, "_closeButton")).onClick.Invoke();
+                ((Button)Get(MentorManager.Instance, "_closeButton")).onClick.Invoke();
             }
             return shown.activeSelf && sendGold.activeSelf;
         }, 20000));
@@ -64,7 +65,7 @@ public class InsideMatchCardsTests
 
         // The player's own challenge is paid first, with the card's gold.
         NextTurnUntilGoldIsOffered(human, "_textIndividual");
-        Assert.Equal(challenge.Gold + "X", ((Text)Field(ChallengeCardPanel.Instance, "_goldValue")).text);
+        Assert.Equal(challenge.Gold + "X", ((Text)Get(ChallengeCardPanel.Instance, "_goldValue")).text);
         ChallengeCardPanel.Instance.ButtonSendGold();
         Assert.Equal(gold + challenge.Gold, Gold(human));
         Assert.Contains(challenge, human.CompletedChallenges);
@@ -73,18 +74,13 @@ public class InsideMatchCardsTests
         NextTurnUntilGoldIsOffered(human, "_textCommon");
         ChallengeCardPanel.Instance.ButtonSendGold();
         Assert.Equal(gold + challenge.Gold + 1, Gold(human));
-        Assert.True(Engine.RunUntil(() => (bool)Field(human, "_gotCommonChallengeReward"), 100));
+        Assert.True(Engine.RunUntil(() => (bool)Get(human, "_gotCommonChallengeReward"), 100));
         Assert.Empty(Engine.Errors.Skip(errors));
-    }
-
-    static T Get<T>(object target, string name)
-    {
-        return (T)Field(target, name);
     }
 
     static List<T> Rows<T>(object panel, string grid) where T : Component
     {
-        Transform t = Get<Transform>(panel, grid);
+        Transform t = (Transform)Get(panel, grid);
         return Enumerable.Range(0, t.childCount).Select(i => t.GetChild(i).GetComponent<T>()).ToList();
     }
 
@@ -121,30 +117,30 @@ public class InsideMatchCardsTests
         GameCamera camera = GameManager.Instance.GameCamera;
         camera.GetType().GetMethod("ZoomIn", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(camera, null);
         TerritoryPanel panel = TerritoryPanel.Instance;
-        Assert.True(Engine.RunUntil(() => Get<Text>(panel, "_territoryName").text == territory.Name, 200));
-        Assert.Equal(technology, Get<Text>(panel, "_technologyText").text);
+        Assert.True(Engine.RunUntil(() => ((Text)Get(panel, "_territoryName")).text == territory.Name, 200));
+        Assert.Equal(technology, ((Text)Get(panel, "_technologyText")).text);
         panel.FillBusinessConcluded();
         RowTerritoryBusiness panelRow = Assert.Single(Rows<RowTerritoryBusiness>(panel, "_grid"));
         Assert.Equal(finished.Name, panelRow.BusinessName);
-        Assert.Same(Get<Sprite>(panel, "_cellMadeHappy"), Get<Image>(panelRow, "_cellSmile").sprite);
+        Assert.Same((Sprite)Get(panel, "_cellMadeHappy"), ((Image)Get(panelRow, "_cellSmile")).sprite);
         panel.MinimizePanel();
         camera.ZoomOut();
         Engine.Frames(30);
 
         // A tap on the CPU's card opens its business card and territory card.
-        var cards = Get<List<PlayerCard>>(PlayersCardsManager.Instance, "_listCards");
+        var cards = (List<PlayerCard>)Get(PlayersCardsManager.Instance, "_listCards");
         PlayerCard card = cards.First(c => c.Player == cpu);
         card.OpenOtherPlayerInfos();
         Engine.Frames(20);
-        Assert.Equal(cpu.MyBusinessCard.Name, Get<Text>(OtherBusinessCard.Instance, "_nameBusiness").text);
+        Assert.Equal(cpu.MyBusinessCard.Name, ((Text)Get(OtherBusinessCard.Instance, "_nameBusiness")).text);
         OtherTerritoryCard territoryCard = OtherTerritoryCard.Instance;
-        Assert.Equal(territory.Name, Get<Text>(territoryCard, "_territoryName").text);
-        Assert.Equal(technology, Get<Text>(territoryCard, "_technologyText").text);
+        Assert.Equal(territory.Name, ((Text)Get(territoryCard, "_territoryName")).text);
+        Assert.Equal(technology, ((Text)Get(territoryCard, "_technologyText")).text);
         territoryCard.FillBusinessConcluded();
         RowTerritoryBusiness territoryRow = Assert.Single(Rows<RowTerritoryBusiness>(territoryCard, "_grid"));
         Assert.Equal(finished.Name, territoryRow.BusinessName);
         Assert.Equal(other.Name, territoryRow.EntrepreneurName);
-        Assert.Same(Get<Sprite>(territoryCard, "_cellHappy"), Get<Image>(territoryRow, "_cellSmile").sprite);
+        Assert.Same((Sprite)Get(territoryCard, "_cellHappy"), ((Image)Get(territoryRow, "_cellSmile")).sprite);
         territoryCard.MinimizePanel();
 
         // The CPU's partnerships: only the share it holds of the human's business was received.
@@ -171,9 +167,9 @@ public class InsideMatchCardsTests
         WorldResourcesPanel world = UnityEngine.Object.FindObjectOfType<WorldResourcesPanel>();
         world.PanelResourcesOn();
         Engine.Frames(40);
-        WorldResourcesUI entry = Get<List<WorldResourcesUI>>(world, "_listUI").First(u => Get<Territory>(u, "_territory") == territory);
-        Assert.Equal(territory.Name, Get<Text>(entry, "_territoryName").text);
-        Assert.Equal(technology, Get<Text>(entry, "_technologyText").text);
+        WorldResourcesUI entry = ((List<WorldResourcesUI>)Get(world, "_listUI")).First(u => (Territory)Get(u, "_territory") == territory);
+        Assert.Equal(territory.Name, ((Text)Get(entry, "_territoryName")).text);
+        Assert.Equal(technology, ((Text)Get(entry, "_technologyText")).text);
         world.PanelResourcesOff();
         Engine.Frames(10);
         Assert.Empty(Engine.Errors.Skip(errors));

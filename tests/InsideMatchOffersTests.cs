@@ -6,6 +6,7 @@ using ProjectParadise;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Host.SceneKit;
 using static InsideMatchTests;
 
 /// <summary>
@@ -17,34 +18,34 @@ public class InsideMatchOffersTests
     /// <summary>The board card that shows the given opponent, with its offer button.</summary>
     static Button OfferButton(Player opponent)
     {
-        var cards = (List<PlayerCard>)Field(PlayersCardsManager.Instance, "_listCards");
-        return (Button)Field(cards.First(c => c.Player == opponent), "_offerButton");
+        var cards = (List<PlayerCard>)Get(PlayersCardsManager.Instance, "_listCards");
+        return (Button)Get(cards.First(c => c.Player == opponent), "_offerButton");
     }
 
     static CustomOfferController Controller(object screen, string name)
     {
-        return (CustomOfferController)Field(screen, name);
+        return (CustomOfferController)Get(screen, name);
     }
 
     static CustomOfferController ResourceController(object screen, string arrayName, string resource)
     {
-        return ((CustomOfferController[])Field(screen, arrayName)).First(c => c.resource.N == resource);
+        return ((CustomOfferController[])Get(screen, arrayName)).First(c => c.resource.N == resource);
     }
 
     static PopUp GenericPopUp()
     {
-        return (PopUp)Field(PopUpManager.Instance, "genericPopUp");
+        return (PopUp)Get(PopUpManager.Instance, "genericPopUp");
     }
 
     static string PopUpMessage()
     {
         PopUp popUp = GenericPopUp();
-        return popUp.gameObject.activeSelf ? ((Text)Field(popUp, "messagePopUp")).text : null;
+        return popUp.gameObject.activeSelf ? ((Text)Get(popUp, "messagePopUp")).text : null;
     }
 
     static void PressOk()
     {
-        ((Button)Field(GenericPopUp(), "buttonOk")).onClick.Invoke();
+        ((Button)Get(GenericPopUp(), "buttonOk")).onClick.Invoke();
         Engine.Frames(60);
     }
 
@@ -130,7 +131,7 @@ public class InsideMatchOffersTests
         List<Player> players = GameManager.Instance.PlayersListOffline;
         Player cpu = players[(players.IndexOf(human) + 1) % players.Count];
         GameManager.Instance.EndTurn();
-        ((Button)Field(MentorManager.Instance, "_closeButton")).onClick.Invoke();
+        ((Button)Get(MentorManager.Instance, "_closeButton")).onClick.Invoke();
         Assert.True(Engine.RunUntil(() => GameManager.Instance.PlayerTurn == cpu && OfferButton(cpu).gameObject.activeSelf, 600));
         string asked = HeldResource(cpu);
         int[] before = { Stock(human, asked), Stock(cpu, asked) };
@@ -162,7 +163,7 @@ public class InsideMatchOffersTests
 
     static List<Offer> Received(Player p)
     {
-        return (List<Offer>)Field(p, "_receivedOffers");
+        return (List<Offer>)Get(p, "_receivedOffers");
     }
 
     /// <summary>
@@ -179,13 +180,13 @@ public class InsideMatchOffersTests
     static OfferWindow Open(Player cpu)
     {
         OfferButton(cpu).onClick.Invoke();
-        Assert.True(((Transform)Field(GUIManager.Instance, "_receivedOffersGrid")).gameObject.activeSelf);
-        return (OfferWindow)Field(GUIManager.Instance, "_offerWindow");
+        Assert.True(((Transform)Get(GUIManager.Instance, "_receivedOffersGrid")).gameObject.activeSelf);
+        return (OfferWindow)Get(GUIManager.Instance, "_offerWindow");
     }
 
     static void Press(OfferWindow window, string button)
     {
-        ((Button)Field(window, button)).onClick.Invoke();
+        ((Button)Get(window, button)).onClick.Invoke();
     }
 
     [Fact]
@@ -206,7 +207,7 @@ public class InsideMatchOffersTests
         OfferWindow window = ReceiveAndOpen(cpu, human, offer);
         Press(window, "_acceptButton");
 
-        Assert.False(((Transform)Field(GUIManager.Instance, "_receivedOffersGrid")).gameObject.activeSelf);
+        Assert.False(((Transform)Get(GUIManager.Instance, "_receivedOffersGrid")).gameObject.activeSelf);
         Assert.Equal(before[0] + 20, Stock(human, given));
         Assert.Equal(before[1] - 20, Stock(cpu, given));
         Assert.Equal(before[2] - 10, Stock(human, asked));
@@ -214,7 +215,7 @@ public class InsideMatchOffersTests
         Assert.Equal(10, PartnerOn(human, cpu).InvestorPercentage);
         Assert.Equal(before[4] - 10, human.MyBusinessCard.BusinessOwner.InvestorPercentage);
         // Once the resources have flown the offer is gone and the turn's buttons are back.
-        Assert.True(Engine.RunUntil(() => ((GameObject)Field(GUIManager.Instance, "_buttonWorldResources")).activeSelf, 2000));
+        Assert.True(Engine.RunUntil(() => ((GameObject)Get(GUIManager.Instance, "_buttonWorldResources")).activeSelf, 2000));
         Assert.DoesNotContain(offer, Received(human));
         Assert.Empty(Engine.Errors.Skip(errors));
     }

@@ -5,7 +5,7 @@ using ProjectParadise;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
-using Xunit.Abstractions;
+using static Host.SceneKit;
 
 /// <summary>
 /// The jobs inside a single-player match: exchanges with unowned territories, offers between
@@ -13,13 +13,6 @@ using Xunit.Abstractions;
 /// </summary>
 public class InsideMatchTests
 {
-    readonly ITestOutputHelper _out;
-
-    public InsideMatchTests(ITestOutputHelper output)
-    {
-        _out = output;
-    }
-
     /// <summary>
     /// A single-player match against two CPU players, started as the main menu starts one, run
     /// until the human has the turn and its buttons. With <paramref name="signInToPlayGames"/> the
@@ -47,38 +40,39 @@ public class InsideMatchTests
         PlayerPrefs.SetInt(DatabaseConstants.EXPERIENCE, 90);
         SceneManager.LoadScene("02_Gameplay_Scene");
         Assert.True(TestScenes.RunUntilScene("02_Gameplay_Scene", 100));
-        var choose = (ChooseTerritoryScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(ChooseTerritoryScreen));
-        FieldInfo picking = typeof(ChooseTerritoryScreen).GetField("playerSelectTerritory", BindingFlags.NonPublic | BindingFlags.Instance);
-        Assert.True(Engine.RunUntil(() => choose.gameObject.activeSelf && picking.GetValue(choose) is Player p && p && !p.IsCPU, 3000));
-        Territory free = GameManager.Instance.GameMap.TerritoryList.First(t => !t.HaveOwner);
-        GameManager.Instance.SelectTerritory(free);
-        free.OnTouch();
-        choose.SelectTerritory();
-        Engine.Frames(60);
-        TerritoryCardScreen.Instance.SetChallengeValues();
-        Engine.Frames(60);
-        TerritoryCardScreen.Instance.HideCard();
+        ChooseHumanTerritory();
         Player human = GameManager.Instance.HumanPlayer;
         bool ok = Engine.RunUntil(() => GameManager.Instance.PlayerTurn == human && human.IsMyTurn && GameManager.Instance.ButtonEndTurn.activeSelf
-            && ((GameObject)Field(GUIManager.Instance, "_buttonWorldResources")).activeSelf, 20000);
+            && ((GameObject)Get(GUIManager.Instance, "_buttonWorldResources")).activeSelf, 20000);
         Assert.True(ok);
         // The exchange die leaves the board after its result has shown.
         Engine.Frames(60);
         return human;
     }
 
-    /// <summary>A field of the object or of a class it derives from, public or not.</summary>
-    internal static object Field(object target, string name)
+    /// <summary>
+    /// The human's part of the match start, once the choose screen waits for him: a tap on a free
+    /// territory, its select button, then closing the business card and the challenge card it deals.
+    /// </summary>
+    internal static Territory ChooseHumanTerritory(int maxFrames = 3000)
     {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-            if (f != null)
-            {
-                return f.GetValue(target);
-            }
-        }
-        throw new MissingFieldException(target.GetType().Name, name);
+        var choose = (ChooseTerritoryScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(ChooseTerritoryScreen));
+        Assert.True(Engine.RunUntil(() => choose.gameObject.activeSelf && Get(choose, "playerSelectTerritory") is Player p && p && !p.IsCPU, maxFrames));
+        return PickFreeTerritory();
+    }
+
+    /// <summary>A tap on a free territory, its select button, then closing the cards it deals.</summary>
+    internal static Territory PickFreeTerritory()
+    {
+        Territory free = GameManager.Instance.GameMap.TerritoryList.First(t => !t.HaveOwner);
+        GameManager.Instance.SelectTerritory(free);
+        free.OnTouch();
+        ((ChooseTerritoryScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(ChooseTerritoryScreen))).SelectTerritory();
+        Engine.Frames(60);
+        TerritoryCardScreen.Instance.SetChallengeValues();
+        Engine.Frames(60);
+        TerritoryCardScreen.Instance.HideCard();
+        return free;
     }
 
     static void Call(object target, string method)
@@ -88,7 +82,7 @@ public class InsideMatchTests
 
     static GameObject WorldResourcesButton()
     {
-        return (GameObject)Field(GUIManager.Instance, "_buttonWorldResources");
+        return (GameObject)Get(GUIManager.Instance, "_buttonWorldResources");
     }
 
     /// <summary>
@@ -101,10 +95,10 @@ public class InsideMatchTests
         other.OnTouch();
         Call(GameManager.Instance.GameCamera, "ZoomIn");
         ExchangePopup popup = ExchangePopup.Instance;
-        Assert.True(Engine.RunUntil(() => ((GameObject)Field(popup, "_popup")).activeSelf && !(bool)Field(popup, "_clicked"), 600));
+        Assert.True(Engine.RunUntil(() => ((GameObject)Get(popup, "_popup")).activeSelf && !(bool)Get(popup, "_clicked"), 600));
         popup.Yes();
         ExchangeScreen screen = UnityEngine.Object.FindObjectOfType<ExchangeScreen>();
-        Assert.True(Engine.RunUntil(() => ((GameObject)Field(screen, "_panel")).activeSelf, 600));
+        Assert.True(Engine.RunUntil(() => ((GameObject)Get(screen, "_panel")).activeSelf, 600));
         return screen;
     }
 
@@ -112,7 +106,7 @@ public class InsideMatchTests
     static void Drag(Component control, string icon)
     {
         var drag = control.transform.Find(icon).GetComponent<DragOfferResource>();
-        var data = new UnityEngine.EventSystems.PointerEventData(null) { position = ((Transform)Field(drag, "_dropContainer")).position };
+        var data = new UnityEngine.EventSystems.PointerEventData(null) { position = ((Transform)Get(drag, "_dropContainer")).position };
         drag.OnBeginDrag(data);
         drag.OnDrag(data);
         drag.OnEndDrag(data);
@@ -132,8 +126,8 @@ public class InsideMatchTests
         Territory mine = human.MyTerritory;
         Territory other = GameManager.Instance.GameMap.TerritoryList.First(t => !t.HaveOwner);
         ExchangeScreen screen = OpenExchange(other);
-        var controllers = (CustomOfferController[])Field(screen, "_resourceControllers");
-        var talent = (CustomOfferController)Field(screen, "_playerTalent");
+        var controllers = (CustomOfferController[])Get(screen, "_resourceControllers");
+        var talent = (CustomOfferController)Get(screen, "_playerTalent");
         int rate = GameManager.Instance.ExchangeValue;
         string asked = controllers[1].resource.N;
         string given = controllers[0].resource.N;
@@ -154,7 +148,7 @@ public class InsideMatchTests
         }
         screen.Deal();
         // The territory panel shows the new stock as soon as it changes.
-        Assert.Equal((before[0] + 10).ToString(), ((UnityEngine.UI.Text)Field(TerritoryPanel.Instance, "_knowledgeText")).text);
+        Assert.Equal((before[0] + 10).ToString(), ((UnityEngine.UI.Text)Get(TerritoryPanel.Instance, "_knowledgeText")).text);
         Assert.True(Engine.RunUntil(() => WorldResourcesButton().activeSelf, 2000));
 
         Assert.Equal(before[0] + 10, Stock(mine, asked));
@@ -199,7 +193,7 @@ public class InsideMatchTests
             first.Resources.First(r => r.R.N == need.R.N).Q = need.ValueToFinishBusiness;
         }
         // The insight card that will be picked rewards every territory.
-        var insights = (System.Collections.Generic.List<BaseCard>)Field(GameManager.Instance.InsightDeck, "_shuffledDeck");
+        var insights = (System.Collections.Generic.List<BaseCard>)Get(GameManager.Instance.InsightDeck, "_shuffledDeck");
         if (insights.Count == 0)
         {
             GameManager.Instance.InsightDeck.Shuffle();
@@ -209,14 +203,14 @@ public class InsideMatchTests
         insights.Insert(0, world);
         int humanTalent = human.Talent;
         int cpuTalent = cpu.Talent;
-        int gold = (int)Field(human, "_gold");
+        int gold = (int)Get(human, "_gold");
         int level = human.Level;
 
         GameManager.Instance.EndTurn();
 
         var choose = (ChooseTerritoryScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(ChooseTerritoryScreen));
-        Assert.True(Engine.RunUntil(() => choose.gameObject.activeSelf && (Player)Field(choose, "playerSelectTerritory") == human, 20000));
-        Assert.DoesNotContain("not found", ((UnityEngine.UI.Text)Field(MentorManager.Instance, "_tipText")).text);
+        Assert.True(Engine.RunUntil(() => choose.gameObject.activeSelf && (Player)Get(choose, "playerSelectTerritory") == human, 20000));
+        Assert.DoesNotContain("not found", ((UnityEngine.UI.Text)Get(MentorManager.Instance, "_tipText")).text);
         // The two dice paid the owner and the partner their shares.
         int entrepreneur = card.EntrepreneurRewardMultiply * card.EntrepreneurValue;
         int investor = card.InvestorRewardMultiply * card.InvestorValue;
@@ -236,11 +230,11 @@ public class InsideMatchTests
         TerritoryCardScreen.Instance.HideCard();
 
         // 90 XP saved plus 160 + 70 for the shares kept covers the next two thresholds (100, 200).
-        Assert.True(Engine.RunUntil(() => human.Level == level + 2 && (int)Field(human, "_gold") > gold, 3000));
+        Assert.True(Engine.RunUntil(() => human.Level == level + 2 && (int)Get(human, "_gold") > gold, 3000));
         Assert.Equal(next, human.MyTerritory);
         Assert.False(first.HaveOwner);
         Assert.NotSame(card, human.MyBusinessCard);
-        Assert.Equal(gold + PersistentData.Instance.XpValues.GoldOnLevelUp, (int)Field(human, "_gold"));
+        Assert.Equal(gold + PersistentData.Instance.XpValues.GoldOnLevelUp, (int)Get(human, "_gold"));
         Assert.Empty(Engine.Errors.Skip(errors));
     }
 
@@ -264,11 +258,11 @@ public class InsideMatchTests
 
         GameManager.Instance.EndTurn();
 
-        var popup = (PopUp)Field(PopUpManager.Instance, "genericPopUp");
-        var ok = (UnityEngine.UI.Button)Field(popup, "buttonOk");
+        var popup = (PopUp)Get(PopUpManager.Instance, "genericPopUp");
+        var ok = (UnityEngine.UI.Button)Get(popup, "buttonOk");
         Assert.True(Engine.RunUntil(() =>
         {
-            if (popup.gameObject.activeSelf && !(bool)Field(popup, "clicked"))
+            if (popup.gameObject.activeSelf && !(bool)Get(popup, "clicked"))
             {
                 ok.onClick.Invoke();
             }

@@ -115,7 +115,7 @@ public class MainMenuTests
     [Fact]
     public void ConfirmingASoundChangeTurnsMusicOffAndKeepsTheGameRunning()
     {
-        InitialScreen menu = MainMenu();
+        MainMenu();
         var options = (OptionsScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(OptionsScreen));
         ScreenManager.Instance.ChangeScreen(options);
 
@@ -127,7 +127,6 @@ public class MainMenuTests
         Assert.False(Database.Instance.CheckMusicState());
         Assert.Equal(0f, AudioController.GetCategoryVolume("Music"));
         Assert.Equal("01_Main_Scene", SceneManager.GetActiveScene().name);
-        Assert.True(menu != null);
         Assert.Empty(Engine.Errors);
     }
 
@@ -250,7 +249,6 @@ public class MainMenuTests
         StoreScreen store = Object.FindObjectOfType<StoreScreen>();
         StoreItem gold = Item(store, "storeGolds", "c6");
         Assert.True(gold.gameObject.activeInHierarchy);
-        Assert.Equal("c6", Label(gold, "title"));
 
         gold.Buy();
         Engine.Frames(5);

@@ -7,6 +7,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using TelvaVik;
 using Xunit;
+using static Host.SceneKit;
 
 /// <summary>A single-player match against CPU players, from the main menu to the end ranking.</summary>
 public class MatchTests
@@ -33,26 +34,6 @@ public class MatchTests
     }
 
     /// <summary>
-    /// The human's part of the match start: a tap on a free territory, its select button, then
-    /// closing the business card and the challenge card it deals.
-    /// </summary>
-    static Territory ChooseHumanTerritory()
-    {
-        var choose = (ChooseTerritoryScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(ChooseTerritoryScreen));
-        FieldInfo choosing = typeof(ChooseTerritoryScreen).GetField("playerSelectTerritory", BindingFlags.NonPublic | BindingFlags.Instance);
-        Assert.True(Engine.RunUntil(() => choose.gameObject.activeSelf && choosing.GetValue(choose) is Player p && p && !p.IsCPU, 3000));
-        Territory free = GameManager.Instance.GameMap.TerritoryList.First(t => !t.HaveOwner);
-        GameManager.Instance.SelectTerritory(free);
-        free.OnTouch();
-        choose.SelectTerritory();
-        Engine.Frames(30);
-        TerritoryCardScreen.Instance.SetChallengeValues();
-        Engine.Frames(30);
-        TerritoryCardScreen.Instance.HideCard();
-        return free;
-    }
-
-    /// <summary>
     /// Set-up, match start, turn cycle, exchange die, CPU turns and the end ranking in one run:
     /// the only input after the territory choice is the turn timer. A SHORT choice that a shown
     /// step reset to MEDIUM fails the length and round checks.
@@ -64,7 +45,7 @@ public class MatchTests
         Assert.Equal(GameTypeObject.GameType.SHORT, PersistentData.Instance.ChosenGameType);
         Assert.Equal("Deed", PersistentData.Instance.RoomName.Substring(0, 4));
 
-        Territory home = ChooseHumanTerritory();
+        Territory home = InsideMatchTests.ChooseHumanTerritory();
 
         // From here on only the turn timer moves the match.
         Assert.True(Engine.RunUntil(() => GameManager.Instance.GameEnded, 60000));
@@ -167,7 +148,7 @@ public class MatchTests
         Assert.Equal(3, order.Select(p => p.Color).Distinct().Count());
 
         // The human picks first; his pick deals his cards.
-        Territory home = ChooseHumanTerritory();
+        Territory home = InsideMatchTests.ChooseHumanTerritory();
         Player human = order[0];
         Assert.Same(home, human.MyTerritory);
         Assert.Same(human, home.TerrytoryOwner);
@@ -196,7 +177,7 @@ public class MatchTests
     public void TheEndTurnButtonOrTheTimerPassesTheTurnAndAFullCycleCountsARound()
     {
         SetUpGameFromMainMenu(2, GameTypeObject.GameType.SHORT);
-        ChooseHumanTerritory();
+        InsideMatchTests.ChooseHumanTerritory();
         GameManager manager = GameManager.Instance;
         Player human = manager.HumanPlayer;
         Assert.True(Engine.RunUntil(() => manager.PlayerTurn == human && manager.ButtonEndTurn.activeSelf, 2000));
@@ -243,7 +224,7 @@ public class MatchTests
     {
         SetUpGameFromMainMenu(2, GameTypeObject.GameType.SHORT);
         PlayerPrefs.SetInt(DatabaseConstants.DICE_AGAIN, 1);
-        ChooseHumanTerritory();
+        InsideMatchTests.ChooseHumanTerritory();
         GameManager manager = GameManager.Instance;
         PopUp popup = PopUpManager.Instance.GetComponentsInChildren<PopUp>(true).First(p => p.name == "GenericPopUp");
         var message = (Text)Get(popup, "messagePopUp");
@@ -304,7 +285,7 @@ public class MatchTests
     static void AtTheHumansFirstTurnWithBothCpuOffers()
     {
         SetUpGameFromMainMenu(2, GameTypeObject.GameType.SHORT);
-        ChooseHumanTerritory();
+        InsideMatchTests.ChooseHumanTerritory();
         GameManager manager = GameManager.Instance;
         Assert.True(Engine.RunUntil(() => manager.PlayerTurn == manager.HumanPlayer && Offers(manager.HumanPlayer).Count == 2, 3000));
     }
@@ -447,7 +428,7 @@ public class MatchTests
     public void TheRankingCountsCompletedCardsAndSustainableTerritoriesAndContinuesByItselfAfterAMinute()
     {
         SetUpGameFromMainMenu(2, GameTypeObject.GameType.SHORT);
-        ChooseHumanTerritory();
+        InsideMatchTests.ChooseHumanTerritory();
         GameManager manager = GameManager.Instance;
         Player human = manager.HumanPlayer;
         Assert.True(Engine.RunUntil(() => manager.PlayerTurn == human && manager.ButtonEndTurn.activeSelf, 3000));
@@ -521,21 +502,8 @@ public class MatchTests
         return ((PlayerInfoScreen)Get(GUIManager.Instance, "_playerInfoScreen")).turnInfoLabel;
     }
 
-    static object Get(object target, string field)
-    {
-        for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
-            if (f != null)
-            {
-                return f.GetValue(target);
-            }
-        }
-        throw new System.MissingFieldException(target.GetType().Name, field);
-    }
-
     static string Label(SlotRankingTalent slot, string field)
     {
-        return ((Text)typeof(SlotRankingTalent).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(slot)).text;
+        return ((Text)Get(slot, field)).text;
     }
 }

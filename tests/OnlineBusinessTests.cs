@@ -7,7 +7,6 @@ using ProjectParadise;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 using static OnlineHelpers;
 
@@ -21,24 +20,24 @@ public class OnlineBusinessTests : IDisposable
     const int MyId = 1;
     const int FriendSeat = 2;
 
-    readonly OnlineMatchTests _match;
+    readonly List<OtherPlayer> _others = new List<OtherPlayer>();
     Action _onFrame;
 
-    public OnlineBusinessTests(ITestOutputHelper output)
+    public OnlineBusinessTests()
     {
-        _match = new OnlineMatchTests(output);
+        BeFriends();
     }
 
     public void Dispose()
     {
         Engine.FrameTick -= _onFrame;
-        _match.Dispose();
+        EndOthers(_others);
     }
 
     [Fact]
     public void AnOfferFromTheFriendAcceptedInTheOfferWindowMovesResourcesAndSharesInTheRoom()
     {
-        OtherPlayer friend = _match.StartMatch(out string room);
+        OtherPlayer friend = OnlineMatchTests.StartMatch(_others, out string room);
         OnlineMatchTests.PlayMyTurn();
         Player me = GameManager.Instance.LocalPlayer;
         Territory theirs = FriendTerritory();
@@ -82,7 +81,7 @@ public class OnlineBusinessTests : IDisposable
     [Fact]
     public void AnOfferMadeToTheOfflineFriendIsSavedInTheRoomWithAPushAndItsRejectionLetsThePlayerOfferAgain()
     {
-        OtherPlayer friend = _match.StartMatch(out string room);
+        OtherPlayer friend = OnlineMatchTests.StartMatch(_others, out string room);
         OnlineMatchTests.PlayMyTurn();
         Player me = GameManager.Instance.LocalPlayer;
         string asked = Held(FriendTerritory());
@@ -135,7 +134,7 @@ public class OnlineBusinessTests : IDisposable
     [Fact]
     public void AnAcceptedOfferThatCompletesThePlayersBusinessRunsTheRoomsStepsAndAddsTheRewardOnce()
     {
-        OtherPlayer friend = _match.StartMatch(out string room);
+        OtherPlayer friend = OnlineMatchTests.StartMatch(_others, out string room);
         OnlineMatchTests.PlayMyTurn();
         Player me = GameManager.Instance.LocalPlayer;
         BusinessCard card = me.MyBusinessCard;
@@ -196,7 +195,7 @@ public class OnlineBusinessTests : IDisposable
     [Fact]
     public void ResumingTheMatchWithNoBusinessCardInTheRoomDrawsOneThePlayerHolds()
     {
-        OtherPlayer friend = _match.StartMatch(out string room);
+        OtherPlayer friend = OnlineMatchTests.StartMatch(_others, out string room);
         // The player's connection drops and the game goes back to the menu; meanwhile the room
         // holds no business card for it.
         GameMultiplayerClient.Instance.Client.SimulateConnectionLoss();
@@ -222,7 +221,7 @@ public class OnlineBusinessTests : IDisposable
     [Fact]
     public void TheFriendsBusinessCompletedByTheGameAtItsTurnsEndSavesTheWorldInsightAndTheFriendsEnders()
     {
-        OtherPlayer friend = _match.StartMatch(out string room);
+        OtherPlayer friend = OnlineMatchTests.StartMatch(_others, out string room);
         OnlineMatchTests.PlayMyTurn();
         GameManager manager = GameManager.Instance;
         Territory mine = manager.LocalPlayer.MyTerritory;

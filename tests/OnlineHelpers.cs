@@ -114,15 +114,7 @@ internal static class OnlineHelpers
     /// <summary>A field of the object or of a class it derives from, public or not.</summary>
     internal static T Field<T>(object target, string name)
     {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-            if (f != null)
-            {
-                return (T)f.GetValue(target);
-            }
-        }
-        throw new MissingFieldException(target.GetType().Name, name);
+        return (T)Host.SceneKit.Get(target, name);
     }
 }
 

@@ -10,7 +10,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 using static OnlineHelpers;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 using Object = UnityEngine.Object;
@@ -24,12 +23,10 @@ using Object = UnityEngine.Object;
 /// </summary>
 public class OnlineMatchTests : IDisposable
 {
-    readonly ITestOutputHelper _out;
     readonly List<OtherPlayer> _others = new List<OtherPlayer>();
 
-    public OnlineMatchTests(ITestOutputHelper output)
+    public OnlineMatchTests()
     {
-        _out = output;
         BeFriends();
     }
 
@@ -87,7 +84,7 @@ public class OnlineMatchTests : IDisposable
     [Fact]
     public void TheTurnPassesBetweenBothPlayersWithTheExchangeValueUntilTheLastRoundEndsTheMatch()
     {
-        OtherPlayer friend = StartMatch(out string room);
+        OtherPlayer friend = StartMatch(_others, out string room);
         GameManager manager = GameManager.Instance;
         Text turnText = Field<Text>(PlayerTurnScreen.Instance, "_turn");
         List<byte> got = new List<byte>();
@@ -131,7 +128,7 @@ public class OnlineMatchTests : IDisposable
     [Fact]
     public void TheGameLogAndTheChatLinesOfEachPlayerReachTheOther()
     {
-        OtherPlayer friend = StartMatch(out string room);
+        OtherPlayer friend = StartMatch(_others, out string room);
         Chat chat = Field<WorldScreen>(GUIManager.Instance, "_worldScreen").chat;
 
         // The game's turn is written in the room's log, which the friend, back in the room,
@@ -163,7 +160,7 @@ public class OnlineMatchTests : IDisposable
     /// Signed in, the player makes a public match for four from the lobby's new match button,
     /// rolls the start dice, chooses a territory and waits in the room's waiting screen.
     /// </summary>
-    string WaitInOwnPublicRoom()
+    static string WaitInOwnPublicRoom()
     {
         StartSignedOut();
         KnowFriend();
@@ -183,31 +180,23 @@ public class OnlineMatchTests : IDisposable
     {
         ChooseTerritoryScreen choose = (ChooseTerritoryScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(ChooseTerritoryScreen));
         Assert.True(Engine.RunUntil(() => choose.gameObject.activeSelf && Field<bool>(choose, "selectingTerritory"), 2000), Log());
-        // The player taps a free territory and confirms it.
-        Territory free = GameManager.Instance.GameMap.TerritoryList.First(t => !t.HaveOwner);
-        GameManager.Instance.SelectTerritory(free);
-        free.OnTouch();
-        choose.SelectTerritory();
-        Engine.Frames(60);
-        TerritoryCardScreen.Instance.SetChallengeValues();
-        Engine.Frames(60);
-        TerritoryCardScreen.Instance.HideCard();
+        InsideMatchTests.PickFreeTerritory();
         RankTurnScreen rank = (RankTurnScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(RankTurnScreen));
         Assert.True(Engine.RunUntil(() => rank.gameObject.activeSelf && Field<List<ChooseTerritoryTimeout>>(rank, "_timeouts")?.Count == 1, 600), Log());
     }
 
     /// <summary>
     /// The match of the waiting room above, started by the force start, with the friend back in
-    /// the room (seat 2) and the game's first turn shown.
+    /// the room (seat 2) and the game's first turn shown; the friend's client is kept in others.
     /// </summary>
-    internal OtherPlayer StartMatch(out string room)
+    internal static OtherPlayer StartMatch(List<OtherPlayer> others, out string room)
     {
         room = WaitInOwnPublicRoom();
         lock (TestScenes.Server.Store)
         {
             TestScenes.Server.Store.Game(room).ChoosingSince[FriendId] = DateTime.UtcNow.AddHours(-1);
         }
-        OtherPlayer friend = Other(FriendId, FriendName);
+        OtherPlayer friend = OnlineHelpers.Other(others, FriendId, FriendName);
         friend.JoinAndRoll(room);
         friend.Leave();
         GameObject forceStart = Field<GameObject>(WaitOtherPlayersInfo.Instance, "_forceStartButton");

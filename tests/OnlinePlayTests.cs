@@ -9,7 +9,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 using static OnlineHelpers;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 using Object = UnityEngine.Object;
@@ -26,12 +25,10 @@ public class OnlinePlayTests : IDisposable
     const string ThirdId = "100000000000003";
     const string ThirdName = "Third Player";
 
-    readonly ITestOutputHelper _out;
     readonly List<OtherPlayer> _others = new List<OtherPlayer>();
 
-    public OnlinePlayTests(ITestOutputHelper output)
+    public OnlinePlayTests()
     {
-        _out = output;
         BeFriends();
     }
 

@@ -263,15 +263,7 @@ public class OnlineTests : IDisposable
         }
         int gold = Database.Instance.GetHardCurrency() + PersistentData.Instance.XpValues.GoldOnLevelUp;
         GameManager.Instance.EndTurn();
-        var choose = (ChooseTerritoryScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(ChooseTerritoryScreen));
-        var picking = typeof(ChooseTerritoryScreen).GetField("playerSelectTerritory", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-        Assert.True(Engine.RunUntil(() => choose.gameObject.activeSelf && (Player)picking.GetValue(choose) == human, 20000));
-        GameManager.Instance.SelectTerritory(GameManager.Instance.GameMap.TerritoryList.First(t => !t.HaveOwner && t != human.MyTerritory));
-        choose.SelectTerritory();
-        Engine.Frames(60);
-        TerritoryCardScreen.Instance.SetChallengeValues();
-        Engine.Frames(60);
-        TerritoryCardScreen.Instance.HideCard();
+        InsideMatchTests.ChooseHumanTerritory(20000);
         // The server takes only values encrypted with the game's key: it decrypts and keeps them.
         Assert.True(Engine.RunUntil(() => Stored(user, "level") == "2" && Stored(user, "done_deals") == "1" && Stored(user, "gold") == gold.ToString()
             && Stored(user, "xp") == PlayerPrefs.GetInt(DatabaseConstants.EXPERIENCE).ToString(), 3000));

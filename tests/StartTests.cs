@@ -1,4 +1,3 @@
-using System.IO;
 using ProjectParadise;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -56,10 +55,7 @@ public class StartTests
     public void AFailedXpDownloadRestartsLoadingWithoutBuildingTheXpTable()
     {
         TestScenes.Launch(playedTutorial: true);
-        string data = Path.Combine(Path.GetTempPath(), "game-tests", "no-xp-" + System.Guid.NewGuid().ToString("N"));
-        CopyFolder(TestScenes.Server.DataFolder, data);
-        File.Delete(Path.Combine(data, "xp.json"));
-        TestScenes.Server.DataFolder = data;
+        TestScenes.Server.Missing.Add("games/xpdata");
 
         Assert.False(TestScenes.RunUntilScene("01_Main_Scene", 600));
         Assert.Null(PersistentData.Instance.XpValues);
@@ -74,15 +70,5 @@ public class StartTests
 
         Assert.False(TestScenes.RunUntilScene("01_Main_Scene", 600));
         Assert.Empty(Engine.Errors);
-    }
-
-    static void CopyFolder(string from, string to)
-    {
-        foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-        {
-            string target = Path.Combine(to, file.Substring(from.Length).TrimStart(Path.DirectorySeparatorChar));
-            Directory.CreateDirectory(Path.GetDirectoryName(target));
-            File.Copy(file, target);
-        }
     }
 }

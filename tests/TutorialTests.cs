@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Host.SceneKit;
 
 /// <summary>
 /// The tutorial match of a first run: its mentor tips wait for the player's actions, and its end
@@ -13,19 +14,6 @@ using Xunit;
 /// </summary>
 public class TutorialTests
 {
-    static object Field(object target, string name)
-    {
-        for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
-            if (f != null)
-            {
-                return f.GetValue(target);
-            }
-        }
-        throw new System.MissingFieldException(target.GetType().Name, name);
-    }
-
     static bool TipShows(string key)
     {
         return TipShowsText(LanguageManager.LoadText("Mentor", "Tutorial", key));
@@ -34,7 +22,7 @@ public class TutorialTests
     static bool TipShowsText(string text)
     {
         MentorManager mentor = MentorManager.Instance;
-        return ((GameObject)Field(mentor, "_tip")).activeSelf && ((Text)Field(mentor, "_tipText")).text == text;
+        return ((GameObject)Get(mentor, "_tip")).activeSelf && ((Text)Get(mentor, "_tipText")).text == text;
     }
 
     /// <summary>Waits for the tutorial tip of key and clicks its balloon.</summary>
@@ -46,7 +34,7 @@ public class TutorialTests
     static void CloseTipText(string text)
     {
         Assert.True(Engine.RunUntil(() => TipShowsText(text), 2000), "no tip: " + text);
-        ((Button)Field(MentorManager.Instance, "_closeButton")).onClick.Invoke();
+        ((Button)Get(MentorManager.Instance, "_closeButton")).onClick.Invoke();
     }
 
     /// <summary>A first launch, arrived in the gameplay scene as the tutorial.</summary>
@@ -72,9 +60,9 @@ public class TutorialTests
         CloseTip("SelectTerritory");
 
         var choose = (ChooseTerritoryScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(ChooseTerritoryScreen));
-        Assert.True(Engine.RunUntil(() => choose.gameObject.activeSelf && Field(choose, "playerSelectTerritory") is Player p && p && !p.IsCPU, 2000));
+        Assert.True(Engine.RunUntil(() => choose.gameObject.activeSelf && Get(choose, "playerSelectTerritory") is Player p && p && !p.IsCPU, 2000));
         // The hand points at the island, moving down and back again.
-        var hand = (GameObject)Field(choose, "_tutorialHand");
+        var hand = (GameObject)Get(choose, "_tutorialHand");
         Assert.True(hand.activeInHierarchy);
         float top = hand.transform.position.y;
         Assert.True(Engine.RunUntil(() => hand.transform.position.y < top - 10, 100));
@@ -99,13 +87,13 @@ public class TutorialTests
         Player human = GameManager.Instance.HumanPlayer;
         Player partner = GameManager.Instance.PlayersListOffline.First(p => p.MyTerritory.Id == "Territory07");
         PlayerCard card = PlayersCardsManager.Instance.ListCards.First(c => c.Player == partner);
-        ((Button)Field(card, "_offerButton")).onClick.Invoke();
+        ((Button)Get(card, "_offerButton")).onClick.Invoke();
         CloseTip("OfferScreenTop");
         CloseTip("OfferScreenBottom");
         CloseTip("PresentRequiredResources");
         MakeOfferScreen offer = GUIManager.Instance.MakeOfferWindow;
         Assert.True(Engine.RunUntil(() => TipShows("OfferScreenResourceMovement"), 2000));
-        foreach (CustomOfferController c in ((CustomOfferController[])Field(offer, "_resourceControllers")).Where(c => c.resource.N == "People" || c.resource.N == "Knowledge"))
+        foreach (CustomOfferController c in ((CustomOfferController[])Get(offer, "_resourceControllers")).Where(c => c.resource.N == "People" || c.resource.N == "Knowledge"))
         {
             while (c.MyValue < 300)
             {
@@ -113,7 +101,7 @@ public class TutorialTests
             }
         }
         CloseTip("OfferScreenBusinessMovement");
-        var investor = (CustomOfferController)Field(offer, "_offeredInvestorController");
+        var investor = (CustomOfferController)Get(offer, "_offeredInvestorController");
         while (investor.OtherValue < 20)
         {
             investor.OfferValue();
@@ -148,19 +136,19 @@ public class TutorialTests
     {
         StartTutorial();
         CloseTip("Presentation1");
-        var skip = (GameObject)Field(GameManager.Instance, "_skipTutorialButton");
+        var skip = (GameObject)Get(GameManager.Instance, "_skipTutorialButton");
         Assert.True(skip.activeSelf);
 
         GameManager.Instance.SkipTutorial();
         PopUp popUp = PopUpManager.Instance.GetComponentsInChildren<PopUp>().First(p => p.gameObject.activeInHierarchy);
-        ((Button)Field(popUp, "buttonNo")).onClick.Invoke();
+        ((Button)Get(popUp, "buttonNo")).onClick.Invoke();
         Engine.Frames(30);
         Assert.Equal("02_Gameplay_Scene", SceneManager.GetActiveScene().name);
         Assert.Equal(0, PlayerPrefs.GetInt("playedTutorial"));
 
         GameManager.Instance.SkipTutorial();
         popUp = PopUpManager.Instance.GetComponentsInChildren<PopUp>().First(p => p.gameObject.activeInHierarchy);
-        ((Button)Field(popUp, "buttonYes")).onClick.Invoke();
+        ((Button)Get(popUp, "buttonYes")).onClick.Invoke();
         Assert.True(TestScenes.RunUntilScene("01_Main_Scene", 100));
         Assert.Equal(1, PlayerPrefs.GetInt("playedTutorial"));
         Assert.False(PersistentData.Instance.IsTutorial);
@@ -184,7 +172,7 @@ public class TutorialTests
         Assert.True(PersistentData.Instance.IsTutorial);
         Assert.False(PersistentData.Instance.IsMultiplayer);
         Assert.True(Engine.RunUntil(() => TipShows("Presentation1"), 600));
-        Assert.True(((GameObject)Field(GameManager.Instance, "_skipTutorialButton")).activeSelf);
+        Assert.True(((GameObject)Get(GameManager.Instance, "_skipTutorialButton")).activeSelf);
         Assert.Empty(Engine.Errors);
     }
 }

@@ -21,14 +21,14 @@ namespace GameServer
         private HttpListener _listener;
         private Thread _thread;
 
-        public Server(string dataFolder = null)
+        public Server()
         {
-            DataFolder = dataFolder ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GameServer", "Data");
+            DataFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GameServer", "Data");
             _routes = Routes();
         }
 
         /// <summary>Folder of the content files (Lang/, Cards/, xp.json); by default GameServer/Data beside this assembly.</summary>
-        public string DataFolder { get; set; }
+        public string DataFolder { get; }
 
         /// <summary>Address to put in GAME_SERVER, e.g. http://127.0.0.1:5080; set by Start.</summary>
         public string BaseUrl { get; private set; }
