@@ -96,7 +96,7 @@ namespace GameServer
                 {
                     Answer(context);
                 }
-                catch (ObjectDisposedException)
+                catch (Exception) when (!_listener.IsListening)
                 {
                     return; // closed by Stop with a request in flight
                 }
