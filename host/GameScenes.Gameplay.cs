@@ -43,7 +43,6 @@ namespace Host
                 return r;
             }).ToArray();
 
-            _resources = resources;
             Map map = Add<Map>(Obj("Map"));
             Territory[] territories = Enumerable.Range(1, 12).Select(i => MakeTerritory(map.gameObject, i)).ToArray();
             Set(map, "_territoryList", territories);
@@ -95,7 +94,6 @@ namespace Host
             TurnTalentScreen turnTalent = Add<TurnTalentScreen>(UI("TurnTalentScreen", screens));
             RankTurnScreen rankTurn = Add<RankTurnScreen>(UI("RankTurnScreen", screens, false));
             ChooseTerritoryScreen choose = Add<ChooseTerritoryScreen>(UI("ChooseTerritoryScreen", screens, false));
-            Screens(screenManager, new List<Screen> { turnTalent, rankTurn, choose });
             Set(turnTalent, "nextScreen", rankTurn);
             Set(turnTalent, "dice", roll);
             Set(turnTalent, "screenManager", screenManager);
@@ -206,11 +204,9 @@ namespace Host
             SendResourcesManager sender = canvas.GetComponentInChildren<SendResourcesManager>(true);
             Set(sender, "_camera", boardCamera);
             GameObject icon = Prefab("ResourceIcon", typeof(RectTransform));
-            _prefabs.Add(icon);
             Add<ResourcesMovement>(icon);
             Set(sender, "_resourcePrefab", icon);
             GameObject label = Prefab("ResourceQuantity", typeof(RectTransform));
-            _prefabs.Add(label);
             Add<ResourceNumberQuantity>(label);
             Set(sender, "_numberResourceQuantity", label);
             // The same icons rise from every territory for a world reward and drop back onto a
@@ -242,26 +238,24 @@ namespace Host
             Set(canvas.GetComponentInChildren<TerritoryPanel>(true), "_chooseTerritoryScreen", choose.gameObject);
             Set(canvas.GetComponentInChildren<TerritoryPanel>(true), "_insightCard", canvas.GetComponentInChildren<SelectCardScreen>(true).insightCardParent);
 
-            Finish();
+            ResourceParts(resources);
             TutorialHands(canvas);
             // The partnership panels of the player cards and of the own card open only while
             // neither the maximized business card nor the card choice shows; both start closed.
-            GameObject cardMaximized = (GameObject)Get(complete, "_cardMaximized");
-            cardMaximized.SetActive(false);
+            GameObject cardMaximized = UI("cardMaximized", complete.gameObject, false);
+            Set(complete, "_cardMaximized", cardMaximized);
             GameObject selectPanel = canvas.GetComponentInChildren<SelectCardScreen>(true).panel;
             foreach (Component owner in canvas.GetComponentsInChildren<PlayerCard>(true).Cast<Component>().Append(canvas.GetComponentInChildren<PlayerBusinessCardComplete>(true)))
             {
                 Set(owner, "_businessCardMaximized", cardMaximized);
                 Set(owner, "_panelSelectCards", selectPanel);
             }
-            _resources = null;
         }
 
         /// <summary>A list row (its texts and image as its own children).</summary>
         private static GameObject RowPrefab(Type row)
         {
             GameObject prefab = Prefab(row.Name, typeof(RectTransform));
-            _prefabs.Add(prefab);
             Add(prefab, row);
             return prefab;
         }
@@ -273,10 +267,8 @@ namespace Host
         private static GameObject SendObjectPrefab()
         {
             GameObject prefab = Prefab("SendObject", typeof(RectTransform), typeof(Image));
-            _prefabs.Add(prefab);
             CardSendResource send = Add<CardSendResource>(prefab);
             GameObject value = Prefab("ValueObject", typeof(RectTransform));
-            _prefabs.Add(value);
             Add<ResourceNumberQuantity>(value);
             Set(send, "_valueObject", value);
             Set(send, "_particle", Prefab("Particle"));
@@ -308,11 +300,12 @@ namespace Host
             select.businessCardParent = select.businessCards[0].transform.parent.gameObject;
             select.insightCardParent = select.insightCards[0].transform.parent.gameObject;
             select.challengeCardParent = select.challengeCards[0].transform.parent.gameObject;
+            select.panel = UI("panel", select.gameObject);
         }
 
         /// <summary>
-        /// The tutorial's pointing hands, hidden until their step shows them; each loops down to
-        /// an end mark beside it.
+        /// The tutorial's pointing hands (the GameObject fields named for one), hidden until their
+        /// step shows them; each loops down to an end mark beside it.
         /// </summary>
         private static void TutorialHands(GameObject canvas)
         {
@@ -323,17 +316,13 @@ namespace Host
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
                         string name = f.Name.ToLowerInvariant();
-                        if (f.FieldType != typeof(GameObject) || !name.Contains("tutorial") || !name.Contains("hand"))
+                        if (f.FieldType != typeof(GameObject) || !name.Contains("tutorial") || !name.Contains("hand") || f.GetValue(owner) != null)
                         {
                             continue;
                         }
-                        var hand = (GameObject)f.GetValue(owner);
-                        if (hand == null || hand.GetComponent<TutorialHand>() != null)
-                        {
-                            continue;
-                        }
-                        hand.SetActive(false);
-                        GameObject end = UI(hand.name + "End", hand.transform.parent.gameObject);
+                        GameObject hand = UI(f.Name.TrimStart('_'), owner.gameObject, false);
+                        f.SetValue(owner, hand);
+                        GameObject end = UI(hand.name + "End", owner.gameObject);
                         end.transform.position = hand.transform.position + new Vector3(0, -50, 0);
                         Set(hand.AddComponent<TutorialHand>(), "_endPosition", end);
                     }

@@ -74,8 +74,6 @@ namespace Host
             LoadingScreen loading = Add<LoadingScreen>(UI("LoadingScreen", canvas));
             Set(loading, "timeInFramesToChangePhrase", 60);
             loading.assetBundleLoaderPrefab = Prefab("AssetBundleLoader", typeof(AssetBundleLoader));
-
-            Finish();
         }
 
         // ---------------------------------------------------------------- 01_Main_Scene
@@ -97,7 +95,7 @@ namespace Host
             Add<MentorManager>(UI("MentorManager", canvas));
 
             GameObject screens = UI("ScreenManager", canvas);
-            ScreenManager manager = Add<ScreenManager>(screens);
+            Add<ScreenManager>(screens);
             InitialScreen initial = Add<InitialScreen>(UI("InitialScreen", screens));
             StoreScreen store = Add<StoreScreen>(UI("StoreScreen", screens, false));
             Screen lobby = Add(UI("MultiplayerLobby", screens, false), typeof(MultiplayerLobby)) as Screen;
@@ -122,7 +120,6 @@ namespace Host
                 Add<AboutScreen>(UI("AboutScreen", screens, false)),
                 Add<UpgradeScreen>(UI("UpgradeScreen", screens, false)),
             };
-            Screens(manager, all);
 
             Set(initial, "lobby", lobby);
             Set(initial, "store", store.gameObject);
@@ -154,8 +151,6 @@ namespace Host
             Set(connect, "playerImage", UI<Image>("PlayerImage", initial.gameObject).gameObject);
             connect.friendDataPrefab = Prefab("FriendData", typeof(RectTransform), typeof(FriendContent));
             connect.invitableFriendDataPrefab = Prefab("InvitableFriendData", typeof(RectTransform), typeof(FriendContent));
-
-            Finish();
         }
 
         /// <summary>
@@ -223,7 +218,6 @@ namespace Host
             Set(album, "initialScreen", initial.gameObject);
             Set(album, "storeScreen", store);
             GameObject card = Prefab("AlbumCard", typeof(RectTransform));
-            _prefabs.Add(card);
             // A locked card opens for 5 gold.
             Set(Add<AlbumCard>(card), "price", 5);
             Set(album, "albumCard", card);
@@ -376,10 +370,6 @@ namespace Host
         /// <summary>The prize of each day of the daily bonus: gold (true) or re-rolls, and how many.</summary>
         public static readonly (bool Gold, int Quantity)[] DailyPrizes = { (true, 1), (false, 1), (true, 2), (false, 2), (true, 5) };
 
-        /// <summary>
-        /// The match set-up screen: step 1 (number of players, room name field) and step 2 (game
-        /// length: short, medium, long).
-        /// </summary>
         /// <summary>The life packs in the store: 3, 12, 24 and 50 lives.</summary>
         private static readonly string[] LifeProducts = { "c1", "c2", "c3", "c4" };
 

@@ -8,7 +8,6 @@ using TelvaVik;
 using UnityEngine;
 using UnityEngine.UI;
 using static Host.SceneKit;
-using Screen = ProjectParadise.Screen;
 
 namespace Host
 {
@@ -38,8 +37,6 @@ namespace Host
         }
 
         private static readonly List<Component> _made = new List<Component>();
-        private static WorldResource[] _resources;
-        private static readonly HashSet<GameObject> _prefabs = new HashSet<GameObject>();
 
         // ---------------------------------------------------------------- shared pieces
 
@@ -75,7 +72,6 @@ namespace Host
         /// <summary>Six male (ids 0..5) and six female (ids 6..11) avatars, each with its pin.</summary>
         private static void Avatars(ServerSideManager server)
         {
-            Type info = typeof(AvatarInfo);
             List<AvatarInfo> MakeList(int first)
             {
                 var list = new List<AvatarInfo>();
@@ -92,9 +88,9 @@ namespace Host
                         Set(avatar, bonus, 1);
                     }
                     // The first avatar of each list is free; the others are bought in the store.
-                    if (id == first && Has(info, "Opened"))
+                    if (id == first)
                     {
-                        TrySet(avatar, "Opened", true);
+                        Set(avatar, "Opened", true);
                     }
                     list.Add(avatar);
                 }
@@ -134,7 +130,6 @@ namespace Host
         private static GameObject PlayerPrefab(string name, Type playerType)
         {
             GameObject prefab = Prefab(name);
-            _prefabs.Add(prefab);
             var player = (Player)prefab.AddComponent(playerType);
             _made.Add(player);
             Set(player, "_xp", new PlayerXp());
@@ -162,22 +157,6 @@ namespace Host
             Set(achievements, "_boughtAvatarAchievements", Steps("bought_avatar", 1, 5));
         }
 
-        /// <summary>Hands the screens to the ScreenManager when it keeps them in a serialized list or array.</summary>
-        private static void Screens(ScreenManager manager, List<Screen> screens)
-        {
-            foreach (FieldInfo f in manager.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-            {
-                if (f.FieldType == typeof(List<Screen>))
-                {
-                    f.SetValue(manager, new List<Screen>(screens));
-                }
-                else if (f.FieldType == typeof(Screen[]))
-                {
-                    f.SetValue(manager, screens.ToArray());
-                }
-            }
-        }
-
         // ---------------------------------------------------------------- building helpers
 
         private static T Add<T>(GameObject go) where T : Component
@@ -192,120 +171,41 @@ namespace Host
             return c;
         }
 
-        private static void TrySet(object target, string member, object value)
-        {
-            try
-            {
-                Set(target, member, value);
-            }
-            catch (ArgumentException)
-            {
-                // a read-only shape: the game opens it itself
-            }
-        }
-
         /// <summary>
-        /// Gives each still-empty serialized UI field (Text, Image, Button, Transform, GameObject
-        /// ...) of the components made by this loader its own child object, as a scene's
-        /// inspector wiring does; arrays of UI components get one per resource.
+        /// The parts a scene holds one per resource: each still-empty serialized array of texts,
+        /// images, objects or offer controllers of the components made by this loader gets one
+        /// child each; a controller trades its resource.
         /// </summary>
-        private static void Finish()
+        private static void ResourceParts(WorldResource[] resources)
         {
-            foreach (Component c in _made.ToList())
+            Type offer = GameType("ProjectParadise.CustomOfferController");
+            foreach (Component c in _made)
             {
-                Own(c);
-            }
-            _made.Clear();
-        }
-
-        private static void Own(Component c)
-        {
-            bool prefab = IsPrefab(c.gameObject);
-            for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-            {
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
                 {
-                    if (f.IsStatic || f.IsInitOnly || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null))
+                    foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        continue;
-                    }
-                    Type ft = f.FieldType;
-                    if (ft.IsArray && OwnType(ft.GetElementType()))
-                    {
-                        var current = (Array)f.GetValue(c);
-                        if (current == null || current.Length == 0)
+                        Type e = f.FieldType.GetElementType();
+                        if ((e != typeof(GameObject) && e != typeof(Text) && e != typeof(Image) && e != offer)
+                            || (!f.IsPublic && !f.IsDefined(typeof(SerializeField))) || ((Array)f.GetValue(c))?.Length > 0)
                         {
-                            Array items = Array.CreateInstance(ft.GetElementType(), ResourceNames.Length);
-                            for (int i = 0; i < items.Length; i++)
-                            {
-                                object part = Part(c.gameObject, f.Name + i, ft.GetElementType(), prefab);
-                                if (_resources != null && Has(part.GetType(), "resource"))
-                                {
-                                    Set(part, "resource", _resources[i]);
-                                }
-                                items.SetValue(part, i);
-                            }
-                            f.SetValue(c, items);
+                            continue;
                         }
-                    }
-                    else if (OwnType(ft) && IsNull(f.GetValue(c)))
-                    {
-                        f.SetValue(c, Part(c.gameObject, f.Name, ft, prefab));
+                        Array items = Array.CreateInstance(e, resources.Length);
+                        for (int i = 0; i < items.Length; i++)
+                        {
+                            GameObject go = UI(f.Name.TrimStart('_') + i, c.gameObject);
+                            object part = e == typeof(GameObject) ? go : go.AddComponent(e);
+                            if (e == offer)
+                            {
+                                Set(part, "resource", resources[i]);
+                            }
+                            items.SetValue(part, i);
+                        }
+                        f.SetValue(c, items);
                     }
                 }
             }
-        }
-
-        /// <summary>The game's own widgets that each field holds its own copy of (one per resource in arrays).</summary>
-        private static readonly string[] _ownWidgets = { "CustomOfferController", "TerritoryPanelMeter", "BusinessCardMeter" };
-
-        private static bool OwnType(Type t)
-        {
-            return t == typeof(GameObject) || t == typeof(Transform) || t == typeof(RectTransform)
-                || (typeof(Component).IsAssignableFrom(t) && t.Namespace == "UnityEngine.UI" && !t.IsAbstract)
-                || (t.Namespace == "ProjectParadise" && _ownWidgets.Contains(t.Name));
-        }
-
-        private static bool IsNull(object value)
-        {
-            return value == null || (value is UnityEngine.Object o && o == null);
-        }
-
-        private static object Part(GameObject owner, string fieldName, Type type, bool prefab)
-        {
-            string name = fieldName.TrimStart('_');
-            GameObject go;
-            if (prefab)
-            {
-                go = Engine.NewPrefab(name);
-                _prefabs.Add(go);
-                go.transform.SetParent(owner.transform, false);
-            }
-            else
-            {
-                go = UI(name, owner);
-            }
-            if (type == typeof(GameObject))
-            {
-                return go;
-            }
-            if (type == typeof(Transform) || type == typeof(RectTransform))
-            {
-                return go.GetComponent(type) ?? go.AddComponent(type);
-            }
-            return go.AddComponent(type);
-        }
-
-        private static bool IsPrefab(GameObject go)
-        {
-            for (Transform t = go.transform; t != null; t = t.parent)
-            {
-                if (_prefabs.Contains(t.gameObject))
-                {
-                    return true;
-                }
-            }
-            return false;
         }
 
         /// <summary>A popup's OK, Yes and No buttons, each with its label as first child.</summary>
@@ -326,7 +226,6 @@ namespace Host
         private static void PopUpReward(PopUp popUp)
         {
             GameObject value = Prefab("ValueObject", typeof(RectTransform));
-            _prefabs.Add(value);
             Add<ResourceNumberQuantity>(value);
             Set(popUp, "_valueObject", value);
             Set(popUp, "_particle", Prefab("Particle"));

@@ -91,12 +91,6 @@ namespace Host
             return m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target, null);
         }
 
-        /// <summary>True when the type has a field or property that Set would find.</summary>
-        public static bool Has(Type type, string member)
-        {
-            return Find(type, member) != null;
-        }
-
         private static MemberInfo Find(Type type, string member)
         {
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;

@@ -194,7 +194,7 @@ namespace UnityEngine
     /// <summary>Not Unity API: fills the serialized fields a scene would have set, as DESIGN.md says.</summary>
     internal static class FieldFiller
     {
-        private const int MaxObjectDepth = 2;
+        private const int MaxObjectDepth = 3;
         private const int MaxPlainDepth = 6;
 
         /// <summary>Fills the still-null serialized fields of a live component of the game (once).</summary>
@@ -310,9 +310,14 @@ namespace UnityEngine
             return c;
         }
 
+        /// <summary>A new child named by the field (leading underscores left out); under a UI object, a UI object.</summary>
         private static GameObject BlankChild(Component owner, string name)
         {
-            var go = new GameObject(name) { _blank = true };
+            var go = new GameObject(name.TrimStart('_')) { _blank = true };
+            if (owner.transform is RectTransform)
+            {
+                Transform.MakeRect(go);
+            }
             go._transform.SetParent(owner.transform, false);
             return go;
         }
