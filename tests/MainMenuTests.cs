@@ -295,6 +295,17 @@ public class MainMenuTests
     }
 
     [Fact]
+    public void TheSkillItemsOwnedOnTheServerOpenOnTheAvatarScreen()
+    {
+        MainMenu(store => store.User(LocalFbid).Items.AddRange(new[] { "hc1", "hc6" }));
+        var avatars = (AvatarChoseScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(AvatarChoseScreen));
+        ScreenManager.Instance.ChangeScreen(avatars);
+        Assert.True(Engine.RunUntil(() => Database.Instance.GetOpenedSkills().Length > 1, 300));
+        Assert.Equal(new[] { "hc1", "hc6" }, Database.Instance.GetOpenedSkills().OrderBy(c => c));
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
     public void WatchingAnAdInTheStorePaysOneGold()
     {
         InitialScreen menu = MainMenu();

@@ -26,7 +26,7 @@ namespace GameServer
                 ["users/login"] = Login,
                 ["users/setdata"] = SetData,
                 ["users/getdata"] = c => Ok(new JArray(UserData(Store.User(c["fbid"])))),
-                ["users/getitems"] = c => Ok(new JArray()),
+                ["users/getitems"] = c => Ok(new JArray(Store.User(c["fbid"]).Items.Select(i => new JObject { ["code"] = i }))),
                 ["users/checklifetimeout"] = c => Ok(Lives(Store.User(c["fbid"]))),
                 ["users/uselife"] = UseLife,
                 ["users/resetlife"] = ResetLife,

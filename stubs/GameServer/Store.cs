@@ -17,6 +17,9 @@ namespace GameServer
         /// <summary>Values stored with users/setdata (decrypted), by form field: gold, xp, level, done_deals, ...</summary>
         public Dictionary<string, string> Data = new Dictionary<string, string>();
 
+        /// <summary>Codes of the items (skills) the player owns, answered by users/getitems.</summary>
+        public List<string> Items = new List<string>();
+
         /// <summary>When each of the three lives comes back; null while that life is there.</summary>
         public DateTime?[] LifeBack = new DateTime?[3];
 
