@@ -349,15 +349,7 @@ public class MainMenuTests
         Assert.False(((GameObject)Get(options, "gpGameServiceButton")).activeSelf);
         Assert.True(((GameObject)Get(options, "gpAchievementsButton")).activeSelf);
 
-        ((InitialScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(InitialScreen))).SetMultiplayer();
-        var mode = (GameModeScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(GameModeScreen));
-        ScreenManager.Instance.ChangeScreen(mode);
-        Engine.Frames(2);
-        mode.SetPlayerNumber(2);
-        mode.NextStep();
-        Engine.Frames(2);
-        mode.SetChosenGameType(GameTypeObject.GameType.SHORT);
-        mode.ChangeScreenAndSavePlayerNumberAndTypeOfGame(true);
+        OnlineTests.CreateWorldwideRoom();
         Assert.True(Engine.RunUntil(() => PlayerPrefs.GetInt("created_multiplayer") == 2, 600));
 
         Assert.Equal(100.0, Local.ReportedProgress["ACHIEVEMENT_CREATED_MULTIPLAYER_1"]);

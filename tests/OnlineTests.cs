@@ -290,7 +290,7 @@ public class OnlineTests : IDisposable
     }
 
     /// <summary>From the main menu: online play, worldwide, two players, a short game.</summary>
-    private static void CreateWorldwideRoom()
+    internal static void CreateWorldwideRoom()
     {
         ((InitialScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(InitialScreen))).SetMultiplayer();
         GameModeScreen mode = (GameModeScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(GameModeScreen));
