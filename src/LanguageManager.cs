@@ -165,7 +165,17 @@ public class LanguageManager : MonoBehaviour
 		_languageDoc	= new XmlDocument();
 		// With no resolver, external entities and DTDs in the downloaded text are not fetched.
 		_languageDoc.XmlResolver = null;
-		_languageDoc.LoadXml(data);
+		try
+		{
+			_languageDoc.LoadXml(data);
+		}
+		catch(XmlException)
+		{
+			// Text that cannot be parsed is dropped from the cache so a later launch downloads it again.
+			PlayerPrefs.DeleteKey("Language_Data_" + GetLanguage());
+			OnLoadFailed();
+			return;
+		}
 
 		// The last child is taken as the root so that a leading XML declaration is skipped.
 		_rootNode		= _languageDoc.LastChild;
