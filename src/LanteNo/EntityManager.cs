@@ -31,7 +31,7 @@ namespace LanteNo
 
         public BaseGameEntity GetEntityFromID(int id)
         {
-            if (mEntityMap[MessageChannel.BROADCAST_CHANNEL].ContainsKey(id))
+            if (mEntityMap.ContainsKey(MessageChannel.BROADCAST_CHANNEL) && mEntityMap[MessageChannel.BROADCAST_CHANNEL].ContainsKey(id))
             {
                 return mEntityMap[MessageChannel.BROADCAST_CHANNEL][id];
             }
@@ -73,12 +73,13 @@ namespace LanteNo
 
         public List<BaseGameEntity> GetListOfEntities()
         {
-            return new List<BaseGameEntity>(mEntityMap[MessageChannel.BROADCAST_CHANNEL].Values);
+            return GetListOfEntities(MessageChannel.BROADCAST_CHANNEL);
         }
 
         public List<BaseGameEntity> GetListOfEntities(MessageChannel channel)
         {
-            return new List<BaseGameEntity>(mEntityMap[channel].Values);
+            Dictionary<int, BaseGameEntity> map;
+            return mEntityMap.TryGetValue(channel, out map) ? new List<BaseGameEntity>(map.Values) : new List<BaseGameEntity>();
         }
 
     }
