@@ -67,12 +67,12 @@ namespace LanteNo
 
         public static bool operator ==(Telegram msg1, Telegram msg2)
         {
-            return msg1.Equals(msg2);
+            return object.ReferenceEquals(msg1, msg2) || (!object.ReferenceEquals(msg1, null) && !object.ReferenceEquals(msg2, null) && msg1.Equals(msg2));
         }
 
         public static bool operator !=(Telegram msg1, Telegram msg2)
         {
-            return !msg1.Equals(msg2);
+            return !(msg1 == msg2);
         }
 
         public static bool operator <(Telegram msg1, Telegram msg2)
