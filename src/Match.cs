@@ -123,13 +123,13 @@ public class Match : MonoBehaviour
             int timeOut = json["result"]["data"]["next_turn_timeout_in_seconds"].AsInt;
 
             _time = timeOut;
+            _lastTime = Time.realtimeSinceStartup;
 
             if(_time < 1)
             {
                 timeToEnd.text = "Next Turn";
             }
-
-            if (gameObject.activeSelf)
+            else if (gameObject.activeSelf)
             {
                 StartCoroutine(Updatetime());
             }
