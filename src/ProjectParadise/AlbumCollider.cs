@@ -23,11 +23,11 @@ namespace ProjectParadise
             // amount over 0.3 seconds.
             movDiff = other.transform.position.x - this.transform.position.x;
             card = other.gameObject;
-            // The sign of the move depends on which side of the trigger the grid sits, so the card
+            // The grid moves against the card's offset on either side of the trigger, so the card
             // ends up aligned with the trigger.
             if (grid.transform.position.x > this.transform.position.x)
             {
-                iTween.MoveTo(grid.gameObject, new Vector3(grid.transform.position.x + movDiff, grid.transform.position.y, grid.transform.position.z), 0.3f);
+                iTween.MoveTo(grid.gameObject, new Vector3(grid.transform.position.x - movDiff, grid.transform.position.y, grid.transform.position.z), 0.3f);
             }
             else
             {
