@@ -553,10 +553,8 @@ namespace ProjectParadise
             // Moving the maximized card back to the minimized card
 			iTween.MoveTo(_cardMaximized.gameObject, _cardMinimized.transform.position, 0.3f);
 
-            // The multipliers are cleared only when an investor result is shown. If only an
-            // entrepreneur result was shown, its text stays until DisableCard runs or the next
-            // FillCardInformation overwrites it.
-            if (_resultInvestor.text != string.Empty)
+            // The multipliers are cleared when an investor or an entrepreneur result is shown.
+            if (_resultInvestor.text != string.Empty || _resultEntrepreneur.text != string.Empty)
             {
                 ClearCardMultiply();
             }
@@ -968,8 +966,8 @@ namespace ProjectParadise
 			_cardMaximized.transform.SetAsLastSibling();
 			_parentPlayersCard.SetAsLastSibling ();
 
-			// If there is something on the resultEntrepreneur, send to the play resources coroutine
-			if (_resultEntrepreneur.IsActive()) {
+			// If there is something on the resultEntrepreneur or resultInvestor, send to the play resources coroutine
+			if (_resultEntrepreneur.IsActive() || string.Empty != _resultInvestor.text) {
 				// If will not have the investor reward, send the entrepreneur reward to the player
 				if (string.Empty == _resultInvestor.text)
 				{
@@ -1376,6 +1374,11 @@ namespace ProjectParadise
             // human player. This is independent of the card owner used for the requirements in
             // FillMinimizedCard.
             Territory territory = SingletonMonoBehaviour<PersistentData>.Instance.IsMultiplayer ? GameManager.Instance.LocalPlayer.MyTerritory : GameManager.Instance.HumanPlayer.MyTerritory;
+            if (territory == null)
+            {
+                StartCoroutine(DisableCard());
+                yield break;
+            }
 
 			foreach(TerritoryResource territoryResource in territory.Resources)
 			{
