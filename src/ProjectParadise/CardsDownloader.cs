@@ -125,9 +125,9 @@ namespace ProjectParadise
                     PlayerPrefs.SetString("businessDeckEN", cardWWW.text);
                     // The version is saved only together with a successful deck download, so a
                     // failed download leaves the old pair in place and is retried next run. If the
-                    // version check failed, newVersion is empty and is saved as the version. The
-                    // next run then treats it as missing and downloads again.
-                    PlayerPrefs.SetString("businessCardVersionEN", newVersion);
+                    // version check failed, newVersion is empty and the saved version is kept.
+                    if (!String.IsNullOrEmpty(newVersion))
+                        PlayerPrefs.SetString("businessCardVersionEN", newVersion);
                 }
                 else
                 {
@@ -181,7 +181,8 @@ namespace ProjectParadise
                 {
                     cardDataPT = cardWWW.text;
                     PlayerPrefs.SetString("businessDeckPT", cardWWW.text);
-                    PlayerPrefs.SetString("businessCardVersionPT", newVersion);
+                    if (!String.IsNullOrEmpty(newVersion))
+                        PlayerPrefs.SetString("businessCardVersionPT", newVersion);
                 }
                 else
                 {
@@ -232,7 +233,8 @@ namespace ProjectParadise
                 {
                     cardDataES = cardWWW.text;
                     PlayerPrefs.SetString("businessDeckES", cardWWW.text);
-                    PlayerPrefs.SetString("businessCardVersionES", newVersion);
+                    if (!String.IsNullOrEmpty(newVersion))
+                        PlayerPrefs.SetString("businessCardVersionES", newVersion);
                 }
                 else
                 {
@@ -312,7 +314,8 @@ namespace ProjectParadise
                     cardDataEN = cardWWW.text;
                     PlayerPrefs.SetString("insightDeckEN", cardWWW.text);
                     // The deck and its version are written as a pair only on success.
-                    PlayerPrefs.SetString("insightCardVersionEN", newVersion);
+                    if (!String.IsNullOrEmpty(newVersion))
+                        PlayerPrefs.SetString("insightCardVersionEN", newVersion);
                 }
                 else
                 {
@@ -362,7 +365,8 @@ namespace ProjectParadise
                 {
                     cardDataPT = cardWWW.text;
                     PlayerPrefs.SetString("insightDeckPT", cardWWW.text);
-                    PlayerPrefs.SetString("insightCardVersionPT", newVersion);
+                    if (!String.IsNullOrEmpty(newVersion))
+                        PlayerPrefs.SetString("insightCardVersionPT", newVersion);
                 }
                 else
                 {
@@ -412,7 +416,8 @@ namespace ProjectParadise
                 {
                     cardDataES = cardWWW.text;
                     PlayerPrefs.SetString("insightDeckES", cardWWW.text);
-                    PlayerPrefs.SetString("insightCardVersionES", newVersion);
+                    if (!String.IsNullOrEmpty(newVersion))
+                        PlayerPrefs.SetString("insightCardVersionES", newVersion);
                 }
                 else
                 {
@@ -485,7 +490,8 @@ namespace ProjectParadise
                 {
                     cardDataEN = cardWWW.text;
                     PlayerPrefs.SetString("challengeDeckEN", cardWWW.text);
-                    PlayerPrefs.SetString("challengeCardVersionEN", newVersion);
+                    if (!String.IsNullOrEmpty(newVersion))
+                        PlayerPrefs.SetString("challengeCardVersionEN", newVersion);
                 }
                 else
                 {
@@ -535,7 +541,8 @@ namespace ProjectParadise
                 {
                     cardDataPT = cardWWW.text;
                     PlayerPrefs.SetString("challengeDeckPT", cardWWW.text);
-                    PlayerPrefs.SetString("challengeCardVersionPT", newVersion);
+                    if (!String.IsNullOrEmpty(newVersion))
+                        PlayerPrefs.SetString("challengeCardVersionPT", newVersion);
                 }
                 else
                 {
@@ -585,7 +592,8 @@ namespace ProjectParadise
                 {
                     cardDataES = cardWWW.text;
                     PlayerPrefs.SetString("challengeDeckES", cardWWW.text);
-                    PlayerPrefs.SetString("challengeCardVersionES", newVersion);
+                    if (!String.IsNullOrEmpty(newVersion))
+                        PlayerPrefs.SetString("challengeCardVersionES", newVersion);
                 }
                 else
                 {
