@@ -78,6 +78,8 @@ namespace ProjectParadise
         {
             _buttonParent.SetActive(false);
 
+            StopAllCoroutines();
+
             // The stored count is read again, reduced by one and saved straight away, before the
             // animation plays.
             _itemQty = PlayerPrefs.GetInt(DatabaseConstants.DICE_AGAIN);
