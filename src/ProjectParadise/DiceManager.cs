@@ -56,6 +56,7 @@ namespace ProjectParadise
 
         public void RollDice()
         {
+            diceResult = null;
             Enable();
             dice.PlayDice();
         }
@@ -68,8 +69,8 @@ namespace ProjectParadise
         {
             dice.ResetDice();
             labelValue = null;
-            // The callback is kept after the roll. Later SetValue calls, including from the
-            // no-callback RollDice overloads, invoke it again.
+            // The callback is kept after the roll. Later SetValue calls invoke it again until
+            // a no-callback RollDice overload clears it.
             diceResult = new DiceResult(dr);
 
             Enable();
@@ -78,6 +79,7 @@ namespace ProjectParadise
 
         public void RollDice(Text label)
         {
+            diceResult = null;
             Enable();
             dice.PlayDice(label);
         }
