@@ -855,9 +855,12 @@ namespace ProjectParadise
                     gameMultiplayerClient.PhotonStatus.text = "Error on exit the room";
                 }
 
-                // When the join request cannot be sent, this method calls itself again right away
-                // with the same roomName, and keeps doing so until a request is sent.
-                EnterRoomAndAbandon();
+                // When the join request cannot be sent, a popup lets the player try again with the
+                // same roomName.
+                SingletonMonoBehaviour<PopUpManager>.Instance.Open(string.Empty, LanguageManager.LoadText("General", "ConnectionProblem"), new Action(() =>
+                {
+                    EnterRoomAndAbandon();
+                }), "Ok", PopupType.Generic);
             }
             else
             {
@@ -3200,8 +3203,9 @@ namespace ProjectParadise
 
             if (!string.IsNullOrEmpty(w.error))
             {
-                // A failed request is started again immediately with no delay or retry limit. The
-                // same applies to the other push senders.
+                // A failed request is started again after one second. The same applies to the
+                // other push senders.
+                yield return new WaitForSeconds(1f);
                 StartCoroutine(SendOfferPush(toPlayersId));
             }
         }
@@ -3257,6 +3261,7 @@ namespace ProjectParadise
 
             if (!string.IsNullOrEmpty(w.error))
             {
+                yield return new WaitForSeconds(1f);
                 StartCoroutine(SendCompletedBusinessPush(toPlayersId));
             }
         }
@@ -3310,6 +3315,7 @@ namespace ProjectParadise
 
             if (!string.IsNullOrEmpty(w.error))
             {
+                yield return new WaitForSeconds(1f);
                 StartCoroutine(SendEndGamePush(toPlayersId));
             }
         }
@@ -3367,6 +3373,7 @@ namespace ProjectParadise
 
             if (!string.IsNullOrEmpty(w.error))
             {
+                yield return new WaitForSeconds(1f);
                 StartCoroutine(SendPushToPlayersWithCode(toPlayersId, code));
             }
         }
