@@ -15,6 +15,7 @@ namespace ProjectParadise
 
         #region Private Variables
         GameTypeObject.GameType selectedgameType;
+        bool hasSelectedGameType;
         #endregion
 
 
@@ -27,13 +28,14 @@ namespace ProjectParadise
 
         public void SelectGameType(GameTypeObject.GameType gameType)
         {
-            // Choosing the type that is already selected does nothing. Before any choice,
-            // selectedgameType holds the enum's default value.
-            if (gameType != selectedgameType)
+            // Choosing the type that is already selected does nothing. The first choice always
+            // counts, even when it is the enum's default value.
+            if (!hasSelectedGameType || gameType != selectedgameType)
             {
                 gameModeScreen.SetChosenGameType(gameType);
 
                 this.selectedgameType = gameType;
+                this.hasSelectedGameType = true;
                 for (int i = 0; i < gameModeList.Count; i++)
                 {
                     if (this.gameModeList[i].GetComponent<GameTypeObject>().MyGameType != gameType)
