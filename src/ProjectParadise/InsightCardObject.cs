@@ -128,6 +128,7 @@ namespace ProjectParadise
 
         private void RewardToAllTerritories()
         {
+            _buttonClose.SetActive(false);
             StartCoroutine(WaitToSendAllTerritories());
         }
 
