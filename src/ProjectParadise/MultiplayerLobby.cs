@@ -66,6 +66,7 @@ namespace ProjectParadise
             // Builds a comma-separated token list. The comma is skipped only when the last friend
             // in the list is selected; otherwise a trailing comma is left, and the split below
             // removes it.
+            this.friendsInvitationTokens = string.Empty;
             for (int i = 0; i < SingletonMonoBehaviour<FBConnect>.Instance.FriendsThatAlreadyPlay.Count; i++)
             {
                 if (SingletonMonoBehaviour<FBConnect>.Instance.FriendsThatAlreadyPlay[i].IsSelected)
@@ -76,8 +77,7 @@ namespace ProjectParadise
                     }
                     else
                     {
-                        // Tokens are only ever appended, so calling PlayGame again repeats earlier
-                        // selections.
+                        // Tokens are appended to the list, which is cleared at the start of each call.
                         this.friendsInvitationTokens = this.friendsInvitationTokens + SingletonMonoBehaviour<FBConnect>.Instance.FriendsThatAlreadyPlay[i].Token + ",";
                     }
                 } 
