@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 namespace ProjectParadise
@@ -18,12 +19,12 @@ namespace ProjectParadise
 		}
 
 		/// <summary>
-		/// Retries random picks until a free territory is found; loops forever if every territory
+		/// Retries random picks until a free territory is found; does nothing if every territory
 		/// has an owner.
 		/// </summary>
 		public void GetRandomTerritory(Player toPlayer)
 		{
-			bool assigned = false;
+			bool assigned = !_territoryList.Any(territory => !territory.HaveOwner);
 
 			while (!assigned)
 			{
