@@ -350,10 +350,10 @@ namespace ProjectParadise
                     row.transform.localScale = this._grid.localScale;
                 }
             }
-            else
+            else if (this._player != null && this._player.MyTerritory != null)
             {
-                // The offline path reads _player.MyTerritory directly, without the null checks
-                // that SetTerritoryPanelValues makes.
+                // The offline path reads _player.MyTerritory once the same null checks that
+                // SetTerritoryPanelValues makes have passed.
                 foreach (BusinessCard businessCard in this._player.MyTerritory.FinishedBusinessHereOffline)
                 {
                     GameObject row = Instantiate(this._prefabRowInfo);
