@@ -257,6 +257,8 @@ namespace ProjectParadise
             }
             else
             {
+                album.gameObject.SetActive(false);
+
                 if (SceneManager.GetActiveScene().name == "01_Main_Scene")
                 {
                     albumButton.gameObject.SetActive(false);
