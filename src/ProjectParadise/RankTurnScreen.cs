@@ -212,7 +212,7 @@ namespace ProjectParadise
                     if (i >= _timeouts.Count)
                     {
                         string fbid = GameMultiplayerClient.Instance.GetPlayerFacebookId(players[i]);
-                        if (!string.IsNullOrEmpty(fbid))
+                        if (!string.IsNullOrEmpty(fbid) && !_timeouts.Any(t => t.FBID == fbid))
                         {
                             yield return StartCoroutine(UpdateTimeoutsList(fbid));
                         }
@@ -301,7 +301,8 @@ namespace ProjectParadise
                         // The lookup is by Facebook id, not by index. It returns null if no
                         // timeout has that id.
                         var t = _timeouts.FirstOrDefault(p => p.FBID == GameMultiplayerClient.Instance.GetPlayerFacebookId(indexOnlinePlayer.ID));
-                        mySlot.timeText.text = t.Timeout;
+                        if (t != null)
+                            mySlot.timeText.text = t.Timeout;
                         if (indexOnlinePlayer.IsLocal)
                         {
                             mySlot.onlineSign.gameObject.SetActive(true);
