@@ -50,13 +50,20 @@ namespace ProjectParadise
         private void FillPlayersList()
         {
             // Assumes the scene provides at least as many slots as there are players in the room.
-            // Slots beyond that count are not reset.
+            // Slots beyond that count are cleared and show their empty placeholder.
             for (int i = 0; i < _invite.InRoomPlayers.Count; i++)
             {
                 emptySlot[i].SetActive(false);
                 var playerInfo = playerSlots[i].GetComponent<InvitesPopupPlayerInfo>();
                 playerInfo.playerName.text = _invite.InRoomPlayers[i].Name;
                 playerInfo.playerPic.sprite = _invite.InRoomPlayers[i].Picture;
+            }
+            for (int i = _invite.InRoomPlayers.Count; i < playerSlots.Count && i < emptySlot.Count; i++)
+            {
+                emptySlot[i].SetActive(true);
+                var playerInfo = playerSlots[i].GetComponent<InvitesPopupPlayerInfo>();
+                playerInfo.playerName.text = "";
+                playerInfo.playerPic.sprite = null;
             }
         }
 
