@@ -55,6 +55,12 @@ namespace ProjectParadise
                 playerInfo.playerName.text = _invite.InRoomPlayers[i].Name;
                 playerInfo.playerPic.sprite = _invite.InRoomPlayers[i].Picture;
             }
+            for (int i = _invite.InRoomPlayers.Count; i < playerSlots.Count && i < emptySlot.Count; i++)
+            {
+                emptySlot[i].SetActive(true);
+                playerSlots[i].playerName.text = string.Empty;
+                playerSlots[i].playerPic.sprite = null;
+            }
         }
 
         public void Close()
