@@ -32,12 +32,12 @@ namespace ProjectParadise
         {
             avatar = other.gameObject.GetComponent<Avatar>();
             // The entering avatar's horizontal offset from this zone. The grid moves by that
-            // offset over 0.7 seconds, toward the side it lies on.
+            // offset over 0.7 seconds, opposite to it, which brings the avatar to the zone.
             movDiff = other.transform.position.x - transform.position.x;
             barman = other.gameObject;
 
             if (grid.transform.position.x > transform.position.x)
-                iTween.MoveTo(grid.gameObject, new Vector3(grid.transform.position.x + movDiff, grid.transform.position.y, grid.transform.position.z), 0.7f);
+                iTween.MoveTo(grid.gameObject, new Vector3(grid.transform.position.x - movDiff, grid.transform.position.y, grid.transform.position.z), 0.7f);
             else
                 iTween.MoveTo(grid.gameObject, new Vector3(grid.transform.position.x - movDiff, grid.transform.position.y, grid.transform.position.z), 0.7f);
 
