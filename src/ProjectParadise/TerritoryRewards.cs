@@ -66,16 +66,16 @@ namespace ProjectParadise
                 {
                     // Names are matched case-insensitively and in full, unlike GetResourceImage,
                     // which matches by substring.
-                    if (resources.R.N.ToLower() == _resourceName.ToLower())
+                    if (resources.R.N.ToLower() == resourceName.ToLower())
                     {
                         // Goes through Q, so the total is clamped to 1800 and the panel listeners
                         // fire.
-                        resources.Q += _numberResource;
+                        resources.Q += numberResource;
 
                         GameObject value = Instantiate(_valueText);
                         value.GetComponent<ResourceNumberQuantity>().SetCamera(_camera);
                         value.transform.position = territory.SpawnPoint.position;
-                        value.GetComponent<ResourceNumberQuantity>().textValue.text = "+" + _numberResource;
+                        value.GetComponent<ResourceNumberQuantity>().textValue.text = "+" + numberResource;
                         value.GetComponent<ResourceNumberQuantity>().UpValueBoard(value.transform.position, 1.5f);
                     }
                 }
