@@ -233,12 +233,13 @@ namespace TelvaVik
             {
                 _selectedChallengeCardId = GameMultiplayerClient.Instance.GetPlayerChallengeCard(GameMultiplayerClient.Instance.LocalPlayerId);
 
-                // With no stored challenge id, a card is drawn and published, but the cards are
-                // not dealt on this path; AnimateCards runs only when an id already existed.
+                // With no stored challenge id, a card is drawn and published, and then the cards
+                // are dealt as on the path where an id already existed.
                 if (_selectedChallengeCardId == null)
                 {
                     _selectedChallengeCardId = GameManager.Instance.ChallengeDeck.DrawCardOnline();
                     GameMultiplayerClient.Instance.SetLocalPlayerChallengeCard(_selectedChallengeCardId);
+                    AnimateCards();
                 }
                 else
                 {
