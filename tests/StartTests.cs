@@ -63,6 +63,18 @@ public class StartTests
     }
 
     [Fact]
+    public void AFailedVersionCheckKeepsTheSavedCardVersionWhenTheDeckIsDownloaded()
+    {
+        TestScenes.Launch(playedTutorial: true);
+        PlayerPrefs.SetString("businessCardVersionEN", "1");
+        TestScenes.Server.Missing.Add("cards/businesscurrentversion/en");
+
+        Assert.True(TestScenes.RunUntilScene("01_Main_Scene"));
+        Assert.StartsWith("[", PlayerPrefs.GetString("businessDeckEN").Trim());
+        Assert.Equal("1", PlayerPrefs.GetString("businessCardVersionEN"));
+    }
+
+    [Fact]
     public void AFailedBundleDownloadRestartsLoadingInsteadOfGoingOn()
     {
         TestScenes.Launch(playedTutorial: true);
