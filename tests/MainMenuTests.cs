@@ -402,6 +402,14 @@ public class MainMenuTests
         Assert.False(((GameObject)Get(locked, "buyButton")).activeSelf);
         Assert.True(((GameObject)Get(locked, "descriptionBox")).activeSelf);
         Assert.StartsWith("2/", Label(album, "quanitityCards"));
+
+        // A plain popup after the album's own shows none of the album's parts.
+        album.MinimizeCard();
+        locked.MaximizeMe();
+        Assert.True(share.activeSelf);
+        album.FacebookShare();
+        Assert.True(Engine.RunUntil(() => popUp.gameObject.activeSelf, 100));
+        Assert.False(((GameObject)Get(popUp, "album")).activeSelf);
         lock (TestScenes.Server.Store)
         {
             Assert.Contains(id, TestScenes.Server.Store.User(LocalFbid).Data["bought_biz_cards"].Split(','));
