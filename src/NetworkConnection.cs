@@ -836,9 +836,9 @@ public class NetworkConnection
 					
 			if(GameObject.Find("InitialScreen") != null)
 			{
-				InitialScreen mapScene = GameObject.Find("InitialScreen").GetComponent<InitialScreen>();
-				mapScene.GetComponent<InitialScreen>().CancelLivesInvoke();
-		    	mapScene.GetComponent<InitialScreen>().UpdateLives(PlayerPrefs.GetInt(DatabaseConstants.LIVES).ToString(), timeout);
+				InitialScreen initialScreen = GameObject.Find("InitialScreen").GetComponent<InitialScreen>();
+				initialScreen.GetComponent<InitialScreen>().CancelLivesInvoke();
+		    	initialScreen.GetComponent<InitialScreen>().UpdateLives(PlayerPrefs.GetInt(DatabaseConstants.LIVES).ToString(), timeout);
 
 				TopLayer.Instance.UpdateDataOnTop();
 			}

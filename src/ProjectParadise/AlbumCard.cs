@@ -225,9 +225,9 @@ namespace ProjectParadise
 			{
 				var json = SimpleJSON.JSON.Parse (data.ToString ());
 
-				string sss = (string)json["cancelled"];
+				string cancelled = (string)json["cancelled"];
 
-				if (sss != "true" && giveGold) 
+				if (cancelled != "true" && giveGold) 
 				{
 					Prime31.FlurryAnalytics.logEvent("[album] first share: " + id);
 					// The first rewarded share adds exactly one gold, for example 10 becomes 11.

@@ -350,8 +350,8 @@ namespace ProjectParadise
                 if (cancelled != "true")
                 {
                     Prime31.FlurryAnalytics.logEvent("[album] first share: " + cardId);
-                    int soundSample = Database.Instance.GetHardCurrency() + 1;
-                    Database.Instance.SetHardCurrency(soundSample);
+                    int gold = Database.Instance.GetHardCurrency() + 1;
+                    Database.Instance.SetHardCurrency(gold);
                     PopUpManager.Instance.Open(string.Empty, string.Format(LanguageManager.LoadText("Popup", "EarnedGold"), 1), GoldCallback, "OK", PopupType.Generic, true);
                     TopLayer.Instance.UpdateDataOnTop();
 

@@ -201,12 +201,12 @@ namespace ProjectParadise {
 			
 			// This is the midpoint between the start and the drop. Crossing it snaps the icon to
 			// the drop container, and otherwise it returns.
-			float quarterRpt = _finalY + _midPoint;
+			float midpointY = _finalY + _midPoint;
 			
 			_dropPosition = _dragResource.transform.position;
 			
 			if (_initialY > _finalY){
-				if (_dropPosition.y <= quarterRpt) {
+				if (_dropPosition.y <= midpointY) {
 					AnimateToDrop();
 				}
 				else {
@@ -214,7 +214,7 @@ namespace ProjectParadise {
 				}
 			}
 			else {
-				if (_dropPosition.y >= quarterRpt) {
+				if (_dropPosition.y >= midpointY) {
 					AnimateToDrop();
 				}
 				else {

@@ -1053,9 +1053,9 @@ namespace ProjectParadise
                 yield return 0;
             }
 
-            NetworkConnection.Instance.GetGameTurnTimeout(GameMultiplayerClient.Instance.CurrentRoomName, true, (callback) =>
+            NetworkConnection.Instance.GetGameTurnTimeout(GameMultiplayerClient.Instance.CurrentRoomName, true, (result) =>
             {
-                var json = SimpleJSON.JSON.Parse(callback);
+                var json = SimpleJSON.JSON.Parse(result);
                 GameMultiplayerClient.Instance.StartGame();
             });
         }

@@ -178,7 +178,7 @@ namespace ProjectParadise
 
         private string randomRoomName = string.Empty;
 
-        private TopLayer gameMultiplayerClient;
+        private TopLayer topLayer;
 
         private JSONNode apprequestsJSON;
 
@@ -296,15 +296,15 @@ namespace ProjectParadise
         /// </summary>
         private void PhotonStatusSetup()
         {
-            if (gameMultiplayerClient != null)
+            if (topLayer != null)
             {
                 return;
             }
 
-            GameObject gameMultiplayerClientObject = GameObject.Find("Top");
-            if (gameMultiplayerClientObject != null)
+            GameObject topObject = GameObject.Find("Top");
+            if (topObject != null)
             {
-                gameMultiplayerClient = gameMultiplayerClientObject.GetComponent<TopLayer>();
+                topLayer = topObject.GetComponent<TopLayer>();
             }
         }
 
@@ -407,7 +407,7 @@ namespace ProjectParadise
                         break;
                 case ExitGames.Client.Photon.LoadBalancing.ClientState.DisconnectingFromMasterserver:
                     PhotonStatusSetup();
-                    if (gameMultiplayerClient != null)
+                    if (topLayer != null)
                     {
                         PhotonStatusSetup();
                     }
@@ -427,7 +427,7 @@ namespace ProjectParadise
                     // and no gameplay scene is loaded.
                     if (abandonRoom)
                     {
-                        gameMultiplayerClient.PhotonStatus.text = "Abandoning Room";
+                        topLayer.PhotonStatus.text = "Abandoning Room";
                         _client.IsCreatingRoom = false;
                     }
                     else
@@ -546,9 +546,9 @@ namespace ProjectParadise
         {
             PhotonStatusSetup();
 
-            if (gameMultiplayerClient != null)
+            if (topLayer != null)
             {
-                gameMultiplayerClient.PhotonStatus.text = "Finding a room";
+                topLayer.PhotonStatus.text = "Finding a room";
             }
 
             ExitGames.Client.Photon.LoadBalancing.RoomInfo foundRoom = null;
@@ -735,9 +735,9 @@ namespace ProjectParadise
 
             PhotonStatusSetup();
 
-            if (gameMultiplayerClient != null)
+            if (topLayer != null)
             {
-                gameMultiplayerClient.PhotonStatus.text = "Entering the room " + roomName;
+                topLayer.PhotonStatus.text = "Entering the room " + roomName;
             }
 
             // When the join request cannot be sent, a popup offers to retry the same join or to
@@ -755,9 +755,9 @@ namespace ProjectParadise
             else
             {
                 PhotonStatusSetup();
-                if (gameMultiplayerClient != null)
+                if (topLayer != null)
                 {
-                    gameMultiplayerClient.PhotonStatus.text = "Entering the room with success!";
+                    topLayer.PhotonStatus.text = "Entering the room with success!";
                 }
             }
         }
@@ -809,9 +809,9 @@ namespace ProjectParadise
 
             PhotonStatusSetup();
 
-            if (gameMultiplayerClient != null)
+            if (topLayer != null)
             {
-                gameMultiplayerClient.PhotonStatus.text = "Exiting the room";
+                topLayer.PhotonStatus.text = "Exiting the room";
             }
 
             // The flag is set before joining, so the Joined state treats this join as an abandon.
@@ -820,17 +820,17 @@ namespace ProjectParadise
             if (!_client.OpJoinRoom(room, null))
             {
                 PhotonStatusSetup();
-                if (gameMultiplayerClient != null)
+                if (topLayer != null)
                 {
-                    gameMultiplayerClient.PhotonStatus.text = "Error decline invite";
+                    topLayer.PhotonStatus.text = "Error decline invite";
                 }
             }
             else
             {
                 PhotonStatusSetup();
-                if (gameMultiplayerClient != null)
+                if (topLayer != null)
                 {
-                    gameMultiplayerClient.PhotonStatus.text = "Exit the room with success";
+                    topLayer.PhotonStatus.text = "Exit the room with success";
                 }
             }
         }
@@ -841,18 +841,18 @@ namespace ProjectParadise
 
             PhotonStatusSetup();
 
-            if (gameMultiplayerClient != null)
+            if (topLayer != null)
             {
-                gameMultiplayerClient.PhotonStatus.text = "Exiting the room";
+                topLayer.PhotonStatus.text = "Exiting the room";
             }
 
             abandonRoom = true;
             if (!_client.OpJoinRoom(roomName, null))
             {
                 PhotonStatusSetup();
-                if (gameMultiplayerClient != null)
+                if (topLayer != null)
                 {
-                    gameMultiplayerClient.PhotonStatus.text = "Error on exit the room";
+                    topLayer.PhotonStatus.text = "Error on exit the room";
                 }
 
                 // When the join request cannot be sent, a popup lets the player try again with the
@@ -865,9 +865,9 @@ namespace ProjectParadise
             else
             {
                 PhotonStatusSetup();
-                if (gameMultiplayerClient != null)
+                if (topLayer != null)
                 {
-                    gameMultiplayerClient.PhotonStatus.text = "Exit the room with success";
+                    topLayer.PhotonStatus.text = "Exit the room with success";
                 }
             }
         }
@@ -1047,11 +1047,11 @@ namespace ProjectParadise
                 return;
             }
 
-            ExitGames.Client.Photon.Hashtable fbId = new ExitGames.Client.Photon.Hashtable();
-            fbId.Add("pid", LocalPlayerId);
+            ExitGames.Client.Photon.Hashtable rejoinProp = new ExitGames.Client.Photon.Hashtable();
+            rejoinProp.Add("pid", LocalPlayerId);
             // This event carries only the local actor ID and is not cached, so only players in the
             // room at that moment receive it.
-            _client.loadBalancingPeer.OpRaiseEvent(117, fbId, true,
+            _client.loadBalancingPeer.OpRaiseEvent(117, rejoinProp, true,
                 new ExitGames.Client.Photon.LoadBalancing.RaiseEventOptions() { CachingOption = ExitGames.Client.Photon.LoadBalancing.EventCaching.DoNotCache });
         }
 

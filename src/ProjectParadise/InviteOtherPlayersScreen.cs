@@ -396,7 +396,7 @@ namespace ProjectParadise
         /// <param name="data">JSON with information from backend</param>
         private void CreateRoomWithAnotherPlayersCallback(string data)
         {
-            JSONNode buyResponseData = JSON.Parse(data);
+            JSONNode responseData = JSON.Parse(data);
 
             // The public branch goes on to the Photon room without checking the backend result
             // code.
@@ -420,7 +420,7 @@ namespace ProjectParadise
                         PopupType.Generic);
                 }
             }
-            else if(buyResponseData["result"]["code"].AsInt == 0)//private
+            else if(responseData["result"]["code"].AsInt == 0)//private
             {
                 StopAllCoroutines();
 
@@ -480,9 +480,9 @@ namespace ProjectParadise
         private void CreateGame(string data)
         {
             // A zero result code means the invitations were accepted by the backend.
-            JSONNode buyResponseData = JSON.Parse(data);
+            JSONNode responseData = JSON.Parse(data);
 
-            if (buyResponseData["result"]["code"].AsInt == 0)
+            if (responseData["result"]["code"].AsInt == 0)
             {
                 // The grid is cleared before the loading indicator is shown.
                 this.ClearScreen();

@@ -179,8 +179,8 @@ namespace ProjectParadise
                 // Download progress from 0 to 1 is shown as a whole percentage, rounded down, e.g.
                 // 0.537 becomes "53 %".
                 float progress = this.www.progress * 100;
-                int fade = (int)progress;
-                this.percentageText.text = fade.ToString() + " %";
+                int percent = (int)progress;
+                this.percentageText.text = percent.ToString() + " %";
             }
         }
 

@@ -28,11 +28,11 @@ namespace ProjectParadise
 
 			while (!assigned)
 			{
-				int territoryId = Random.Range(0, _territoryList.Length);
+				int territoryIndex = Random.Range(0, _territoryList.Length);
 
-				if (!_territoryList[territoryId].HaveOwner)
+				if (!_territoryList[territoryIndex].HaveOwner)
 				{
-					_territoryList[territoryId].TerrytoryOwner = toPlayer;
+					_territoryList[territoryIndex].TerrytoryOwner = toPlayer;
 					break;
 				}
 			}

@@ -229,10 +229,10 @@ namespace ProjectParadise
             {
                 if (player.ID != playerSelected.ID)
                 {
-                    string havekeyOnline = GameMultiplayerClient.Instance.GetPlayerBusinessCard(player.ID);
+                    string cardId = GameMultiplayerClient.Instance.GetPlayerBusinessCard(player.ID);
                     // Looks the card up by the key stored for the player. LoadOnlineData has to
                     // run before PartnersOnline is read, so it holds the network state.
-                    BusinessCard card = GameManager.Instance.BusinessDeck.GetCard(havekeyOnline) as BusinessCard;
+                    BusinessCard card = GameManager.Instance.BusinessDeck.GetCard(cardId) as BusinessCard;
                     card.LoadOnlineData();
 
                     // Rows in the receive grid are labelled with the card owner's name, not with
@@ -270,8 +270,8 @@ namespace ProjectParadise
                 UnityEngine.Object.Destroy(this._gridShared.GetChild(i).gameObject);
             }
 
-            string havekey = GameMultiplayerClient.Instance.GetPlayerBusinessCard(playerSelected.ID);
-            BusinessCard businessCard = GameManager.Instance.BusinessDeck.GetCard(havekey) as BusinessCard;
+            string businessCardId = GameMultiplayerClient.Instance.GetPlayerBusinessCard(playerSelected.ID);
+            BusinessCard businessCard = GameManager.Instance.BusinessDeck.GetCard(businessCardId) as BusinessCard;
             businessCard.LoadOnlineData();
 
             foreach (PartnerDataOnline item in businessCard.PartnersOnline)

@@ -239,32 +239,32 @@ namespace ProjectParadise
             // Resources are matched by a case-insensitive substring of their name, so the first
             // keyword that matches wins. A name with none of the five keywords is skipped, and a
             // resource absent from the list keeps its previous text and meter.
-            foreach (TerritoryResource key in territory.Resources)
+            foreach (TerritoryResource resource in territory.Resources)
             {
-                if (key.R.N.ToLower().Contains("technology"))
+                if (resource.R.N.ToLower().Contains("technology"))
                 {
-                    this._technologyText.text = string.Empty + key.Q;
-                    this._technologyMeter.UpdateMeter(key.Q);
+                    this._technologyText.text = string.Empty + resource.Q;
+                    this._technologyMeter.UpdateMeter(resource.Q);
                 }
-                else if (key.R.N.ToLower().Contains("knowledge"))
+                else if (resource.R.N.ToLower().Contains("knowledge"))
                 {
-                    this._knowledgeText.text = string.Empty + key.Q;
-                    this._knowldgeMeter.UpdateMeter(key.Q);
+                    this._knowledgeText.text = string.Empty + resource.Q;
+                    this._knowldgeMeter.UpdateMeter(resource.Q);
                 }
-                else if (key.R.N.ToLower().Contains("talent"))
+                else if (resource.R.N.ToLower().Contains("talent"))
                 {
-                    this._talentText.text = string.Empty + key.Q;
-                    this._talentMeter.UpdateMeter(key.Q);
+                    this._talentText.text = string.Empty + resource.Q;
+                    this._talentMeter.UpdateMeter(resource.Q);
                 }
-                else if (key.R.N.ToLower().Contains("people"))
+                else if (resource.R.N.ToLower().Contains("people"))
                 {
-                    this._peopleText.text = string.Empty + key.Q;
-                    this._peopleMeter.UpdateMeter(key.Q);
+                    this._peopleText.text = string.Empty + resource.Q;
+                    this._peopleMeter.UpdateMeter(resource.Q);
                 }
-                else if (key.R.N.ToLower().Contains("natural"))
+                else if (resource.R.N.ToLower().Contains("natural"))
                 {
-                    this._naturalText.text = string.Empty + key.Q;
-                    this._naturalMeter.UpdateMeter(key.Q);
+                    this._naturalText.text = string.Empty + resource.Q;
+                    this._naturalMeter.UpdateMeter(resource.Q);
                 }
             }
         }
@@ -326,9 +326,9 @@ namespace ProjectParadise
                 string territoryKey = GameMultiplayerClient.Instance.GetPlayerTerritory(this._playerOnline.ID);
                 territory = GameManager.Instance.GameMap.GetTerritory(territoryKey);
 
-                foreach (string businessCard in territory.FinishedBusinessHereOnline)
+                foreach (string businessCardId in territory.FinishedBusinessHereOnline)
                 {
-                    BusinessCard card = GameManager.Instance.BusinessDeck.GetCard(businessCard) as BusinessCard;
+                    BusinessCard card = GameManager.Instance.BusinessDeck.GetCard(businessCardId) as BusinessCard;
                     card.LoadOnlineData();
 
                     GameObject row = Instantiate(this._prefabRowInfo);

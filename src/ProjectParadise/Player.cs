@@ -801,7 +801,7 @@ namespace ProjectParadise
                                     }
                                     else
                                     {
-                                        int uff = offered.Q;
+                                        int netAmount = offered.Q;
                                         foreach (var asked in offerToAccept.Fp.R)
                                         {
                                             if (asked.R.N == offered.R.N)
@@ -809,13 +809,13 @@ namespace ProjectParadise
                                                 
                                                 if (asked.Q > 0)
                                                 {
-                                                    uff -= asked.Q;
+                                                    netAmount -= asked.Q;
                                                 }
                                                 
                                                 break;
                                             }
                                         }
-                                        if ((uff + myResource.Q) >= requiredResource.ValueToFinishBusiness)
+                                        if ((netAmount + myResource.Q) >= requiredResource.ValueToFinishBusiness)
                                         {
                                             requiredsMatch++;
                                         }
@@ -853,7 +853,7 @@ namespace ProjectParadise
                                     }
                                     else
                                     {
-                                        int uff = asked.Q;
+                                        int netAmount = asked.Q;
                                         foreach (var offered in offerToAccept.Tp.R)
                                         {
                                             if (asked.R.N == offered.R.N)
@@ -861,13 +861,13 @@ namespace ProjectParadise
                                                 //add offer, remove ask
                                                 if (offered.Q > 0)
                                                 {
-                                                    uff -= offered.Q;
+                                                    netAmount -= offered.Q;
                                                 }
                                                 break;
                                             }
                                         }
 
-                                        if ((uff + myResource.Q) >= requiredResource.ValueToFinishBusiness)
+                                        if ((netAmount + myResource.Q) >= requiredResource.ValueToFinishBusiness)
                                         {
                                             requiredsMatch++;
                                         }
@@ -931,7 +931,7 @@ namespace ProjectParadise
                                         // An asked amount is subtracted only when it is positive.
                                         // Only the first asked entry with the same name is used,
                                         // because of the break.
-                                        int uff = offered.Q;
+                                        int netAmount = offered.Q;
                                         foreach (var asked in offerToAccept.ResourcesAsked)
                                         {
                                             if (asked.R.N == offered.R.N)
@@ -939,12 +939,12 @@ namespace ProjectParadise
                                                 //add offer, remove ask
                                                 if (asked.Q > 0)
                                                 {
-                                                    uff -= asked.Q;
+                                                    netAmount -= asked.Q;
                                                 }
                                                 break;
                                             }
                                         }
-                                        if ((uff + myResource.Q) >= requiredResource.ValueToFinishBusiness)
+                                        if ((netAmount + myResource.Q) >= requiredResource.ValueToFinishBusiness)
                                         {
                                             requiredsMatch++;
                                         }
@@ -983,7 +983,7 @@ namespace ProjectParadise
                                     }
                                     else
                                     {
-                                        int uff = asked.Q;
+                                        int netAmount = asked.Q;
                                         foreach (var offered in offerToAccept.ResourcesOffered)
                                         {
                                             if (asked.R.N == offered.R.N)
@@ -991,12 +991,12 @@ namespace ProjectParadise
                                                 //add offer, remove ask
                                                 if (offered.Q > 0)
                                                 {
-                                                    uff -= offered.Q;
+                                                    netAmount -= offered.Q;
                                                 }
                                                 break;
                                             }
                                         }
-                                        if ((uff + myResource.Q) >= requiredResource.ValueToFinishBusiness)
+                                        if ((netAmount + myResource.Q) >= requiredResource.ValueToFinishBusiness)
                                         {
                                             requiredsMatch++;
                                         }

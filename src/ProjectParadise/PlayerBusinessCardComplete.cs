@@ -228,8 +228,8 @@ namespace ProjectParadise
                     }
                     else
                     {
-                        string havekeyOnline = GameMultiplayerClient.Instance.GetPlayerBusinessCard(player);
-                        BusinessCard card = GameManager.Instance.BusinessDeck.GetCard(havekeyOnline) as BusinessCard;
+                        string businessCardId = GameMultiplayerClient.Instance.GetPlayerBusinessCard(player);
+                        BusinessCard card = GameManager.Instance.BusinessDeck.GetCard(businessCardId) as BusinessCard;
                         card.LoadOnlineData();
 
                         foreach (PartnerDataOnline item in card.PartnersOnline)

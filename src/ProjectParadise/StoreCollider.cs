@@ -11,7 +11,7 @@ namespace ProjectParadise
     {
         [SerializeField]
         private GameObject grid;
-        private GameObject barman;
+        private GameObject enteredAvatar;
         private float movDiff;
         private GameObject previous;
         private Avatar avatar;
@@ -34,7 +34,7 @@ namespace ProjectParadise
             // The entering avatar's horizontal offset from this zone. The grid moves by that
             // offset over 0.7 seconds, opposite to it, which brings the avatar to the zone.
             movDiff = other.transform.position.x - transform.position.x;
-            barman = other.gameObject;
+            enteredAvatar = other.gameObject;
 
             if (grid.transform.position.x > transform.position.x)
                 iTween.MoveTo(grid.gameObject, new Vector3(grid.transform.position.x - movDiff, grid.transform.position.y, grid.transform.position.z), 0.7f);

@@ -265,8 +265,8 @@ namespace ProjectParadise
             {
                 // True means this client generated fresh amounts and publishes them; false means
                 // another player already did, so their copy is loaded.
-                var alreadyExists = _territoryData.SetData(_id);
-                if (alreadyExists)
+                var generatedFresh = _territoryData.SetData(_id);
+                if (generatedFresh)
                     SaveOnlineData();
                 else
                     LoadOnlineData();

@@ -47,11 +47,11 @@ namespace ProjectParadise
             previous = other.gameObject;
 
             
-            Trophy albumCard = other.gameObject.GetComponent<Trophy>();
+            Trophy trophy = other.gameObject.GetComponent<Trophy>();
 
-            if (albumCard != null)
+            if (trophy != null)
             {
-                albumCard.SelectCard();
+                trophy.SelectCard();
             }
         }
     }
