@@ -114,8 +114,7 @@ namespace LanteNo
 	
 	    private string GetNameOfCurrentState()
 	    {
-		    string s = mCurrentState.GetType().Name;
-		    return s;
+		    return mCurrentState.GetType().Name;
 	    }
 	
     }

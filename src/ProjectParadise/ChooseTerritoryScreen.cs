@@ -136,13 +136,9 @@ namespace ProjectParadise
 			form.AddField("fbid", PersistentData.Instance.PlayerID);
 			form.AddField ("room_name", GameMultiplayerClient.Instance.CurrentRoomName);
 
-			var headers = new Dictionary<string,string>();
-			// The form headers replace the empty dictionary, so the Token header is added to the
-			// form's own headers.
-			headers = form.headers;
+			var headers = form.headers;
 			headers.Add("Token", Facebook.Unity.AccessToken.CurrentAccessToken.TokenString);
-			WWW www;
-			www = new WWW (url, form.data, headers);
+			WWW www = new WWW (url, form.data, headers);
 			yield return www;
 			bool tryAgain = false;
 

@@ -645,10 +645,7 @@ namespace ProjectParadise
                     ? "https://api-dev.example/game-data/index.php/games/registeruserinvitation"
                     : "https://api.example/game-data/index.php/games/registeruserinvitation";
 
-                Dictionary<string, string> headers = new Dictionary<string, string>();
-                // The form's own headers replace the empty dictionary, so the token is added next
-                // to the form's content type.
-                headers = form.headers;
+                Dictionary<string, string> headers = form.headers;
                 headers.Add("Token", AccessToken.CurrentAccessToken.TokenString);
 
                 WWW w = new WWW(url, form.data, headers);
@@ -975,8 +972,7 @@ namespace ProjectParadise
             WWWForm form = new WWWForm();
             form.AddField("room_name", CurrentRoomName);
 
-            Dictionary<string, string> headers = new Dictionary<string, string>();
-            headers = form.headers;
+            Dictionary<string, string> headers = form.headers;
             headers.Add("Token", AccessToken.CurrentAccessToken.TokenString);
 
             WWW w = new WWW(url, form.data, headers);
@@ -2711,8 +2707,7 @@ namespace ProjectParadise
                 if (_client.CurrentRoom.CustomProperties[LocalPlayerId + PLAYER_OFFER_KEY + p.ID] != null)
                 {
                     string data = (string)_client.CurrentRoom.CustomProperties[LocalPlayerId + PLAYER_OFFER_KEY + p.ID];
-                    OfferOnline o = new OfferOnline();
-                    o = Utils.DeserializeClass<OfferOnline>(data);
+                    OfferOnline o = Utils.DeserializeClass<OfferOnline>(data);
                     offers.Add(o);
                 }
             }
@@ -3192,9 +3187,7 @@ namespace ProjectParadise
             form.AddField("fbids", toPlayersId);
             form.AddField("code", "1");
 
-            Dictionary<string, string> headers = new Dictionary<string, string>();
-
-            headers = form.headers;
+            Dictionary<string, string> headers = form.headers;
             headers.Add("Token", AccessToken.CurrentAccessToken.TokenString);
 
             WWW w = new WWW(url, form.data, headers);
@@ -3305,8 +3298,7 @@ namespace ProjectParadise
             form.AddField("code", "3");
             form.AddField("room_name", CurrentRoomName);
 
-            Dictionary<string, string> headers = new Dictionary<string, string>();
-            headers = form.headers;
+            Dictionary<string, string> headers = form.headers;
             headers.Add("Token", AccessToken.CurrentAccessToken.TokenString);
 
             WWW w = new WWW(url, form.data, headers);
@@ -3363,8 +3355,7 @@ namespace ProjectParadise
             form.AddField("code", code.ToString());
             form.AddField("room_name", CurrentRoomName);
 
-            Dictionary <string, string> headers = new Dictionary<string, string>();
-            headers = form.headers;
+            Dictionary<string, string> headers = form.headers;
             headers.Add("Token", AccessToken.CurrentAccessToken.TokenString);
 
             WWW w = new WWW(url, form.data, headers);
@@ -3400,8 +3391,7 @@ namespace ProjectParadise
         {
             if (_client.CurrentRoom.CustomProperties[player.ID + "-" + PLAYER_COMPLETED_BUSINESS_THIS_TURN] != null)
             {
-                bool answer = (bool)_client.CurrentRoom.CustomProperties[player.ID + "-" + PLAYER_COMPLETED_BUSINESS_THIS_TURN];
-                return answer;
+                return (bool)_client.CurrentRoom.CustomProperties[player.ID + "-" + PLAYER_COMPLETED_BUSINESS_THIS_TURN];
             }
 
             return false;

@@ -179,11 +179,9 @@ namespace ProjectParadise
 
             form.AddField("room_name", RoomName);
 
-            Dictionary<string, string> headers = new Dictionary<string, string>();
-
             // Starting from the form's headers keeps its content type. The Facebook token is then
             // added, which requires a current Facebook login.
-            headers = form.headers;
+            Dictionary<string, string> headers = form.headers;
             headers.Add("Token", AccessToken.CurrentAccessToken.TokenString);
 
             WWW www = new WWW(url, form.data, headers);

@@ -113,8 +113,7 @@ namespace ProjectParadise
                 string url = "https://game-backend.example/game-data/index.php/games/checkterritorytimeoutinroom";
                 WWWForm form = new WWWForm();
                 form.AddField("room_name", GameMultiplayerClient.Instance.CurrentRoomName);
-                Dictionary<String, String> headers = new Dictionary<string, string>();
-                headers = form.headers;
+                Dictionary<string, string> headers = form.headers;
                 headers.Add("Token", Facebook.Unity.AccessToken.CurrentAccessToken.TokenString);
                 WWW www = new WWW(url, form.data, headers);
                 yield return www;
@@ -162,8 +161,7 @@ namespace ProjectParadise
                 WWWForm form = new WWWForm();
                 form.AddField("fbid", fbid);
                 form.AddField("room_name", GameMultiplayerClient.Instance.CurrentRoomName);
-                Dictionary<String, String> headers = new Dictionary<string, string>();
-                headers = form.headers;
+                Dictionary<string, string> headers = form.headers;
                 headers.Add("Token", Facebook.Unity.AccessToken.CurrentAccessToken.TokenString);
                 WWW www = new WWW(url, form.data, headers);
                 yield return www;

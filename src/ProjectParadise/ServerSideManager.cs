@@ -83,10 +83,9 @@ public class ServerSideManager : SingletonMonoBehaviour<ServerSideManager>
 
         Player _player = obj.GetComponent<Player>();
 
-        AvatarInfo avatarInfo = new AvatarInfo();
         // GetAvatar returns the shared list entry, so the name and gender written below change
         // that entry itself; it returns null when the selected ID is in neither list.
-        avatarInfo = GetAvatar(SingletonMonoBehaviour<PersistentData>.Instance.SelectedAvatarID);
+        AvatarInfo avatarInfo = GetAvatar(SingletonMonoBehaviour<PersistentData>.Instance.SelectedAvatarID);
         avatarInfo.Name = SingletonMonoBehaviour<PersistentData>.Instance.AvatarName;
         avatarInfo.GenderAvatar = SingletonMonoBehaviour<PersistentData>.Instance.Gender;
 
@@ -149,7 +148,7 @@ public class ServerSideManager : SingletonMonoBehaviour<ServerSideManager>
     {
         OpenAvatars();
 
-        AvatarInfo avatar = new AvatarInfo(); ;
+        AvatarInfo avatar;
         int gender = UnityEngine.Random.Range(0, 2);
 
         if(gender == 0)
@@ -208,7 +207,7 @@ public class ServerSideManager : SingletonMonoBehaviour<ServerSideManager>
             _player.Setup(_avatarInfo.AvatarImage, "IdExample", _avatarInfo.Name, 6, 300, GameManager.Instance.GetColor(), _avatarInfo);
         }
 
-        listPlayers.Add((Player)_player);
+        listPlayers.Add(_player);
     }
 
 }

@@ -26,8 +26,7 @@ namespace ProjectParadise
                 {
                     _image.color = new Color(1f, 1f, 1f, _alpha);
 
-                    float expression = Time.deltaTime * 1f;
-                    _alpha -= expression;
+                    _alpha -= Time.deltaTime;
                 }
                 else
                 {
@@ -40,8 +39,7 @@ namespace ProjectParadise
                 {
                     _image.color = new Color(1f, 1f, 1f, _alpha);
 
-                    float expression = Time.deltaTime * 1f;
-                    _alpha += expression;
+                    _alpha += Time.deltaTime;
                 }
                 else
                 {
