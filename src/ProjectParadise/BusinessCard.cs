@@ -178,9 +178,9 @@ namespace ProjectParadise
 					if(requiredResource.R.N == r.R.N)
 					{
 						requiredResource.ValueToFinishBusiness = requiredResource.Q + r.Q;
-						if(requiredResource.ValueToFinishBusiness>1800)
+						if(requiredResource.ValueToFinishBusiness>TerritoryResource.MAX_VALUE)
 						{
-							requiredResource.ValueToFinishBusiness = 1800;
+							requiredResource.ValueToFinishBusiness = TerritoryResource.MAX_VALUE;
 						}
 					}
 				}
@@ -243,9 +243,9 @@ namespace ProjectParadise
 					if(requiredResource.R.N == r.R.N)
 					{
 						requiredResource.ValueToFinishBusiness = requiredResource.Q + r.Q;
-						if(requiredResource.ValueToFinishBusiness > 1800)
+						if(requiredResource.ValueToFinishBusiness > TerritoryResource.MAX_VALUE)
 						{
-							requiredResource.ValueToFinishBusiness = 1800;
+							requiredResource.ValueToFinishBusiness = TerritoryResource.MAX_VALUE;
 						}
 					}
 				}
@@ -271,9 +271,9 @@ namespace ProjectParadise
 					if(requiredResource.R.N == r.R.N)
 					{
 						requiredResource.ValueToFinishBusiness = requiredResource.Q + r.Q;
-						if(requiredResource.ValueToFinishBusiness>1800)
+						if(requiredResource.ValueToFinishBusiness>TerritoryResource.MAX_VALUE)
 						{
-							requiredResource.ValueToFinishBusiness = 1800;
+							requiredResource.ValueToFinishBusiness = TerritoryResource.MAX_VALUE;
 						}
 					}
 				}

@@ -22,7 +22,7 @@ namespace ProjectParadise
         /// </summary>
         public void UpdateMeter(int requiredValue, int territoryValue)
         {
-            _step = 0.055555556f;
+            _step = 1f / MAX_VALUE;
 
             _requiredMask.fillAmount = (float)requiredValue / 100f * _step;
 
@@ -34,7 +34,7 @@ namespace ProjectParadise
         /// </summary>
         public void UpdateMeter(int requiredValue)
         {
-            _step = 0.055555556f;
+            _step = 1f / MAX_VALUE;
 
             _requiredMask.fillAmount = (float)requiredValue / 100f * _step;
         }

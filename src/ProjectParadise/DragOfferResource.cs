@@ -50,7 +50,7 @@ namespace ProjectParadise {
 				}
 				// Without Limitless, the other side's resulting total is capped at 1800. For
 				// example, Other max 1750 and value 50 already reach the cap.
-				if (_controller.OtherValue + _controller.OtherMaxValue >= 1800 && !_controller.Limitless) {
+				if (_controller.OtherValue + _controller.OtherMaxValue >= TerritoryResource.MAX_VALUE && !_controller.Limitless) {
 					return true;
 				}
 			}
@@ -68,7 +68,7 @@ namespace ProjectParadise {
 				if (_controller.OtherValue == -_controller.OtherMaxValue) {
 					return true;
 				}
-				if (_controller.MyValue + _controller.MyMaxValue >= 1800 && !_controller.Limitless) {
+				if (_controller.MyValue + _controller.MyMaxValue >= TerritoryResource.MAX_VALUE && !_controller.Limitless) {
 					return true;
 				}
 			}

@@ -1194,9 +1194,9 @@ namespace ProjectParadise
 				}
 
 				if (counter >= 3)
-                    MessageDispatcher.Instance().DispatchMessage(0.0f, -1, _players[i].ID, MessageType.TURN_BAD, null);
+                    MessageDispatcher.Instance().DispatchMessage(MessageDispatcher.SEND_MSG_IMMEDIATELY, MessageDispatcher.SENDER_ID_IRRELEVANT, _players[i].ID, MessageType.TURN_BAD, MessageDispatcher.NO_ADDITIONAL_INFO);
 				else
-                    MessageDispatcher.Instance().DispatchMessage(0.0f, -1, _players[i].ID, MessageType.TURN_GOOD, null);
+                    MessageDispatcher.Instance().DispatchMessage(MessageDispatcher.SEND_MSG_IMMEDIATELY, MessageDispatcher.SENDER_ID_IRRELEVANT, _players[i].ID, MessageType.TURN_GOOD, MessageDispatcher.NO_ADDITIONAL_INFO);
 
 				counter = 0;
 			}

@@ -202,7 +202,7 @@ namespace ProjectParadise
                 {
                     foreach (var r in Resources)
                     {
-                        if (r.Q >= 400)
+                        if (r.Q >= GameManager.RESORUCES_TO_BE_SUSTAINABLE)
                             ++sustainableResourcesQuantity;
                     }
                 }
