@@ -25,14 +25,7 @@ namespace ProjectParadise
             card = other.gameObject;
             // The grid moves against the card's offset on either side of the trigger, so the card
             // ends up aligned with the trigger.
-            if (grid.transform.position.x > this.transform.position.x)
-            {
-                iTween.MoveTo(grid.gameObject, new Vector3(grid.transform.position.x - movDiff, grid.transform.position.y, grid.transform.position.z), 0.3f);
-            }
-            else
-            {
-                iTween.MoveTo(grid.gameObject, new Vector3(grid.transform.position.x - movDiff, grid.transform.position.y, grid.transform.position.z), 0.3f);
-            }
+            iTween.MoveTo(grid.gameObject, new Vector3(grid.transform.position.x - movDiff, grid.transform.position.y, grid.transform.position.z), 0.3f);
 
             if (previous != null)
             {

@@ -36,10 +36,7 @@ namespace ProjectParadise
             movDiff = other.transform.position.x - transform.position.x;
             enteredAvatar = other.gameObject;
 
-            if (grid.transform.position.x > transform.position.x)
-                iTween.MoveTo(grid.gameObject, new Vector3(grid.transform.position.x - movDiff, grid.transform.position.y, grid.transform.position.z), 0.7f);
-            else
-                iTween.MoveTo(grid.gameObject, new Vector3(grid.transform.position.x - movDiff, grid.transform.position.y, grid.transform.position.z), 0.7f);
+            iTween.MoveTo(grid.gameObject, new Vector3(grid.transform.position.x - movDiff, grid.transform.position.y, grid.transform.position.z), 0.7f);
 
 
 

@@ -233,18 +233,14 @@ namespace TelvaVik
             {
                 _selectedChallengeCardId = GameMultiplayerClient.Instance.GetPlayerChallengeCard(GameMultiplayerClient.Instance.LocalPlayerId);
 
-                // With no stored challenge id, a card is drawn and published, and then the cards
-                // are dealt as on the path where an id already existed.
+                // With no stored challenge id, a card is drawn and published first. The cards are
+                // dealt either way.
                 if (_selectedChallengeCardId == null)
                 {
                     _selectedChallengeCardId = GameManager.Instance.ChallengeDeck.DrawCardOnline();
                     GameMultiplayerClient.Instance.SetLocalPlayerChallengeCard(_selectedChallengeCardId);
-                    AnimateCards();
                 }
-                else
-                {
-                    AnimateCards();
-                }
+                AnimateCards();
             }
             else
             {
