@@ -40,6 +40,10 @@ public class LanteNoTests
         MessageDispatcher.Instance().DispatchMessage(1, -1, entity.ID, MessageType.CHECK_OFFER_LIST, null);
         // A delayed broadcast: two telegrams due at the same moment.
         MessageDispatcher.Instance().DispatchMessage(0.5, -1, EntityType.DEFAULT_ENTITY_TYPE, MessageType.TURN_GOOD, null, true);
+        // A receiver that leaves before its telegram is due gets nothing, and the others still do.
+        Entity gone = new GameObject("cpu3").AddComponent<Entity>();
+        MessageDispatcher.Instance().DispatchMessage(0.5, -1, gone.ID, MessageType.MAKE_OFFER, null);
+        EntityManager.Instance().UnregisterEntity(gone);
         MessageDispatcher.Instance().DispatchDelayedMessages();
         Assert.Equal(new[] { "good.Enter", "good:MAKE_OFFER" }, state.Calls);
 

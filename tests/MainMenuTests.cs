@@ -414,6 +414,13 @@ public class MainMenuTests
         {
             Assert.Contains(id, TestScenes.Server.Store.User(LocalFbid).Data["bought_biz_cards"].Split(','));
         }
+
+        // A question's Yes runs its own action here too.
+        CloseRewardPopUp();
+        bool yes = false;
+        PopUpManager.Instance.Open(string.Empty, "?", () => yes = true, "Yes", () => { }, PopupType.Generic);
+        ((Button)Get(popUp, "buttonYes")).onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => yes, 100));
         Assert.Empty(Engine.Errors);
     }
 

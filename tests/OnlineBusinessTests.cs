@@ -215,6 +215,15 @@ public class OnlineBusinessTests : IDisposable
         Assert.NotNull(me.MyBusinessCard);
         Assert.Equal(GameMultiplayerClient.Instance.GetPlayerBusinessCard(MyId), me.MyBusinessCard.Id);
         Assert.Equal(me.MyBusinessCard.Id, friend.Room[GameMultiplayerClient.PLAYER_BUSINESS_CARD_KEY + MyId]);
+
+        // While the room holds no card for the player, the friend's partnerships still open.
+        friend.SetRoom(new Hashtable { { GameMultiplayerClient.PLAYER_BUSINESS_CARD_KEY + MyId, null } });
+        Engine.Frames(10);
+        PlayerCard friendsCard = PlayersCardsManager.Instance.ListCards.First(c => c.PlayerOnline != null && c.PlayerOnline.ID == FriendSeat);
+        friendsCard.OpenOtherPlayerInfos();
+        Engine.Frames(20);
+        friendsCard.ShowMaximizedCard();
+        Assert.True(Field<GameObject>(OtherPlayerBusinessPartners.Instance, "_playerInfo").activeSelf);
         Assert.Empty(Engine.Errors);
     }
 

@@ -85,6 +85,10 @@ public class OnlinePlayTests : IDisposable
         ScreenManager.Instance.ChangeScreen(ScreenManager.Instance.GetScreenTypeOf(typeof(GameModeScreen)));
         Engine.Frames(2);
         invite = OpenInviteScreen(privateMatch: true, players: 3);
+        // The match cannot be made at first; the player picks another instead and tries again.
+        PickPlayer(ThirdName);
+        SendInvitesWithTheServerDown(invite);
+        Object.FindObjectsOfType<AnotherPlayer>().First(p => p.MyName == ThirdName).Deselect();
         PickPlayer(FriendName);
 
         invite.SendInvites();
@@ -126,13 +130,7 @@ public class OnlinePlayTests : IDisposable
         // The game server cannot be reached: the connection problem is told.
         InviteOtherPlayersScreen invite = OpenInviteScreen(privateMatch: true, players: 2);
         PickPlayer(FriendName);
-        string server = Environment.GetEnvironmentVariable("GAME_SERVER");
-        Environment.SetEnvironmentVariable("GAME_SERVER", "http://127.0.0.1:1");
-        invite.SendInvites();
-        Engine.Frames(20);
-        Environment.SetEnvironmentVariable("GAME_SERVER", server);
-        Assert.True(PopupMessages().Contains("Connection problem. Please try again."), string.Join("|", PopupMessages()));
-        ClosePopups();
+        SendInvitesWithTheServerDown(invite);
 
         // Photon is lost: the room cannot be made, and nobody is invited to it.
         ScreenManager.Instance.ChangeScreen(ScreenManager.Instance.GetScreenTypeOf(typeof(GameModeScreen)));
@@ -197,6 +195,18 @@ public class OnlinePlayTests : IDisposable
     static void PickPlayer(string name)
     {
         Object.FindObjectsOfType<AnotherPlayer>().First(p => p.MyName == name).Select();
+    }
+
+    /// <summary>The invites are sent while the game server cannot be reached: the connection problem is told.</summary>
+    static void SendInvitesWithTheServerDown(InviteOtherPlayersScreen invite)
+    {
+        string server = Environment.GetEnvironmentVariable("GAME_SERVER");
+        Environment.SetEnvironmentVariable("GAME_SERVER", "http://127.0.0.1:1");
+        invite.SendInvites();
+        Engine.Frames(20);
+        Environment.SetEnvironmentVariable("GAME_SERVER", server);
+        Assert.True(PopupMessages().Contains("Connection problem. Please try again."), string.Join("|", PopupMessages()));
+        ClosePopups();
     }
 
     /// <summary>The messages of the popups on screen.</summary>

@@ -164,6 +164,14 @@ public class OnlineTests : IDisposable
         Assert.Equal(new[] { "Mine&Local Player-000002" }, Rows<SentInvite>("sentInvitesListGrid").Select(i => i.RoomName));
         Assert.Equal(new[] { "Playing" }, Names("matchListGrid"));
 
+        // The refresh button on the invitations tab reloads the lists and keeps that tab.
+        var menu = (InitialScreen)ScreenManager.Instance.GetScreenTypeOf(typeof(InitialScreen));
+        menu.OpenReceivedInvitesList();
+        menu.Refresh(((GameObject)Host.SceneKit.Get(menu, "receivedInvitesListTabObject")).name);
+        Button refresh = ((GameObject)Host.SceneKit.Get(menu, "refreshButton")).GetComponent<Button>();
+        Assert.True(Engine.RunUntil(() => refresh.interactable, 600));
+        Assert.True(((GameObject)Host.SceneKit.Get(menu, "receivedInvitesListTab")).activeSelf);
+
         ScreenManager.Instance.ChangeScreen(ScreenManager.Instance.GetScreenTypeOf(typeof(InviteOtherPlayersScreen)));
         Assert.True(Engine.RunUntil(() => Object.FindObjectsOfType<AnotherPlayer>().Length == 3, 300));
         Assert.Equal(new[] { "200", "300", "400" }, Object.FindObjectsOfType<AnotherPlayer>().Select(p => p.MyFBID).OrderBy(i => i));

@@ -162,7 +162,11 @@ namespace LanteNo
 
                 BaseGameEntity pReceiver = EntityManager.Instance().GetEntityFromID(telegram.Receiver);
 
-                Discharge(ref pReceiver, telegram);
+                // A receiver unregistered while its telegram waited gets nothing.
+                if (pReceiver != null)
+                {
+                    Discharge(ref pReceiver, telegram);
+                }
 
                 refList.RemoveAt(0);
             }

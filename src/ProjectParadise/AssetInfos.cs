@@ -121,14 +121,13 @@ namespace ProjectParadise
 								// material's shader has that property.
 								if(GetComponent<Renderer>().materials[e].HasProperty(propertiesList[u]) && propertiesList[u] == texturesNameAndMaterialName[y].TextureType){
 									GetComponent<Renderer>().materials[e].SetTexture(texturesNameAndMaterialName[y].TextureType, request.asset as Texture);
-									// Reported once for each texture assigned, so a single object
-									// can count more than once.
-									SingletonMonoBehaviour<LoadingScreenAssets>.Instance.AddAssetAlreadyLoaded(this.gameObject);
 								}
 							}
 						}
 					}
 				}
+				// Reported once, after all its textures, as it was registered once.
+				SingletonMonoBehaviour<LoadingScreenAssets>.Instance.AddAssetAlreadyLoaded(this.gameObject);
 			}
 		}
 	}

@@ -80,8 +80,8 @@ namespace ProjectParadise
 		void Update()
 		{
 			if(GameManager.Instance && GameManager.Instance.GameEnded) return;
-			// Once LookToResource is called the camera keeps facing that target every frame;
-			// nothing here turns it off.
+			// Once LookToResource is called the camera keeps facing that target every frame, until
+			// it zooms, hides the resources or is reset.
 			if(_sendingResources)
 			{
 				_camera.transform.LookAt(_targetResource);
@@ -215,6 +215,7 @@ namespace ProjectParadise
 		/// </summary>
 		public void HideResources()
 		{
+			_sendingResources = false;
 			Hashtable parameters = new Hashtable();
 			parameters.Add("position", _initialPosition);
 			parameters.Add("islocal", false);
@@ -238,6 +239,7 @@ namespace ProjectParadise
 			// Set before the tween so no further tap can start a second zoom; cleared in
 			// ZoomInFinished or ZoomOutFinished.
 			_inTransiction = true;
+			_sendingResources = false;
 			Transform targetTransform = GameManager.Instance.SelectedTerritory.CameraDestination;
 
 			if(_chooseTerritoryScreen.gameObject.activeSelf)
@@ -337,6 +339,7 @@ namespace ProjectParadise
 			}
 
 			_inTransiction = true;
+			_sendingResources = false;
 			// Selects the current territory again, most likely so that listeners of
 			// SelectTerritory refresh.
 			GameManager.Instance.SelectTerritory(GameManager.Instance.SelectedTerritory);
@@ -394,6 +397,7 @@ namespace ProjectParadise
 
 		public void ResetCamera()
 		{
+			_sendingResources = false;
 			_camera.transform.position = _initialPosition;
 			_camera.transform.rotation = _initialRotation;
 		}

@@ -1135,11 +1135,11 @@ namespace ProjectParadise
             WaitOtherPlayersInfo.Instance.Open(false);
 
             bool waiting = true;
-            List<ExitGames.Client.Photon.LoadBalancing.Player> listPlayersOnline = GameMultiplayerClient.Instance.PlayersListInRoom();
 
             while (waiting)
             {
                 yield return new WaitForSeconds(0.3f);
+                List<ExitGames.Client.Photon.LoadBalancing.Player> listPlayersOnline = GameMultiplayerClient.Instance.PlayersListInRoom();
 
                 List<ExitGames.Client.Photon.LoadBalancing.Player> validPlayers = new List<ExitGames.Client.Photon.LoadBalancing.Player>();
 
@@ -1152,7 +1152,7 @@ namespace ProjectParadise
                 }
 
                 // The game starts once as many ready players as room members are counted. The list
-                // is captured once before the loop, so players who join later are not included.
+                // is read again on each pass, so players who join later are included.
                 if (validPlayers.Count >= GameMultiplayerClient.Instance.NumberOfPlayersInRoom)
                 {
                     waiting = false;
@@ -1719,8 +1719,8 @@ namespace ProjectParadise
 		{
             Player finishedBusiness = GetFinishedBusinessPlayerOffline();
 
-            // _willEndTurn stays set once requested, so a later call with endTurn false still
-            // passes the turn after the last completed business is handled.
+            // _willEndTurn stays set until the turn passes, so a later call with endTurn false
+            // still passes the turn after the last completed business is handled.
             if (endTurn)
                 _willEndTurn = true;
 
@@ -1820,6 +1820,7 @@ namespace ProjectParadise
 			{
 				// A full clock, so that what was left of this turn cannot end the next one.
 				ResetTurnTime();
+				_willEndTurn = false;
 				if (PlayerTurn != null && !PlayerTurn.IsCPU)
 				{
                     EndTurnMentor.ShowMentor(PlayerTurn, ShowVideoMentor);

@@ -645,26 +645,26 @@ namespace ProjectParadise
                 }
                 OpenRefresh();
                 // On a full reload the tab is picked from the invite counts. Otherwise the code
-                // reopens the first tab object that has no Image component.
+                // reopens the tab object named by the tab name that Refresh stored.
                 if (!dontChangeTab)
                 {
                     OpenProperGamesList();
                 }
                 else
                 {
-                    if (rankingTab.GetComponent<Image>() == null)
+                    if (tabName == rankingTab.name)
                     {
                         OpenRankingList();
                     }
-                    else if (matchListTabObject.GetComponent<Image>() == null)
+                    else if (tabName == matchListTabObject.name)
                     {
                         OpenMatchList();
                     }
-                    else if (receivedInvitesListTabObject.GetComponent<Image>() == null)
+                    else if (tabName == receivedInvitesListTabObject.name)
                     {
                         OpenReceivedInvitesList();
                     }
-                    else if (sentInvitesListTabObject.GetComponent<Image>() == null)
+                    else if (tabName == sentInvitesListTabObject.name)
                     {
                         OpenSentInvitesList();
                     }

@@ -321,6 +321,7 @@ namespace ProjectParadise
         /// </summary>
         public void SendInvites()
         {
+            this.idsToBeInvited = string.Empty;
             for (int i = 0; i < this.idsToCall.Count; i++)
             {
                 // Each id is followed by a comma, e.g. ids a and b give "a,b,".

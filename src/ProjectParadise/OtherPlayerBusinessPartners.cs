@@ -233,6 +233,12 @@ namespace ProjectParadise
                     // Looks the card up by the key stored for the player. LoadOnlineData has to
                     // run before PartnersOnline is read, so it holds the network state.
                     BusinessCard card = GameManager.Instance.BusinessDeck.GetCard(cardId) as BusinessCard;
+                    // A player with no card in the room yet has no partnerships to list.
+                    if (card == null)
+                    {
+                        continue;
+                    }
+
                     card.LoadOnlineData();
 
                     // Rows in the receive grid are labelled with the card owner's name, not with

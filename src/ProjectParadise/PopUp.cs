@@ -230,9 +230,8 @@ namespace ProjectParadise
             buttonYes.onClick.AddListener(Yes);
             buttonNo.onClick.AddListener(No);
             
-            // In the main scene an xButton popup routes Yes to the OK callbacks instead of the Yes
-            // ones.
-            if (SceneManager.GetActiveScene().name == "01_Main_Scene" && data.xButton)
+            // In the main scene an xButton popup with no Yes callbacks routes Yes to the OK ones.
+            if (SceneManager.GetActiveScene().name == "01_Main_Scene" && data.xButton && data.actionsYes == null)
             {
                 buttonYes.onClick.RemoveAllListeners();
                 buttonYes.onClick.AddListener(Ok);
